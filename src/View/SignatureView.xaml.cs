@@ -1,0 +1,34 @@
+using CommunityToolkit.Maui.Camera;
+using TalviBex.Controls;
+using TalviBex.Data.Local;
+using TalviBex.Model;
+using TalviBex.Utils;
+using TalviBex.Viewmodel;
+using SignatureView = Syncfusion.Maui.SignaturePad.SignatureView;
+
+namespace TalviBex.View;
+
+public partial class SignaturePage : ContentPage
+{
+    public SignaturePad pad;
+    public SignaturePage(SignaturePadViewModel sigPadViewModel)
+    {
+        InitializeComponent();
+        BindingContext = sigPadViewModel;
+    }
+
+    /// <summary>
+    /// The catch swallows any failure from popping the modal page, so an exception cannot escape
+    /// this async void handler.
+    /// </summary>
+    private async void OnCancelButtonClicked(object sender, EventArgs e)
+    {
+        try
+        {
+            await Navigation.PopModalAsync();
+        }
+        catch (Exception exception)
+        {
+        }
+    }
+}
