@@ -11,6 +11,9 @@ using Microsoft.Maui.Maps.Handlers;
 using Microsoft.Maui.Maps;
 using Microsoft.Maui.Controls.Maps;
 using TalviBex.Model;
+using TalviBex.Data.Local;
+using TalviBex.Data.Remote;
+using TalviBex.Platforms.Android;
 
 namespace TalviBex
 {
@@ -43,6 +46,13 @@ namespace TalviBex
                     // pins.
                     handlers.AddHandler(typeof(MyMap), typeof(CustomMapHandler));
                 });
+
+            builder.Services.AddSingleton<ISQLite, SqliteDatabase>();
+            builder.Services.AddSingleton<IGrassrootsApi, GrassrootsRestClient>();
+            builder.Services.AddSingleton<IPermissionManager, PermissionManager>();
+            builder.Services.AddSingleton<IDeviceIdentifier, DeviceIdentifier>();
+            builder.Services.AddSingleton<IAppVersion, AppVersion>();
+            builder.Services.AddSingleton<IToastMessage, ToastMessage>();
 
             return builder.Build();
         }

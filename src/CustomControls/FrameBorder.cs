@@ -28,7 +28,7 @@ public class FrameBorder : ContentView
     /// Always a Border, since the constructor never builds a Frame, so the Frame branches in the
     /// callbacks are not reached.
     /// </summary>
-    private readonly View container;
+    private readonly Microsoft.Maui.Controls.View container;
 
     public FrameBorder()
     {
@@ -92,7 +92,7 @@ public class FrameBorder : ContentView
         var thisControl = (FrameBorder)bindable;
         // Accepts any View although the property is typed ContentView; a null value empties the
         // wrapper.
-        var innerContent = (View)newValue;
+        var innerContent = (Microsoft.Maui.Controls.View)newValue;
         if (thisControl.container is Frame frame)
         {
             frame.Content = innerContent;

@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using CommunityToolkit.Maui.Core.Platform;
 using TalviBex.Utils;
+using Keyboard = Microsoft.Maui.Keyboard;
 using Syncfusion.Maui.Core;
 
 namespace TalviBex.CustomControls;

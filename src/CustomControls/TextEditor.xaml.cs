@@ -1,6 +1,7 @@
 using System.Windows.Input;
 using CommunityToolkit.Maui.Core.Platform;
 using TalviBex.Utils;
+using Keyboard = Microsoft.Maui.Keyboard;
 
 namespace TalviBex.CustomControls;
 

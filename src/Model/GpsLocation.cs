@@ -30,7 +30,7 @@ namespace TalviBex.Model
         {
             // Blocks the calling thread until a fix arrives; on the UI thread this freezes the
             // screen for that time.
-            Location location = Task.Run(() => DeviceHelper.GetLocation()).Result;
+            var location = Task.Run(() => DeviceHelper.GetLocation()).Result;
             if (location != null)
             {
                 return new GpsLocation(location.Latitude, location.Longitude)

@@ -2,6 +2,7 @@ using TalviBex.Viewmodel;
 using Microsoft.Maui.Controls.Maps;
 using Microsoft.Maui.Maps;
 using System.Collections.Generic;
+using Map = Microsoft.Maui.Controls.Maps.Map;
 
 namespace TalviBex.Model
 {

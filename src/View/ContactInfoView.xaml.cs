@@ -1,5 +1,6 @@
+using System.Windows.Input;
 using TalviBex.CustomControls;
-using TalviBex.ViewModel;
+using TalviBex.Viewmodel;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -9,9 +10,20 @@ namespace TalviBex.View;
 
 public partial class ContactInfoView : ContentView
 {
-    public ContactInfoView()
+    private StackLayout ContactInfoContainer, OtherContainer, EmailContainer, DateContainer;
+    private Grid NameContainer, AddressContainer;
+    private TextEntry FirstName_Entry, LastName_Entry, Address_Entry, Apartment_Entry, City_Entry, State_Entry, Email_Entry;
+    private NumericEntry Zip_Entry, Home_Phone_Entry, Cell_Phone_Entry;
+    private DateEntry Date_Entry;
+
+    /// <summary>
+    /// The keyboard's Done key on the e-mail field, the last one, moves on like the NEXT button.
+    /// </summary>
+    public ContactInfoView(ContactInfoViewModel viewModel, ICommand nextCommand)
     {
         InitializeComponent();
+        Email_Entry.ReturnCommand = nextCommand;
+        BindingContext = viewModel;
     }
 
     /// <summary>
@@ -49,7 +61,6 @@ public partial class ContactInfoView : ContentView
         Grid.SetColumn(FirstName_Entry, 0);
         FirstName_Entry.SetBinding(TextEntry.TextProperty, "FirstName");
         FirstName_Entry.SetValue(TextEntry.EntryTypeProperty, TextEntry.TextEntryType.TitleCase);
-        FirstName_Entry.Visual = VisualMarker.Material;
         NameContainer.Children.Add(FirstName_Entry);
 
         LastName_Entry = new TextEntry();
@@ -60,7 +71,6 @@ public partial class ContactInfoView : ContentView
         LastName_Entry.SetValue(TextEntry.EntryTypeProperty, TextEntry.TextEntryType.TitleCase);
         Grid.SetRow(LastName_Entry, 0);
         Grid.SetColumn(LastName_Entry, 2);
-        LastName_Entry.Visual = VisualMarker.Material;
         NameContainer.Children.Add(LastName_Entry);
 
         ContactInfoContainer.Children.Add(NameContainer);
@@ -98,7 +108,6 @@ public partial class ContactInfoView : ContentView
         Grid.SetColumnSpan(Address_Entry, 5);
         Address_Entry.SetValue(TextEntry.EntryTypeProperty, TextEntry.TextEntryType.TitleCase);
         Address_Entry.SetBinding(TextEntry.TextProperty, "Address");
-        Address_Entry.Visual = VisualMarker.Material;
         AddressContainer.Children.Add(Address_Entry);
 
         Apartment_Entry = new TextEntry();
@@ -110,7 +119,6 @@ public partial class ContactInfoView : ContentView
         Grid.SetRow(Apartment_Entry, 1);
         Grid.SetColumn(Apartment_Entry, 0);
         Grid.SetColumnSpan(Apartment_Entry, 5);
-        Apartment_Entry.Visual = VisualMarker.Material;
         AddressContainer.Children.Add(Apartment_Entry);
 
         City_Entry = new TextEntry();
@@ -121,7 +129,6 @@ public partial class ContactInfoView : ContentView
         City_Entry.SetValue(TextEntry.EntryTypeProperty, TextEntry.TextEntryType.TitleCase);
         Grid.SetRow(City_Entry, 2);
         Grid.SetColumn(City_Entry, 0);
-        City_Entry.Visual = VisualMarker.Material;
         AddressContainer.Children.Add(City_Entry);
 
         State_Entry = new TextEntry();
@@ -133,7 +140,6 @@ public partial class ContactInfoView : ContentView
         State_Entry.SetBinding(TextEntry.TextProperty, "State");
         State_Entry.SetValue(TextEntry.MaxLengthProperty, 2);
         State_Entry.SetValue(TextEntry.EntryTypeProperty, TextEntry.TextEntryType.Uppercase);
-        State_Entry.Visual = VisualMarker.Material;
         AddressContainer.Children.Add(State_Entry);
 
         Zip_Entry = new NumericEntry();
@@ -145,7 +151,6 @@ public partial class ContactInfoView : ContentView
         Zip_Entry.SetBinding(NumericEntry.TextProperty, "Zip");
         Grid.SetRow(Zip_Entry, 2);
         Grid.SetColumn(Zip_Entry, 4);
-        Zip_Entry.Visual = VisualMarker.Material;
         AddressContainer.Children.Add(Zip_Entry);
 
         ContactInfoContainer.Children.Add(AddressContainer);
@@ -164,7 +169,6 @@ public partial class ContactInfoView : ContentView
         Home_Phone_Entry.SetBinding(VisualElement.IsVisibleProperty, "HomePhoneVisible");
         Home_Phone_Entry.SetBinding(NumericEntry.TextProperty, "HomePhone");
         Home_Phone_Entry.SetValue(NumericEntry.EntryTypeProperty, NumericEntry.TextEntryType.PhoneNumber);
-        Home_Phone_Entry.Visual = VisualMarker.Material;
         OtherContainer.Children.Add(Home_Phone_Entry);
 
         Cell_Phone_Entry = new NumericEntry();
@@ -174,7 +178,6 @@ public partial class ContactInfoView : ContentView
         Cell_Phone_Entry.SetBinding(VisualElement.IsVisibleProperty, "CellPhoneVisible");
         Cell_Phone_Entry.SetValue(NumericEntry.EntryTypeProperty, NumericEntry.TextEntryType.PhoneNumber);
         Cell_Phone_Entry.SetValue(NumericEntry.ReturnTypeProperty, ReturnType.Default);
-        Cell_Phone_Entry.Visual = VisualMarker.Material;
         OtherContainer.Children.Add(Cell_Phone_Entry);
 
         ContactInfoContainer.Children.Add(OtherContainer);
@@ -188,7 +191,6 @@ public partial class ContactInfoView : ContentView
         Email_Entry.SetBinding(VisualElement.IsVisibleProperty, "IsEmailMagic", BindingMode.TwoWay);
         Email_Entry.SetBinding(TextEntry.TextProperty, "Email");
         Email_Entry.SetValue(TextEntry.ReturnTypeProperty, ReturnType.Done);
-        Email_Entry.Visual = VisualMarker.Material;
         EmailContainer.Children.Add(Email_Entry);
 
         ContactInfoContainer.Children.Add(EmailContainer);
@@ -201,7 +203,6 @@ public partial class ContactInfoView : ContentView
         Date_Entry.SetBinding(DateEntry.PlaceholderProperty, "DateHint");
         Date_Entry.SetBinding(VisualElement.IsVisibleProperty, "DateVisible");
         Date_Entry.SetBinding(DateEntry.DateProperty, "Date");
-        Date_Entry.Visual = VisualMarker.Material;
         DateContainer.Children.Add(Date_Entry);
 
         ContactInfoContainer.Children.Add(DateContainer);
@@ -214,6 +215,77 @@ public partial class ContactInfoView : ContentView
 
         scrollView.Content = ContactInfoContainer;
         Content = scrollView;
+    }
+
+    /// <summary>
+    /// Every item builds all three inputs and lets IsSingleLine, IsMultiLine and IsCheckbox decide
+    /// which show. With no flag set the item is empty. With several set, each matching input shows,
+    /// and both text inputs edit the same AnswerStringValue.
+    /// </summary>
+    private static object LoadMagicQuestionTemplate()
+    {
+        var singleLineLabel = new MyLabel { HorizontalTextAlignment = TextAlignment.Center };
+        singleLineLabel.SetBinding(Label.TextProperty, "Text");
+
+        var singleLineEntry = new TextEntry();
+        singleLineEntry.SetBinding(TextEntry.TextProperty, "AnswerStringValue");
+
+        var singleLineLayout = new StackLayout
+        {
+            Margin = new Thickness(20),
+            Orientation = StackOrientation.Vertical
+        };
+        singleLineLayout.SetBinding(VisualElement.IsVisibleProperty, "IsSingleLine");
+        singleLineLayout.Children.Add(singleLineLabel);
+        singleLineLayout.Children.Add(singleLineEntry);
+
+        var multiLineLabel = new MyLabel { HorizontalTextAlignment = TextAlignment.Center };
+        multiLineLabel.SetBinding(Label.TextProperty, "Text");
+
+        // HeightRequest fixes the box at 200 units.
+        var multiLineEditor = new Editor
+        {
+            BackgroundColor = Colors.Transparent,
+            HeightRequest = 200
+        };
+        multiLineEditor.SetBinding(Editor.TextProperty, "AnswerStringValue");
+
+        var multiLineLayout = new StackLayout { Margin = new Thickness(20) };
+        multiLineLayout.SetBinding(VisualElement.IsVisibleProperty, "IsMultiLine");
+        multiLineLayout.Children.Add(multiLineLabel);
+        multiLineLayout.Children.Add(multiLineEditor);
+
+        var answerCheckBox = new CheckBox();
+        Grid.SetColumn(answerCheckBox, 0);
+        answerCheckBox.SetBinding(CheckBox.IsCheckedProperty, "AnswerBoolValue", BindingMode.TwoWay);
+
+        var checkBoxLabel = new MyLabel
+        {
+            FontSize = 12,
+            LineBreakMode = LineBreakMode.WordWrap
+        };
+        Grid.SetColumn(checkBoxLabel, 1);
+        checkBoxLabel.SetBinding(Label.TextProperty, "Text");
+
+        // Column 0 is fixed at 50 units for the box. The star column takes the remaining
+        // width, so WordWrap breaks long wording inside it.
+        var checkBoxGrid = new Grid
+        {
+            ColumnDefinitions =
+            {
+                new ColumnDefinition(new GridLength(50)),
+                new ColumnDefinition(GridLength.Star)
+            }
+        };
+        checkBoxGrid.SetBinding(VisualElement.IsVisibleProperty, "IsCheckbox");
+        checkBoxGrid.Children.Add(answerCheckBox);
+        checkBoxGrid.Children.Add(checkBoxLabel);
+
+        var rootLayout = new StackLayout { Orientation = StackOrientation.Vertical };
+        rootLayout.Children.Add(singleLineLayout);
+        rootLayout.Children.Add(multiLineLayout);
+        rootLayout.Children.Add(checkBoxGrid);
+        return rootLayout;
     }
 
     private static void SetThemeBackground(VisualElement element)

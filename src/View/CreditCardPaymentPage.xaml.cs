@@ -1,4 +1,3 @@
-using TalviBex.Templates;
 using TalviBex.Viewmodel;
 
 namespace TalviBex.View;

@@ -1,6 +1,5 @@
 using CommunityToolkit.Maui.Views;
 using TalviBex.Model;
-using TalviBex.Services;
 using TalviBex.Viewmodel;
 namespace TalviBex.View
 {
@@ -27,7 +26,7 @@ namespace TalviBex.View
         {
             // The button's parent layout inherits the tapped row's address as its binding context.
             WalklistFilterViewModel.WalklistAddress walklistAddress = (sender as Button).Parent.BindingContext as WalklistFilterViewModel.WalklistAddress;
-            (this.BindingContext as WalklistViewModel).SurveyThisAddress(walklistAddress);
+            (this.BindingContext as LocationViewModel).SurveyThisAddress(walklistAddress);
         }
     }
 }

@@ -3,15 +3,15 @@ using TalviBex.Controls;
 using TalviBex.Data.Local;
 using TalviBex.Model;
 using TalviBex.Utils;
-using TalviBex.Viewmodel;
-using SignatureView = Syncfusion.Maui.SignaturePad.SignatureView;
+using TalviBex.Viewmodel.QuestionViewModels;
+using Syncfusion.Maui.SignaturePad;
 
 namespace TalviBex.View;
 
 public partial class SignaturePage : ContentPage
 {
-    public SignaturePad pad;
-    public SignaturePage(SignaturePadViewModel sigPadViewModel)
+    public SfSignaturePad pad;
+    public SignaturePage(SignatureViewModel sigPadViewModel)
     {
         InitializeComponent();
         BindingContext = sigPadViewModel;

@@ -388,12 +388,12 @@ public class ContactInfoViewModel : QuestionsViewModel
 
     private async Task<(bool IsValid, string Message)> ValidateOtherFields()
     {
-        var validateEmail = GlobalPetition.GetBooleanScriptProperty(Properties.ValidateEmail);
-        var validateHome = GlobalPetition.GetBooleanScriptProperty(Properties.ValidateHome);
-        var validateCell = GlobalPetition.GetBooleanScriptProperty(Properties.ValidateCell);
+        var validateEmail = GlobalPetition.GetBooleanScriptProperty(Constants.Properties.ValidateEmail);
+        var validateHome = GlobalPetition.GetBooleanScriptProperty(Constants.Properties.ValidateHome);
+        var validateCell = GlobalPetition.GetBooleanScriptProperty(Constants.Properties.ValidateCell);
         // Email checking is on unless the script property exists and is false. The phone checks
         // are the opposite: they run only when their property is true.
-        bool emailEnabled = !GlobalPetition.ScriptPropertyExists(Properties.ValidateEmail) || validateEmail;
+        bool emailEnabled = !GlobalPetition.ScriptPropertyExists(Constants.Properties.ValidateEmail) || validateEmail;
 
         var validationStatus = new StringBuilder("");
         if (emailEnabled && !string.IsNullOrWhiteSpace(Email))

@@ -37,7 +37,7 @@ namespace TalviBex.Viewmodel
             await Application.Current.MainPage.DisplayAlert(title, message, "OK");
         }
 
-        public async Task<string> displayActionSheet(string title, string cancel, string destroy, string[] options)
+        public async Task<string> displayActionSheet(string title, string cancel, string destroy, params string[] options)
         {
             return await Application.Current.MainPage.DisplayActionSheet(title, cancel, destroy, options);
         }

@@ -146,7 +146,7 @@ public class LocationViewModel : CoreViewModel
 
         var petition_answers = new PetitionAnswers(subject);
 
-        var viewModel = new QuestionsViewModel(petition_answers, showAsNewRecord: true,showKnockStatus:false);
+        var viewModel = new QuestionsViewModel(petition_answers, true, false);
 
         // prefill answers from the subject information.
         insertAnswer(viewModel.SurveyAnswers, "$LOCATION", subject.Location);

@@ -4,14 +4,11 @@ using System.Runtime.CompilerServices;
 using System.Web;
 using System.Windows.Input;
 using TalviBex.Model;
-using TalviBex.Model.Constants;
 using Microsoft.Extensions.Logging;
 using TalviBex.Utils.Restrictions;
 using TalviBex.View.QuestionViews;
 using CreditCardPaymentPage = TalviBex.View.CreditCardPaymentPage;
-using IAVideoPage = TalviBex.View.IAVideoPage;
 using QuestionsPage = TalviBex.View.QuestionsPage;
-using TalviBex.Utils.Localization;
 
 namespace TalviBex.Viewmodel;
 

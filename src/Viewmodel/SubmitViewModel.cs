@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.Messaging;
 using TalviBex.Model;
-using TalviBex.Resources.i18n;
 using TalviBex.Utils;
 using TalviBex.View;
 using Microsoft.Extensions.Logging;

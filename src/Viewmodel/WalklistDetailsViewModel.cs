@@ -1,4 +1,3 @@
-using TalviBex.Database;
 using TalviBex.Model;
 using TalviBex.Utils;
 using TalviBex.View;

@@ -658,7 +658,7 @@ public class GrassrootsRestClient : IGrassrootsApi
 
         if (petition != null)
         {
-            string pdfUrl = petition.GetStringScriptProperty(Properties.PDFStamp);
+            string pdfUrl = petition.GetStringScriptProperty(Constants.Properties.PDFStamp);
             if (pdfUrl != null && pdfUrl.Length > 0)
             {
 

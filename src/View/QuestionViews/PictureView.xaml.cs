@@ -12,7 +12,6 @@ using System.Runtime.CompilerServices;
 
 namespace TalviBex.View.QuestionViews
 {
-    [XamlProcessing(XamlInflator.SourceGen, true)]
     public partial class PictureView : ContentView
     {
         public PictureView(PictureViewModel pictureViewModel)

@@ -4,7 +4,6 @@ using Microsoft.Maui.Controls.Xaml;
 using System.Runtime.CompilerServices;
 
 namespace TalviBex.View.QuestionViews {
-	[XamlProcessing(XamlInflator.SourceGen, true)]
 	public partial class QueuecardView : ContentView {
 		public QueuecardView(QueuecardViewModel queuecardViewModel)
 		{

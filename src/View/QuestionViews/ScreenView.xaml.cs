@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 
 namespace TalviBex.View.QuestionViews
 {
-    [XamlProcessing(XamlInflator.SourceGen, true)]
     public partial class ScreenView : ContentView
     {
         public ScreenView(ScreenViewModel screenViewModel)

@@ -2,7 +2,7 @@ using System;
 using TalviBex.Model;
 using TalviBex.Utils;
 using Microsoft.Extensions.Logging;
-using Constants = TalviBex.Model.Constants.Constants;
+using Constants = TalviBex.Model.Constants;
 
 namespace TalviBex.Viewmodel.QuestionViewModels;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using TalviBex.Model;
-using TalviBex.Model.Constants;
 using TalviBex.Utils;
 using MetroLog;
 using Microsoft.Extensions.Logging;

@@ -1,6 +1,5 @@
 using CommunityToolkit.Maui.Core;
 using TalviBex.Model;
-using TalviBex.Model.Constants;
 using TalviBex.Utils;
 using Syncfusion.Maui.PdfViewer;
 

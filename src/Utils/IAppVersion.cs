@@ -1,0 +1,8 @@
+namespace TalviBex.Utils
+{
+    public interface IAppVersion
+    {
+        string GetVersionNumber();
+        string GetBuildNumber();
+    }
+}

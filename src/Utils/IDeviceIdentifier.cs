@@ -1,0 +1,7 @@
+namespace TalviBex.Utils
+{
+    public interface IDeviceIdentifier
+    {
+        string GetDeviceIdentifier();
+    }
+}

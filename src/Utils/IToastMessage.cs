@@ -1,0 +1,8 @@
+namespace TalviBex.Utils
+{
+    public interface IToastMessage
+    {
+        void ShortAlert(string message);
+        void LongAlert(string message);
+    }
+}

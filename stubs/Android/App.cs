@@ -1,0 +1,70 @@
+// Stands in for Android.App of Mono.Android: the process's Application (the app context), Activity, and the
+// [Application]/[Activity] attributes.
+using Android.Content;
+using Android.Content.PM;
+using Android.OS;
+using Android.Runtime;
+
+namespace Android.App
+{
+    public class Application : Context
+    {
+        static Application current;
+
+        // Root of the app's files on this device; the device program may point it elsewhere before the app starts.
+        public static string FilesRoot = Path.Combine(Path.GetTempPath(), "android-files");
+
+        // Every intent the app has started, and a notice for each as it comes.
+        public static readonly List<Intent> StartedActivities = new();
+        public static event Action<Intent> ActivityStarted;
+
+        public Application()
+        {
+            current = this;
+        }
+
+        protected Application(IntPtr javaReference, JniHandleOwnership transfer) : this()
+        {
+        }
+
+        public static Context Context => current;
+
+        public virtual void OnCreate()
+        {
+        }
+
+        internal static void RaiseActivityStarted(Intent intent) => ActivityStarted?.Invoke(intent);
+    }
+
+    public class Activity : Context
+    {
+        internal readonly Binder Token = new();
+
+        // The focused view of this activity's window; the device sets it when a field takes the focus.
+        public Android.Views.View CurrentFocus { get; set; }
+
+        // What Android does to start the activity.
+        public void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
+
+        protected virtual void OnCreate(Bundle savedInstanceState)
+        {
+        }
+    }
+
+    public class ActivityManager : Java.Lang.Object
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ActivityAttribute : Attribute
+    {
+        public string Theme { get; set; }
+        public bool MainLauncher { get; set; }
+        public ConfigChanges ConfigurationChanges { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ApplicationAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,20 @@
+// Stands in for the Java interop base types of Mono.Android (Java.Lang.Object, Java.IO.File).
+namespace Java.Lang
+{
+    public class Object
+    {
+    }
+}
+
+namespace Java.IO
+{
+    public class File : Java.Lang.Object
+    {
+        public File(string path)
+        {
+            AbsolutePath = System.IO.Path.GetFullPath(path);
+        }
+
+        public string AbsolutePath { get; }
+    }
+}

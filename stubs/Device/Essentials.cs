@@ -1,0 +1,221 @@
+// Stands in for the Android implementations of MAUI Essentials that the app reaches (preferences, storage, network,
+// GPS, reverse geocoding, app and device info, display, battery, browser, e-mail) and for the Android permission dialogs.
+using System.Reflection;
+using System.Text.Json;
+using HarmonyLib;
+using Microsoft.Maui.ApplicationModel.Communication;
+
+namespace Device;
+
+static class Essentials
+{
+    public static readonly Network Network = new();
+    public static readonly Gps Gps = new();
+
+    /// <summary>Plugs the stand-ins in through the internal static setters, as the Android platform code does.</summary>
+    public static void Install(string data)
+    {
+        Plug(typeof(Preferences), "SetDefault", new Prefs(Path.Combine(data, "preferences.json")));
+        Plug(typeof(FileSystem), "SetCurrent", new Files(data));
+        Plug(typeof(Connectivity), "SetCurrent", Network);
+        Plug(typeof(Geolocation), "SetDefault", Gps);
+        Plug(typeof(Geocoding), "SetCurrent", new Geocoder());
+        Plug(typeof(AppInfo), "SetCurrent", new App());
+        Plug(typeof(DeviceInfo), "SetCurrent", new Phone());
+        Plug(typeof(DeviceDisplay), "SetCurrent", new Display());
+        Plug(typeof(Battery), "SetDefault", new Power());
+        Plug(typeof(Browser), "SetDefault", new Web());
+        Plug(typeof(Email), "SetDefault", new Mail());
+
+        var harmony = new Harmony("device.permissions");
+        var granted = new HarmonyMethod(typeof(Essentials), nameof(Granted));
+        foreach (var name in new[] { "CheckStatusAsync", "RequestAsync" })
+            harmony.Patch(AccessTools.Method(typeof(Permissions.BasePlatformPermission), name), prefix: granted);
+    }
+
+    static void Plug(Type type, string setter, object implementation) =>
+        type.GetMethod(setter, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, [implementation]);
+
+    /// <summary>The user answers every permission dialog with Allow.</summary>
+    static bool Granted(ref Task<PermissionStatus> __result)
+    {
+        __result = Task.FromResult(PermissionStatus.Granted);
+        return false;
+    }
+
+    /// <summary>Shared preferences, kept in the phone's storage.</summary>
+    class Prefs(string file) : IPreferences
+    {
+        readonly Dictionary<string, JsonElement> values = File.Exists(file)
+            ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(file)) : new();
+
+        static string Key(string key, string shared) => shared == null ? key : shared + "/" + key;
+
+        void Save() => File.WriteAllText(file, JsonSerializer.Serialize(values));
+
+        public bool ContainsKey(string key, string sharedName = null)
+        {
+            lock (values) return values.ContainsKey(Key(key, sharedName));
+        }
+
+        public void Remove(string key, string sharedName = null)
+        {
+            lock (values) { values.Remove(Key(key, sharedName)); Save(); }
+        }
+
+        public void Clear(string sharedName = null)
+        {
+            lock (values)
+            {
+                foreach (var key in values.Keys.Where(k => sharedName == null ? !k.Contains('/') : k.StartsWith(sharedName + "/")).ToList())
+                    values.Remove(key);
+                Save();
+            }
+        }
+
+        public void Set<T>(string key, T value, string sharedName = null)
+        {
+            lock (values) { values[Key(key, sharedName)] = JsonSerializer.SerializeToElement(value); Save(); }
+        }
+
+        public T Get<T>(string key, T defaultValue, string sharedName = null)
+        {
+            lock (values) return values.TryGetValue(Key(key, sharedName), out var value) ? value.Deserialize<T>() : defaultValue;
+        }
+    }
+
+    /// <summary>App data and cache folders in the phone's storage; the app package holds src's Resources/Raw.</summary>
+    class Files(string data) : IFileSystem
+    {
+        static readonly string Raw = Path.Combine(AppContext.BaseDirectory, "Raw");
+        public string CacheDirectory => Directory.CreateDirectory(Path.Combine(data, "cache")).FullName;
+        public string AppDataDirectory => Directory.CreateDirectory(Path.Combine(data, "files")).FullName;
+        public Task<Stream> OpenAppPackageFileAsync(string filename) => Task.FromResult<Stream>(File.OpenRead(Path.Combine(Raw, filename)));
+        public Task<bool> AppPackageFileExistsAsync(string filename) => Task.FromResult(File.Exists(Path.Combine(Raw, filename)));
+    }
+
+    class App : IAppInfo
+    {
+        static readonly AssemblyName Assembly = typeof(TalviBex.MainApplication).Assembly.GetName();
+        public string PackageName => "com.talvibex.app";
+        public string Name => "TalviBex";
+        public string VersionString => Version.ToString(3);
+        public Version Version => Assembly.Version;
+        public string BuildString => Version.Revision.ToString();
+        public AppTheme RequestedTheme => AppTheme.Light;
+        public AppPackagingModel PackagingModel => AppPackagingModel.Packaged;
+        public LayoutDirection RequestedLayoutDirection => LayoutDirection.LeftToRight;
+        public void ShowSettingsUI() => Screen.Print("[settings] app settings opened");
+    }
+
+    class Phone : IDeviceInfo
+    {
+        public string Model => "Pixel 7";
+        public string Manufacturer => "Google";
+        public string Name => "Canvasser phone";
+        public string VersionString => "14";
+        public Version Version => new(14, 0);
+        public DevicePlatform Platform => DevicePlatform.Android;
+        public DeviceIdiom Idiom => DeviceIdiom.Phone;
+        public DeviceType DeviceType => DeviceType.Physical;
+    }
+
+    class Display : IDeviceDisplay
+    {
+        public bool KeepScreenOn { get; set; }
+        public DisplayInfo MainDisplayInfo => new(1080, 2400, 2.625, DisplayOrientation.Portrait, DisplayRotation.Rotation0, 60);
+        public event EventHandler<DisplayInfoChangedEventArgs> MainDisplayInfoChanged { add { } remove { } }
+    }
+
+    class Power : IBattery
+    {
+        public double ChargeLevel => 0.8;
+        public BatteryState State => BatteryState.Discharging;
+        public BatteryPowerSource PowerSource => BatteryPowerSource.Battery;
+        public EnergySaverStatus EnergySaverStatus => EnergySaverStatus.Off;
+        public event EventHandler<BatteryInfoChangedEventArgs> BatteryInfoChanged { add { } remove { } }
+        public event EventHandler<EnergySaverStatusChangedEventArgs> EnergySaverStatusChanged { add { } remove { } }
+    }
+
+    class Web : IBrowser
+    {
+        public Task<bool> OpenAsync(Uri uri, BrowserLaunchOptions options)
+        {
+            Screen.Print($"[browser] {uri}");
+            return Task.FromResult(true);
+        }
+    }
+
+    class Mail : IEmail
+    {
+        public bool IsComposeSupported => true;
+
+        public Task ComposeAsync(EmailMessage message)
+        {
+            Screen.Print($"[email] to: {string.Join(", ", message.To ?? [])} subject: {message.Subject}");
+            Screen.Print($"[email] body: {message.Body}");
+            foreach (var file in message.Attachments ?? [])
+                Screen.Print($"[email] attachment: {file.FileName} ({new FileInfo(file.FullPath).Length} bytes)");
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>Reverse geocoding from the device's own small table of addresses (places.json): the nearest one.</summary>
+    class Geocoder : IGeocoding
+    {
+        static readonly List<Placemark> Places = JsonSerializer.Deserialize<List<Placemark>>(
+            File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "places.json")));
+
+        public Task<IEnumerable<Placemark>> GetPlacemarksAsync(double latitude, double longitude)
+        {
+            var here = new Location(latitude, longitude);
+            return Task.FromResult(Places.OrderBy(p => here.CalculateDistance(p.Location, DistanceUnits.Kilometers)).Take(1));
+        }
+
+        public Task<IEnumerable<Location>> GetLocationsAsync(string address) =>
+            Task.FromResult(Places.Where(p => address.Contains(p.Thoroughfare, StringComparison.OrdinalIgnoreCase)).Select(p => p.Location));
+    }
+}
+
+/// <summary>The network: switched with `net on|off`.</summary>
+class Network : IConnectivity
+{
+    public bool On = true;
+    public IEnumerable<ConnectionProfile> ConnectionProfiles => On ? [ConnectionProfile.WiFi] : [];
+    public NetworkAccess NetworkAccess => On ? NetworkAccess.Internet : NetworkAccess.None;
+    public event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
+
+    public void Switch(bool on)
+    {
+        if (On == on) return;
+        On = on;
+        ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs(NetworkAccess, ConnectionProfiles));
+    }
+}
+
+/// <summary>The GPS: its position is set with `gps LAT LON`.</summary>
+class Gps : IGeolocation
+{
+    public Location Position = new(40.10012, -74.85710) { Timestamp = DateTimeOffset.Now, Accuracy = 10 };
+    public bool IsListeningForeground { get; private set; }
+    public bool IsEnabled => true;
+    public event EventHandler<GeolocationLocationChangedEventArgs> LocationChanged;
+    public event EventHandler<GeolocationListeningFailedEventArgs> ListeningFailed { add { } remove { } }
+
+    public void Move(double latitude, double longitude)
+    {
+        Position = new Location(latitude, longitude) { Timestamp = DateTimeOffset.Now, Accuracy = 10 };
+        if (IsListeningForeground) LocationChanged?.Invoke(this, new GeolocationLocationChangedEventArgs(Position));
+    }
+
+    public Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Position);
+    public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) => Task.FromResult(Position);
+
+    public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request)
+    {
+        IsListeningForeground = true;
+        return Task.FromResult(true);
+    }
+
+    public void StopListeningForeground() => IsListeningForeground = false;
+}

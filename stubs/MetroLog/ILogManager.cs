@@ -1,0 +1,9 @@
+// Stand-in for MetroLog: TalviBex has `using MetroLog;` (PdfViewModel.cs) and uses nothing from it,
+// so this holds one type of the real library's namespace, and nothing else, so that the import
+// compiles. (Not LogLevel or ILogger: PdfViewModel also imports Microsoft.Extensions.Logging and
+// names LogLevel, which would then be ambiguous.)
+namespace MetroLog;
+
+public interface ILogManager
+{
+}

@@ -1,0 +1,27 @@
+// Stand-in for Sentry.Maui: UseSentry and SentryMauiOptions. No error-report server exists here, so
+// UseSentry keeps the options the app gives in the app's services and starts no Sentry client
+// (SentrySdk stays disabled and sends nothing).
+using Sentry.Extensions.Logging;
+using Sentry.Maui;
+
+namespace Sentry.Maui
+{
+    /// <summary>Sentry's options for a MAUI app: the core options (Dsn, TracesSampleRate, Debug) plus the logging levels.</summary>
+    public class SentryMauiOptions : SentryHostOptions
+    {
+    }
+}
+
+namespace Sentry
+{
+    public static class SentryMauiAppBuilderExtensions
+    {
+        public static MauiAppBuilder UseSentry(this MauiAppBuilder builder, Action<SentryMauiOptions> configureOptions)
+        {
+            var options = new SentryMauiOptions();
+            configureOptions?.Invoke(options);
+            builder.Services.AddSingleton(options);
+            return builder;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+namespace TalviBex.Tests;
+
+public class LoginTests
+{
+    [Fact]
+    public void StartShowsLoginPageAndAnEmptyPasswordIsRefused()
+    {
+        using var phone = new Phone();
+        Assert.Contains("page LoginPage", phone.Screen);
+
+        var screen = phone.Do("type Username casey", "tap LOGIN");
+        Assert.Contains("[alert] Login error: Please enter a valid username/password", screen);
+
+        screen = phone.Do("answer OK");
+        Assert.DoesNotContain("[alert]", screen);
+        Assert.Contains("page LoginPage", screen);
+        Assert.Empty(phone.State.Events);
+    }
+}
