@@ -49,7 +49,7 @@ public partial class SignaturePopup : Popup
     {
         SignatureContainer.Clear();
 
-        this.ok_Button.IsEnabled = true;
-        this.ok_Button.TextColor = Colors.Black;
+        this.ok_Button.IsEnabled = false;
+        this.ok_Button.TextColor = Colors.LightGray;
     }
 }

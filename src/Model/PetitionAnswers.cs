@@ -71,7 +71,7 @@ namespace TalviBex.Model
         public string PaymentResponse { get; set; }
 
         /// <summary>
-        /// Keeps at most one answer per question id. An existing entry has only its Answer text
+        /// Keeps at most one answer per question id. An existing entry has its Answer and StringAnswer
         /// replaced, and the other fields of the incoming object are dropped.
         /// </summary>
         public void UpsertAnswer(QuestionAnswer questionAnswer)
@@ -84,12 +84,13 @@ namespace TalviBex.Model
                                       questionAnswer.Answer);
                 
                 oldAnswer.Answer = questionAnswer.Answer;
+                oldAnswer.StringAnswer = questionAnswer.StringAnswer;
                 return;
             }
             
             // Answers longer than 1024 characters are left out of the log; these are treated as
             // photo data.
-            Logger.CaptureMessage("Adding new answer to PetitionAnswers with Question " + questionAnswer.Question + " and answer: " + (questionAnswer.Answer.Length > 1024 ? "Excluding photos" : questionAnswer.Answer));
+            Logger.CaptureMessage("Adding new answer to PetitionAnswers with Question " + questionAnswer.Question + " and answer: " + (questionAnswer.Answer?.Length > 1024 ? "Excluding photos" : questionAnswer.Answer));
             this.Answers.Add(questionAnswer);
         }
 

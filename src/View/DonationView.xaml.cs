@@ -14,4 +14,12 @@ public partial class DonationView : ContentView
         donationViewModel.Navigation = Navigation;
         BindingContext = donationViewModel;
     }
+
+    /// <summary>Typing an amount chooses the script's "other amount" product, which has no tile of its own.</summary>
+    void OtherAmount_TextChanged(object sender, TextChangedEventArgs e)
+    {
+        var donationViewModel = (DonationViewModel)BindingContext;
+        if (!string.IsNullOrWhiteSpace(e.NewTextValue))
+            donationViewModel.SelectedProduct = donationViewModel.EmptyAmountProduct;
+    }
 }

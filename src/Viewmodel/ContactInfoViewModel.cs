@@ -97,10 +97,8 @@ public class ContactInfoViewModel : QuestionsViewModel
                 NameContainerVisible = "false";
             }
 
-            if (AddressVisible.Equals("false") && Address2Visible.Equals("false") && CityVisible.Equals("false") && StateVisible.Equals("false") && ZipVisible.Equals("false"))
-            {
-                AddressContainerVisible = "false";
-            }
+            AddressContainerVisible = AddressVisible.Equals("false") && Address2Visible.Equals("false") && CityVisible.Equals("false") && StateVisible.Equals("false") && ZipVisible.Equals("false")
+                ? "false" : "true";
 
             // With both phone fields shown, the home phone keyboard offers Next instead of Done so
             // entry can move on to the cell field.

@@ -84,9 +84,9 @@ namespace TalviBex.Viewmodel
 		public async Task onMapClicked()
 		{
 			Logger.CaptureMessage("Map button clicked", Microsoft.Extensions.Logging.LogLevel.Information);
-			// The map page is opened only when the walk list holds subjects; otherwise the user
-			// gets a toast and stays on the home screen.
-			if (App.WalklistDatabase.HasSubjects)
+			// The map page is opened only when the walk list holds subjects with coordinates;
+			// otherwise the user gets a toast and stays on the home screen.
+			if (App.WalklistDatabase.GetSubjectMapPins().Count > 0)
 			{
 				await Navigation.PushAsync(new WalklistMapPage(new WalklistMapViewModel(Navigation, GlobalPetition)));
 			}

@@ -146,19 +146,18 @@ public class LocationViewModel : CoreViewModel
 
         var petition_answers = new PetitionAnswers(subject);
 
+        // prefill answers from the subject information, before the survey builds its first page from them.
+        insertAnswer(petition_answers, "$LOCATION", subject.Location);
+        insertAnswer(petition_answers, "$FIRST_NAME", subject.FirstName);
+        insertAnswer(petition_answers, "$LAST_NAME", subject.LastName);
+        insertAnswer(petition_answers, "$ADDRESS", subject.Address);
+        insertAnswer(petition_answers, "$APARTMENT", subject.Apartment);
+        insertAnswer(petition_answers, Question.DATE, subject.Date);
+        insertAnswer(petition_answers, "$CITY", subject.City);
+        insertAnswer(petition_answers, "$STATE", subject.State);
+        insertAnswer(petition_answers, "$ZIP", subject.Zip);
+
         var viewModel = new QuestionsViewModel(petition_answers, true, false);
-
-        // prefill answers from the subject information.
-        insertAnswer(viewModel.SurveyAnswers, "$LOCATION", subject.Location);
-        insertAnswer(viewModel.SurveyAnswers, "$FIRST_NAME", subject.FirstName);
-        insertAnswer(viewModel.SurveyAnswers, "$LAST_NAME", subject.LastName);
-        insertAnswer(viewModel.SurveyAnswers, "$ADDRESS", subject.Address);
-        insertAnswer(viewModel.SurveyAnswers, "$APARTMENT", subject.Apartment);
-        insertAnswer(viewModel.SurveyAnswers, Question.DATE, subject.Date);
-        insertAnswer(viewModel.SurveyAnswers, "$CITY", subject.City);
-        insertAnswer(viewModel.SurveyAnswers, "$STATE", subject.State);
-        insertAnswer(viewModel.SurveyAnswers, "$ZIP", subject.Zip);
-
         await Navigation.PushAsync(new View.QuestionsPage(viewModel));
     }
 

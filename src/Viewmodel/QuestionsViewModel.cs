@@ -539,7 +539,7 @@ public class QuestionsViewModel : CoreViewModel
 
     /// <summary>
     /// Shows the view for a question and records it on the visited path. A null question means the
-    /// survey is done, and the submit page is pushed.
+    /// survey is done, and the summary is shown; its Next pushes the submit page.
     /// </summary>
     public void SetQuestion(Question question)
     {
@@ -558,11 +558,10 @@ public class QuestionsViewModel : CoreViewModel
             CanSkipPage = false;
             CanAutoFillPage = false;
             IsMarketingAvailable = false;
-            // A new SubmitViewModel is built from the shared answers each time, so it always sees
+            // A new SummaryViewModel is built from the shared answers each time, so it always sees
             // the latest answers.
-            submitViewModel = new SubmitViewModel(SurveyAnswers);
-
-            Navigation.PushAsync(new View.SubmitPage(submitViewModel));
+            SubmitViewModel = new SummaryViewModel(SurveyAnswers);
+            SelectedView = new View.QuestionViews.SummaryView(SubmitViewModel);
         }
         else
         {
@@ -676,7 +675,7 @@ public class QuestionsViewModel : CoreViewModel
             }
             else if (question.IsDonation())
             {
-                Title = GetQuestionTitle(question);
+                TitleText = GetQuestionTitle(question);
 
                 donationViewModel = new Viewmodel.QuestionViewModels.DonationViewModel(question, SurveyAnswers);
                 SelectedView = new View.DonationView(donationViewModel);
@@ -1616,7 +1615,7 @@ public class QuestionsViewModel : CoreViewModel
 
         // Post backwards navigation clean-up
         // If backtracking to a PDF, remove any set signatures
-        if (question.IsPDF() == true)
+        if (question?.IsPDF() == true)
         {
             RemoveGlobalProperty("$SIGNATURE1");
             RemoveGlobalProperty("$SIGNATURE2");

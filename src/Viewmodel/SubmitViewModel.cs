@@ -169,6 +169,7 @@ namespace TalviBex.Viewmodel
 
 					if (executeSaleResponse != null)
 					{
+						surveyAnswers.PaymentResponse = executeSaleResponse.ResponseData;
 						if (executeSaleResponse.Status == 1)
 						{
 							Logger.CaptureMessage("Exceute Sale successful", LogLevel.Information);
@@ -179,9 +180,6 @@ namespace TalviBex.Viewmodel
 							Logger.CaptureMessage("ExecuteSale failed." + executeSaleResponse.ResponseData, LogLevel.Information);
 							ShowSubmitAnywayDialog(executeSaleResponse.Message);
 						}
-						// The response data is stored after SubmitSurvey has already been started,
-						// so the upload may not include it.
-						surveyAnswers.PaymentResponse = executeSaleResponse.ResponseData;
 					}
 					else
 					{

@@ -75,7 +75,8 @@ static class Essentials
 
         public void Set<T>(string key, T value, string sharedName = null)
         {
-            lock (values) { values[Key(key, sharedName)] = JsonSerializer.SerializeToElement(value); Save(); }
+            if (value == null) Remove(key, sharedName); // as Android's editor does for a null value
+            else lock (values) { values[Key(key, sharedName)] = JsonSerializer.SerializeToElement(value); Save(); }
         }
 
         public T Get<T>(string key, T defaultValue, string sharedName = null)

@@ -35,9 +35,28 @@ class DeviceDispatcher : IDispatcher, IDispatcherProvider
 
     public IDispatcher GetForCurrentThread() => this;
 
+    /// <summary>The phone's clock for its timers: real time plus what `wait` let pass.</summary>
+    static TimeSpan skipped;
+    static DateTime Now => DateTime.UtcNow + skipped;
+    static readonly List<DeviceTimer> timers = new();
+
+    /// <summary>`wait`: the clock moves on at once, and the timers due meanwhile tick in turn.</summary>
+    public static void Pass(TimeSpan span)
+    {
+        lock (timers) skipped += span;
+        while (true)
+        {
+            DeviceTimer next;
+            lock (timers) next = timers.Where(t => t.Due <= Now).MinBy(t => t.Due);
+            if (next == null) return;
+            next.Fire();
+        }
+    }
+
     class DeviceTimer(DeviceDispatcher dispatcher) : IDispatcherTimer
     {
         Timer timer;
+        public DateTime Due;
         public TimeSpan Interval { get; set; }
         public bool IsRepeating { get; set; } = true;
         public bool IsRunning => timer != null;
@@ -45,18 +64,44 @@ class DeviceDispatcher : IDispatcher, IDispatcherProvider
 
         public void Start()
         {
-            Stop();
-            timer = new Timer(_ =>
+            lock (timers)
             {
+                Stop();
+                Due = Now + Interval;
+                timer = new Timer(_ => Fire(), null, Interval, Timeout.InfiniteTimeSpan);
+                timers.Add(this);
+            }
+        }
+
+        /// <summary>Ticks when due (by the real timer or by `wait`), then sets the real timer for the next tick.</summary>
+        public void Fire()
+        {
+            lock (timers)
+            {
+                if (timer == null) return;
+                if (Due > Now)
+                {
+                    timer.Change(Due - Now, Timeout.InfiniteTimeSpan); // woken early
+                    return;
+                }
                 if (!IsRepeating) Stop();
-                dispatcher.Dispatch(() => Tick?.Invoke(this, EventArgs.Empty));
-            }, null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
+                else
+                {
+                    Due += Interval;
+                    timer.Change(Due > Now ? Due - Now : TimeSpan.Zero, Timeout.InfiniteTimeSpan);
+                }
+            }
+            dispatcher.Dispatch(() => Tick?.Invoke(this, EventArgs.Empty));
         }
 
         public void Stop()
         {
-            timer?.Dispose();
-            timer = null;
+            lock (timers)
+            {
+                timer?.Dispose();
+                timer = null;
+                timers.Remove(this);
+            }
         }
     }
 }
@@ -185,13 +230,13 @@ static class Dialogs
         return null;
     }
 
-    /// <summary>The back key: cancels the newest dialog.</summary>
+    /// <summary>The back key: dismisses the newest dialog, which then gives null (false for an alert), as on Android.</summary>
     public static bool Cancel()
     {
         Dialog dialog;
         lock (Open) dialog = Open.LastOrDefault();
         if (dialog == null) return false;
-        dialog.Answer(dialog.Kind == "sheet" ? dialog.Buttons.LastOrDefault() : null);
+        dialog.Answer(null);
         return true;
     }
 }

@@ -1,5 +1,6 @@
 // Stands in for the Google map on the phone's screen: connects a Map to its registered handler, as the platform does
-// when the map is shown, prints the markers drawn on the Google map and passes taps on markers, info windows and the map.
+// when the map is shown, prints the markers drawn on the Google map (and the phone's position where the map shows the
+// user) and passes taps on markers, info windows and the map.
 using Android.Gms.Maps;
 using Map = Microsoft.Maui.Controls.Maps.Map;
 
@@ -32,6 +33,8 @@ static class Maps
             Text = region == null ? "" : $"{region.Center.Latitude:0.0000},{region.Center.Longitude:0.0000} radius {region.Radius.Miles:0.00} mi",
             Tap = () => google?.ClickMap(new(region.Center.Latitude, region.Center.Longitude)),
         });
+        if (map.IsShowingUser)
+            nodes.Add(new Node { Element = map, Kind = "you", Text = $"{Essentials.Gps.Position.Latitude:0.0000},{Essentials.Gps.Position.Longitude:0.0000}" });
         if (google == null) return true;
         foreach (var marker in google.Markers)
         {

@@ -80,7 +80,7 @@ static class Program
 
     static string Run(string verb, string rest)
     {
-        if (Dialogs.Open.Count > 0 && verb is "tap" or "type" or "enter" or "pick" or "check" or "refresh")
+        if (Dialogs.Open.Count > 0 && verb is "tap" or "type" or "enter" or "pick" or "check" or "draw" or "refresh")
             return "a dialog is open: answer it or press back";
         switch (verb)
         {
@@ -89,6 +89,7 @@ static class Program
             case "enter": return Screen.Enter(rest);
             case "pick": return Screen.Pick(rest);
             case "check": return Screen.Check(rest);
+            case "draw": return Screen.Draw(rest);
             case "answer": return Dialogs.Answer(rest);
             case "back": Screen.Back(); return null;
             case "refresh": return Screen.Refresh();
@@ -105,7 +106,13 @@ static class Program
                 return null;
             case "wait":
                 Monitor.Exit(DeviceDispatcher.Lock);
-                try { Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture))); }
+                try
+                {
+                    // The phone's timers see the whole span pass at once; real time passes for at most a second.
+                    var span = TimeSpan.FromSeconds(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture));
+                    DeviceDispatcher.Pass(span);
+                    Thread.Sleep(span < TimeSpan.FromSeconds(1) ? span : TimeSpan.FromSeconds(1));
+                }
                 finally { Monitor.Enter(DeviceDispatcher.Lock); }
                 return null;
             default: return $"unknown command: {verb}";

@@ -3,11 +3,16 @@
 using System.Collections;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.Maui.Controls.Internals;
 using Popup = CommunityToolkit.Maui.Views.Popup;
 using SfListView = Syncfusion.Maui.ListView.SfListView;
 using SfPopup = Syncfusion.Maui.Popup.SfPopup;
+using SfCalendar = Syncfusion.Maui.Calendar.SfCalendar;
+using Syncfusion.Maui.PdfViewer;
+using SfSignaturePad = Syncfusion.Maui.SignaturePad.SfSignaturePad;
 
 namespace Device;
 
@@ -17,6 +22,8 @@ class Node
     public Element Element;
     public string Kind, Name, Text, Hint;
     public Action Tap;
+    /// <summary>Typing into what is not an entry (a PDF text field).</summary>
+    public Action<string> Set;
     public bool Printed = true;
     public string Line => $"{Kind}{(Name == null ? "" : " " + Name)}{(Hint == null ? "" : $" [{Hint}]")}: {Text}";
 }
@@ -128,6 +135,23 @@ static class Screen
             case Picker p:
                 Add("picker", $"{p.SelectedItem} {{{string.Join(" | ", PickerItems(p))}}}", hint: p.Title);
                 break;
+            case SfCalendar c:
+                Add("calendar", c.SelectedDate?.ToString("MM/dd/yyyy"));
+                break;
+            case SfSignaturePad pad:
+                Add("signature", pad.Strokes.Count == 0 ? "empty" : $"{pad.Strokes.Count} strokes");
+                break;
+            case SfPdfViewer pdf:
+                // The form's fields, each where a finger taps it (text fields are typed into).
+                foreach (var field in pdf.FormFields)
+                    nodes.Add(new Node
+                    {
+                        Element = pdf, Name = field.Name, Tap = () => pdf.TapFormField(field),
+                        Kind = field switch { TextFormField => "pdf text", CheckboxFormField => "pdf checkbox", _ => "pdf signature" },
+                        Text = field switch { TextFormField t => t.Text, CheckboxFormField c => c.IsChecked ? "[x]" : "[ ]", SignatureFormField { Signature: null } => "unsigned", _ => "signed" },
+                        Set = field is TextFormField typed ? value => typed.Text = value : null,
+                    });
+                break;
             case DatePicker d:
                 Add("date", d.Date?.ToString("MM/dd/yyyy"));
                 break;
@@ -143,8 +167,13 @@ static class Screen
             case ProgressBar pb:
                 Add("progress", $"{pb.Progress:P0}");
                 break;
+            case WebView { Source: UrlWebViewSource } w:
+                var tab = WebBrowser.Of(w);
+                Add("web", tab.Address);
+                Walk(tab.Document, nodes, tap, outer);
+                break;
             case WebView w:
-                Add("web", w.Source switch { UrlWebViewSource u => u.Url, HtmlWebViewSource h => "html " + h.Html?.Length + " chars", _ => null });
+                Add("web", w.Source switch { UrlWebViewSource u => u.Url, HtmlWebViewSource h => PageText(h.Html), _ => null });
                 break;
             case ItemsView list:
                 Items(list, list.ItemsSource, list.ItemTemplate, nodes, outer);
@@ -227,7 +256,8 @@ static class Screen
             case SelectableItemsView { SelectionMode: SelectionMode.Multiple } s:
                 var selected = (s.SelectedItems ?? []).ToList();
                 if (!selected.Remove(item)) selected.Add(item);
-                s.SelectedItems = selected;
+                // As the platform does: the bound list itself changes, so whoever bound it sees the choice.
+                s.UpdateSelectedItems(selected);
                 break;
             case ListView l:
                 l.NotifyRowTapped(index, null);
@@ -283,6 +313,17 @@ static class Screen
             if (up.GetType().GetProperty("Hint")?.GetValue(up) is string hint && hint != "") return hint;
             else if (up.GetType().GetProperty("Placeholder")?.GetValue(up) is string placeholder && placeholder != "") return placeholder;
         return null;
+    }
+
+    /// <summary>What an HTML page shows as text: tags dropped, a line per heading, paragraph, table row or list item.</summary>
+    static string PageText(string html)
+    {
+        html = Regex.Replace(html ?? "", @"<(head|script|style)\b.*?</\1>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+        html = Regex.Replace(html, @"</t[dh]>", " | ", RegexOptions.IgnoreCase);
+        html = Regex.Replace(html, @"</?(p|div|h[1-6]|tr|li|br|table|ul|ol)\b[^>]*>", "\n", RegexOptions.IgnoreCase);
+        var lines = WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", " ")).Split('\n')
+            .Select(l => Regex.Replace(l, @"\s+", " ").Trim().TrimEnd('|').Trim()).Where(l => l != "");
+        return string.Join("\n", lines);
     }
 
     static IEnumerable<string> PickerItems(Picker p) => p.ItemsSource == null ? p.Items
@@ -356,15 +397,27 @@ static class Screen
     {
         var nodes = Touchable();
         var words = rest.Split(' ');
+        // A calendar is given a date (MM/dd/yyyy) as a tap on that day selects it.
+        if (words.Length == 2 && Find(nodes.Where(n => n.Element is SfCalendar), words[0])?.Element is SfCalendar calendar
+            && DateTime.TryParseExact(words[1], "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var day))
+        {
+            calendar.SelectedDate = day;
+            return null;
+        }
         for (int take = words.Length; take >= 1; take--)
         {
             var key = string.Join(' ', words.Take(take));
-            var node = nodes.FirstOrDefault(n => n.Element is InputView && (n.Name == key || n.Hint == key));
+            var node = nodes.FirstOrDefault(n => (n.Element is InputView || n.Set != null) && (n.Name == key || n.Hint == key));
             if (node == null && nodes.FindIndex(n => n.Kind == "label" && n.Text == key) is var label and >= 0)
                 node = nodes.Skip(label).FirstOrDefault(n => n.Element is InputView);
             if (node == null && take == 1)
                 node = Find(nodes.Where(n => n.Element is InputView), key);
             if (node == null) continue;
+            if (node.Set != null)
+            {
+                node.Set(string.Join(' ', words.Skip(take)));
+                return null;
+            }
             var input = (InputView)node.Element;
             Focus(input);
             input.Text = string.Join(' ', words.Skip(take));
@@ -418,10 +471,22 @@ static class Screen
             var label = (n.Element is CheckBox ? new[] { at + 1, at - 1 } : [at - 1, at + 1]).Where(i => i >= 0 && i < nodes.Count).Select(i => nodes[i])
                 .FirstOrDefault(x => x.Kind == "label" && x.Element.Parent == n.Element.Parent);
             return new Node { Element = n.Element, Name = n.Name, Text = label?.Text, Tap = n.Tap };
-        });
+        }).Concat(nodes.Where(n => n.Kind == "pdf checkbox"));
         var node = Find(boxes, what);
         if (node == null) return $"no element: {what}";
         node.Tap();
+        return null;
+    }
+
+    /// <summary>A finger drawn across a signature pad through the points (X,Y in the pad), then lifted.</summary>
+    public static string Draw(string rest)
+    {
+        var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length < 2) return "usage: draw NAME X,Y X,Y …";
+        if (Find(Touchable().Where(n => n.Element is SfSignaturePad), words[0])?.Element is not SfSignaturePad pad) return $"no element: {words[0]}";
+        var points = words.Skip(1).Select(w => w.Split(',')).Select(xy => new PointF(
+            float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture)));
+        pad.AddStroke(points.ToList());
         return null;
     }
 

@@ -13,14 +13,15 @@ public static class RestrictionEvaluator
     /// </summary>
     public static bool IsRestrictedQuestionAvailable(Question question, Petition petition, PetitionAnswers answers)
     {
-        var expression = Parse(question?.GetRestrictions()?.QuestionRestrictions);
+        // A rule on a question the script does not hold is passed over.
+        var expression = Parse(question?.GetRestrictions()?.QuestionRestrictions?.FindAll(r => !Restriction.Question.Equals(r.type, StringComparison.OrdinalIgnoreCase)
+            || petition?.Questions?.Exists(q => q.Id.ToString() == r.criteria?.Split('|')[0]) == true));
         return expression == null || Evaluate(expression, petition, answers);
     }
 
     public static RestrictionExpression Parse(List<Restriction> restrictions)
     {
         RestrictionExpression expression = null;
-        RestrictionJoinOperator join = RestrictionJoinOperator.And;
         for (int i = (restrictions?.Count ?? 0) - 1; i >= 0; i--)
         {
             var restriction = restrictions[i];
@@ -32,9 +33,9 @@ public static class RestrictionEvaluator
                 continue;
             }
             var rule = new RestrictionEvaluationExpression(type, comparison, criteria[0], criteria[2]);
-            expression = expression == null ? rule : new BinaryRestrictionExpression(rule, join, expression);
-            join = Restriction.Or.Equals(restriction.joiningOperator, StringComparison.OrdinalIgnoreCase)
+            var join = Restriction.Or.Equals(restriction.joiningOperator, StringComparison.OrdinalIgnoreCase)
                 ? RestrictionJoinOperator.Or : RestrictionJoinOperator.And;
+            expression = expression == null ? rule : new BinaryRestrictionExpression(rule, join, expression);
         }
         return expression;
     }

@@ -66,7 +66,7 @@ public class DateViewModel : QuestionsViewModel
 				return false;
             }
 		}
-		SurveyAnswers.UpsertAnswer(new QuestionAnswer(dateQuestion.Id, Date));
+		SurveyAnswers.UpsertAnswer(new QuestionAnswer(dateQuestion.Id, Date, Date));
         return true;
     }
 

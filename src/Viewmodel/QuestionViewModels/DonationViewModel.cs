@@ -100,7 +100,7 @@ public class DonationViewModel : QuestionsViewModel
             // A cash payment forces the one-time frequency.
             if (SelectedPaymentType?.Text == "Cash")
             {
-                SelectedRecurringType = "ONE_TIME";
+                SelectedRecurringType = Constants.Recurring.OneTime;
             }
         }
     }

@@ -82,8 +82,7 @@ namespace TalviBex.Viewmodel.QuestionViewModels
                     if (response.ContainsKey(tbField.Name) && !string.IsNullOrWhiteSpace(response[tbField.Name].Answer))
                     {
                         tbField.Text = response[tbField.Name].Answer;
-                        // Saves after every changed field; SavedPdf is not rewound between saves,
-                        // so the position is reset only once after the loop.
+                        SavedPdf.SetLength(0);
                         PdfDocument.Save(SavedPdf);
                     }
                 }
@@ -95,6 +94,7 @@ namespace TalviBex.Viewmodel.QuestionViewModels
                     if (response.ContainsKey(cbField.Name) && response[cbField.Name].StringAnswer.Equals("YES"))
                     {
                         cbField.Checked = true;
+                        SavedPdf.SetLength(0);
                         PdfDocument.Save(SavedPdf);
                     }
                 }
@@ -193,7 +193,7 @@ namespace TalviBex.Viewmodel.QuestionViewModels
                             {
                                 signature.Seek(0, SeekOrigin.Begin);
                                 string base64 = Convert.ToBase64String(signature.ToArray());
-                                SurveyAnswers.UpsertAnswer(new QuestionAnswer(pdfQuestion.Id, base64));
+                                SurveyAnswers.UpsertAnswer(new QuestionAnswer(pdfQuestion.Id, base64) { HasValue = true });
                             }
                             else
                             {

@@ -42,8 +42,8 @@ namespace TalviBex.Viewmodel.QuestionViewModels
                 onNewSigCommand();
             });
             signatureQuestion = question;
-            QuestionText = GlobalPetition.GetTranslatedTextForQuestion(question);
             this.SurveyAnswers = SurveyAnswers;
+            QuestionText = GetQuestionText(question);
             // A non-empty saved answer is shown as an image and the pad is hidden until a new
             // signature is requested.
             var previousAnswer = this.SurveyAnswers.Answers.FirstOrDefault(f => f.Question == signatureQuestion.Id);
@@ -79,6 +79,7 @@ namespace TalviBex.Viewmodel.QuestionViewModels
         {
             // Clears the pad and switches back to writing mode, replacing the shown signature.
             this.SignatureContainer.Clear();
+            HasSignature = false;
             WriteSignature = true;
             NotWriteSignature = !WriteSignature;
         }

@@ -1,0 +1,197 @@
+using Newtonsoft.Json.Linq;
+using TalviBex.Server;
+
+namespace TalviBex.Tests;
+
+/// <summary>The survey on the device: moving through it, each question type, contact info, summary and submit.</summary>
+public class SurveyTests
+{
+    [Fact]
+    public void WholeSurveyFromNewRecordIsSubmittedWithAnAnswerOfEveryType()
+    {
+        using var phone = new Phone();
+        // The petition form's own checks are the PDF issue's; here it is only passed over.
+        Script(phone, s =>
+        {
+            Q(s, 138)["Required"] = false;
+            Q(s, 140)["Required"] = false;
+        });
+        phone.LogIn();
+
+        Assert.Contains("[toast] First Name field is required.", phone.Do("tap NEW RECORD", "tap NEXT"));
+        Assert.Contains("label: Language", phone.Do("type FirstName_Entry Ann", "type LastName_Entry Lee", "type Where do you work? Parks Dept", "tap NEXT"));
+        Assert.Contains("label: Top issue", phone.Do("tap English", "tap NEXT", "tap Yes", "tap NEXT"));
+        Assert.Contains("Repairs 14 playgrounds", phone.Do("type Other Lighting", "tap NEXT", "tap Knock doors", "tap Make calls", "tap NEXT"));
+        Assert.Contains("/files/levy-facts.html", phone.Do("tap NEXT"));
+        phone.Do("tap NEXT", "tap YES", "tap NEXT", "check _checkbox", "tap NEXT", "tap btn_icon");
+        Assert.Contains("entry Date_Entry [Date]: 07/05/2025", phone.Do("type calendar 07/05/2025", "tap OK"));
+        var screen = phone.Do("tap NEXT", "type Answer_Entry Evenings", "tap NEXT", "type Answer_Entry 2", "tap Own", "tap NO", "tap NEXT");
+        Assert.Contains("label: Donation", screen);
+        Assert.Contains("label: Photo", phone.Do("tap SKIP"));
+        screen = phone.Do("tap NEXT", "tap NEXT", "tap NEXT");
+        Assert.Contains("label: Summary", screen);
+        Assert.Contains("label: Ann Lee", screen);
+        Assert.Contains("label: Knock doors, Make calls", screen);
+        Assert.Contains("label: 07/05/2025", screen);
+        Assert.Contains("button: SUBMIT", phone.Do("tap NEXT"));
+        Assert.Contains("page HomePage", phone.Do("tap SUBMIT"));
+
+        lock (phone.State)
+        {
+            var sent = Assert.Single(phone.State.Answers);
+            Assert.True(sent.CreatedSubject);
+            var expected = new Dictionary<int, string>
+            {
+                [101] = "Ann", [112] = "Parks Dept", [120] = "1201", [121] = "1211", [123] = "Lighting", [124] = "[\"1241\",\"1242\"]",
+                [127] = "1", [128] = "1281", [129] = "07/05/2025", [130] = "Evenings", [132] = "2", [133] = "1331", [134] = "0",
+            };
+            Assert.All(expected, e => Assert.Equal(e.Value, Answer(sent, e.Key)));
+            var subject = phone.State.FindSubject(sent.Hid).Subject;
+            Assert.Equal(("Ann", "Lee", "14"), (subject.FirstName, subject.LastName, subject.Status));
+        }
+    }
+
+    [Fact]
+    public void BackMenuAndSpanishMoveThroughTheSurvey()
+    {
+        using var phone = new Phone();
+        phone.LogIn();
+        var screen = phone.Do("tap NEW RECORD", "type FirstName_Entry Ann", "type LastName_Entry Lee", "tap NEXT", "tap Spanish", "tap NEXT");
+        Assert.Contains("label: Apoyo", screen);
+        Assert.Contains("label: ¿Apoya el impuesto para parques?", screen);
+        Assert.Contains("item TileGroup: Indeciso", screen);
+
+        Assert.Contains("label: Levy facts", phone.Do("tap Indeciso", "tap NEXT"));
+        Assert.Contains("item TileGroup: * Indeciso", phone.Do("back"));
+        Assert.Contains("label: Language", phone.Do("tap BACK"));
+        Assert.Contains("entry FirstName_Entry [Nombre]: Ann", phone.Do("tap BACK"));
+        Assert.Contains("Cancel Survey", phone.Do("tap MENU"));
+        Assert.Contains("page HomePage", phone.Do("answer Cancel Survey"));
+    }
+
+    /// <summary>
+    /// An answer's branch comes first, then the question's branch, then the order; a question whose restriction
+    /// fails is passed over. Support (121) is given a question branch to Follow-up that its answers always beat.
+    /// </summary>
+    [Theory]
+    [InlineData("Undecided", "Levy facts", "screen", "Park map")]
+    [InlineData("No", "Why not", "type What concerns you about the levy? Cost", "Literature")]
+    [InlineData("Yes", "Top issue", "screen", "Volunteer")]
+    public void BranchingGoesByAnswerThenQuestionThenOrder(string support, string next, string step, string after)
+    {
+        using var phone = new Phone();
+        Script(phone, s => Q(s, 121)["Branch"] = 129);
+        phone.LogIn();
+        phone.Do("tap NEW RECORD", "type FirstName_Entry Ann", "type LastName_Entry Lee", "tap NEXT", "tap NEXT");
+        Assert.Contains("label: " + next, phone.Do("tap " + support, "tap NEXT"));
+        Assert.Contains("label: " + after, phone.Do(step, "tap NEXT"));
+    }
+
+    [Fact]
+    public void EachQuestionTypeRefusesARequiredAnswerLeftEmpty()
+    {
+        using var phone = new Phone();
+        Script(phone, s =>
+        {
+            foreach (var id in new[] { 120, 122, 123, 124, 127, 129, 130, 132 }) Q(s, id)["Required"] = true;
+            Q(s, 122)["Restrictions"] = null;
+            Q(s, 122)["Branch"] = 0;
+        });
+        phone.LogIn();
+        phone.Do("tap NEW RECORD", "type FirstName_Entry Ann", "type LastName_Entry Lee", "tap NEXT");
+
+        void Refused(string message, params string[] then)
+        {
+            Assert.Contains("[toast] " + message, phone.Do("tap NEXT"));
+            phone.Do(then.Append("tap NEXT").ToArray());
+        }
+        Refused("Language is a required field.", "tap English");
+        Refused("Support is a required field.", "tap Yes");
+        Refused("Why not is a required field.", "type What concerns you about the levy? Cost");
+        Refused("Top issue is a required field.", "type Other Lighting");
+        Refused("Volunteer is a required field.", "tap Knock doors", "tap Make calls", "tap Host an event");
+        Assert.Contains("[toast] You have selected more than the 2 allowed answers", phone.Screen);
+        Assert.Contains("label: Park map", phone.Do("tap Host an event", "tap NEXT", "tap NEXT"));
+        phone.Do("tap NEXT");
+        Refused("Literature is a required field.", "tap NO");
+        Assert.Contains("label: Follow-up", phone.Do("tap NEXT"));
+        Refused("Follow-up is a required field.", "type Date_Entry 13452025");
+        Assert.Contains("[alert] Validation Errors Found: Date verification failed.", phone.Screen);
+        phone.Do("answer OK", "type Date_Entry 07042025", "tap NEXT");
+        Refused("Best time is a required field.", "type Answer_Entry Evenings");
+        Refused("Adults is a required field.", "type Answer_Entry 2");
+        Assert.Contains("label: Donation", phone.Screen);
+    }
+
+    [Fact]
+    public void ContactInfoIsFilledByGpsAndSearchAndCheckedByTheServer()
+    {
+        using var phone = new Phone();
+        phone.LogIn();
+        var screen = phone.Do("gps 40.10012 -74.8571", "tap NEW RECORD", "tap AUTOFILL", "answer Using GPS");
+        Assert.Contains("entry Address_Entry [Street Address]: 12 Main St", screen);
+        Assert.Contains("entry State_Entry [State]: PA", screen);
+
+        Assert.Contains("[alert] Last Name is required", phone.Do("tap AUTOFILL", "answer Using Subject Search", "tap Search"));
+        Assert.Contains("entry FirstName_Entry [First Name]: Bob", phone.Do("answer OK", "type Last Name Lee", "tap Search", "tap Bob Lee"));
+
+        screen = phone.Do("type Home_Phone_Entry 2155550101", "type Cell_Phone_Entry 2155550100", "type Email_Entry bob@example.c",
+            "type Date_Entry 13011990", "tap NEXT");
+        Assert.Contains("[alert] Validation Errors Found: Date of Birth verification failed. [OK]", screen);
+        screen = phone.Do("answer OK", "type Date_Entry 12011990", "tap NEXT");
+        Assert.Contains("Email validation failed.", screen);
+        Assert.Contains("Cell phone entered in home phone field.", screen);
+        Assert.Contains("Landline entered in a cell phone field.", screen);
+        Assert.Contains("label: Contact Info", phone.Do("answer Cancel"));
+        screen = phone.Do("type Email_Entry bob@example.com", "tap NEXT");
+        Assert.DoesNotContain("Email validation failed.", screen);
+        Assert.Contains("label: Language", phone.Do("answer Continue Anyway"));
+    }
+
+    [Fact]
+    public void SubmitFromTheWalklistMarksTheSubjectCanvassedSendsTheAnswersAndReturnsThere()
+    {
+        using var phone = new Phone();
+        Script(phone, s => ((JArray)s["Questions"]).Where(q => (int)q["Id"] > 121 || (int)q["Id"] == 120).ToList().ForEach(q => q.Remove()));
+        phone.LogIn();
+        phone.Do("tap MY WALKLIST", "tap 14 Main St", "tap START SURVEY");
+        Assert.Contains("label: Carla Diaz", phone.Do("tap NEXT", "tap Yes", "tap NEXT"));
+
+        Dictionary<string, string> tokens;
+        lock (phone.State)
+        {
+            tokens = new(phone.State.Tokens);
+            phone.State.Tokens.Clear();
+        }
+        var screen = phone.Do("tap NEXT", "tap SUBMIT");
+        Assert.Contains("[toast] Survey submission failed. Try again.", screen);
+        Assert.Contains("page SubmitPage", screen);
+        lock (phone.State)
+        {
+            Assert.Empty(phone.State.Answers);
+            foreach (var (token, user) in tokens) phone.State.Tokens[token] = user;
+        }
+
+        // Offline the answers wait in the queue, and go out when the network is back.
+        screen = phone.Do("net off", "tap SUBMIT");
+        Assert.Contains("page WalklistPage", screen);
+        Assert.Contains("14 Main St | Canvassed", screen);
+        lock (phone.State) Assert.Empty(phone.State.Answers);
+        phone.Do("net on", "wait 2");
+        lock (phone.State)
+        {
+            Assert.Equal(1003, Assert.Single(phone.State.Answers).Hid);
+            Assert.Equal("14", phone.State.FindSubject(1003).Subject.Status);
+        }
+    }
+
+    static void Script(Phone phone, Action<JObject> change)
+    {
+        lock (phone.State) change(phone.State.Petitions[12]);
+    }
+
+    static JObject Q(JObject script, int id) => (JObject)script["Questions"].First(q => (int)q["Id"] == id);
+
+    static string Answer(Submission sent, int question) =>
+        (string)sent.Body["Answers"].FirstOrDefault(a => (int)a["question"] == question)?["answer"];
+}
