@@ -1,4 +1,4 @@
-// Stands in for Android's web view behind MAUI's WebView: loads its source URL over HTTP, shows
+// Stands in for Android's web view behind MAUI's WebView: loads its source URL over HTTP (or takes its HTML), shows
 // the page's text, form fields, buttons and links as views the screen prints and touches, submits a form as a browser
 // does (a plain form post, following redirects), and raises the WebView's Navigating and Navigated events for each load.
 using System.Net;
@@ -26,7 +26,7 @@ class WebBrowser
     /// <summary>The page as views: a label a line of text, an entry a field, a button a submit button, a tappable label a link.</summary>
     public VerticalStackLayout Document { get; private set; } = new();
 
-    /// <summary>The browser of a WebView with a URL source; a new or changed URL is loaded as the platform view loads it.</summary>
+    /// <summary>The browser of a WebView; a new or changed URL is loaded as the platform view loads it, an HTML source is shown as it is.</summary>
     public static WebBrowser Of(WebView view)
     {
         var tab = tabs.GetValue(view, v => new WebBrowser { view = v });
@@ -34,7 +34,8 @@ class WebBrowser
         if (!ReferenceEquals(view.Source, tab.source) || url != tab.url)
         {
             (tab.source, tab.url, tab.Address) = (view.Source, url, url);
-            if (Uri.TryCreate(url, UriKind.Absolute, out var uri)) tab.Load(HttpMethod.Get, uri, null);
+            if (view.Source is HtmlWebViewSource page) tab.Show(null, page.Html);
+            else if (Uri.TryCreate(url, UriKind.Absolute, out var uri)) tab.Load(HttpMethod.Get, uri, null);
         }
         return tab;
     }

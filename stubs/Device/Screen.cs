@@ -167,13 +167,10 @@ static class Screen
             case ProgressBar pb:
                 Add("progress", $"{pb.Progress:P0}");
                 break;
-            case WebView { Source: UrlWebViewSource } w:
+            case WebView w:
                 var tab = WebBrowser.Of(w);
                 Add("web", tab.Address);
                 Walk(tab.Document, nodes, tap, outer);
-                break;
-            case WebView w:
-                Add("web", w.Source switch { UrlWebViewSource u => u.Url, HtmlWebViewSource h => PageText(h.Html), _ => null });
                 break;
             case ItemsView list:
                 Items(list, list.ItemsSource, list.ItemTemplate, nodes, outer);
@@ -313,17 +310,6 @@ static class Screen
             if (up.GetType().GetProperty("Hint")?.GetValue(up) is string hint && hint != "") return hint;
             else if (up.GetType().GetProperty("Placeholder")?.GetValue(up) is string placeholder && placeholder != "") return placeholder;
         return null;
-    }
-
-    /// <summary>What an HTML page shows as text: tags dropped, a line per heading, paragraph, table row or list item.</summary>
-    static string PageText(string html)
-    {
-        html = Regex.Replace(html ?? "", @"<(head|script|style)\b.*?</\1>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-        html = Regex.Replace(html, @"</t[dh]>", " | ", RegexOptions.IgnoreCase);
-        html = Regex.Replace(html, @"</?(p|div|h[1-6]|tr|li|br|table|ul|ol)\b[^>]*>", "\n", RegexOptions.IgnoreCase);
-        var lines = WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", " ")).Split('\n')
-            .Select(l => Regex.Replace(l, @"\s+", " ").Trim().TrimEnd('|').Trim()).Where(l => l != "");
-        return string.Join("\n", lines);
     }
 
     static IEnumerable<string> PickerItems(Picker p) => p.ItemsSource == null ? p.Items

@@ -132,8 +132,8 @@ public class SessionTests
         phone.Do("tap REPORTS");
         var screen = phone.Do("answer Daily Summary");
         Assert.Contains("page ReportsPage: Reports", screen);
-        Assert.Contains($"web: Daily Summary\n{DateTime.Today:yyyy-MM-dd}\nCanvasser | Knocks | Surveys | Approved payments\n", screen);
-        Assert.Contains("\nCasey Canvasser | 0 | 0 | 0\n", screen);
+        Assert.Contains($"web: \nlabel: Daily Summary\nlabel: {DateTime.Today:yyyy-MM-dd}\nlabel: Canvasser | Knocks | Surveys | Approved payments\n", screen);
+        Assert.Contains("\nlabel: Casey Canvasser | 0 | 0 | 0\n", screen);
     }
 
     [Fact]
@@ -175,7 +175,7 @@ public class SessionTests
         phone.Do("back", "tap REPORTS");
         var screen = phone.Do("answer My Doors");
         Assert.Contains("page ReportsPage", screen);
-        Assert.Contains("web: \n", screen);
+        Assert.EndsWith("web: \n", screen);
     }
 
     [Fact]
