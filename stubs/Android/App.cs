@@ -14,17 +14,12 @@ namespace Android.App
         // Root of the app's files on this device; the device program may point it elsewhere before the app starts.
         public static string FilesRoot = Path.Combine(Path.GetTempPath(), "android-files");
 
-        // Every intent the app has started, and a notice for each as it comes.
-        public static readonly List<Intent> StartedActivities = new();
+        // A notice for each intent the app starts.
         public static event Action<Intent> ActivityStarted;
 
-        public Application()
+        protected Application(IntPtr javaReference, JniHandleOwnership transfer)
         {
             current = this;
-        }
-
-        protected Application(IntPtr javaReference, JniHandleOwnership transfer) : this()
-        {
         }
 
         public static Context Context => current;
@@ -40,8 +35,8 @@ namespace Android.App
     {
         internal readonly Binder Token = new();
 
-        // The focused view of this activity's window; the device sets it when a field takes the focus.
-        public Android.Views.View CurrentFocus { get; set; }
+        // The focused view of this activity's window: none, since the device's fields are MAUI views, not Android's.
+        public Android.Views.View CurrentFocus => null;
 
         // What Android does to start the activity.
         public void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);

@@ -37,11 +37,7 @@ namespace Android.Content
             return new Java.IO.File(dir);
         }
 
-        public void StartActivity(Intent intent)
-        {
-            Android.App.Application.StartedActivities.Add(intent);
-            Android.App.Application.RaiseActivityStarted(intent);
-        }
+        public void StartActivity(Intent intent) => Android.App.Application.RaiseActivityStarted(intent);
     }
 
     [Flags]
@@ -67,8 +63,6 @@ namespace Android.Content
             Flags = flags;
             return this;
         }
-
-        public override string ToString() => $"Intent {Action} ({Flags})";
     }
 
     public class ActivityNotFoundException : Exception
@@ -124,15 +118,8 @@ namespace Android.Content.PM
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
             if (packageName != info.PackageName)
-                throw new NameNotFoundException(packageName);
+                throw new KeyNotFoundException(packageName); // the phone holds no other package
             return info;
-        }
-
-        public class NameNotFoundException : Exception
-        {
-            public NameNotFoundException(string name) : base(name)
-            {
-            }
         }
     }
 }

@@ -44,13 +44,7 @@ namespace Android.Gms.Maps
         // A user's taps: on a marker, on the open info window of a marker, on the map away from markers.
         public void ClickMarker(Marker marker) => MarkerClick?.Invoke(this, new MarkerClickEventArgs(marker));
 
-        public bool ClickInfoWindow(Marker marker)
-        {
-            if (!marker.IsInfoWindowShown)
-                return false;
-            InfoWindowClick?.Invoke(this, new InfoWindowClickEventArgs(marker));
-            return true;
-        }
+        public void ClickInfoWindow(Marker marker) => InfoWindowClick?.Invoke(this, new InfoWindowClickEventArgs(marker));
 
         public void ClickMap(LatLng point)
         {
@@ -90,8 +84,6 @@ namespace Android.Gms.Maps.Model
 
         public double Latitude { get; }
         public double Longitude { get; }
-
-        public override string ToString() => $"{Latitude}, {Longitude}";
     }
 
     public class BitmapDescriptor : Java.Lang.Object

@@ -8,8 +8,6 @@ namespace Microsoft.Maui
 {
     public abstract class MauiApplication : Android.App.Application, IPlatformApplication
     {
-        MauiApp mauiApp;
-
         protected MauiApplication(IntPtr handle, JniHandleOwnership ownership) : base(handle, ownership)
         {
             Current = this;
@@ -25,8 +23,7 @@ namespace Microsoft.Maui
 
         public override void OnCreate()
         {
-            mauiApp = CreateMauiApp();
-            Services = mauiApp.Services;
+            Services = CreateMauiApp().Services;
             IPlatformApplication.Current = this;
             Application = Services.GetRequiredService<IApplication>();
             base.OnCreate();

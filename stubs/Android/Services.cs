@@ -9,10 +9,8 @@ namespace Android.Locations
     {
         public const string GpsProvider = "gps";
 
-        // Providers switched on in the phone's settings; the device may turn them off or on.
-        public HashSet<string> EnabledProviders { get; } = new() { GpsProvider };
-
-        public bool IsProviderEnabled(string provider) => EnabledProviders.Contains(provider);
+        // The GPS is the phone's one location provider, and is switched on in its settings.
+        public bool IsProviderEnabled(string provider) => provider == GpsProvider;
     }
 }
 
@@ -36,24 +34,8 @@ namespace Android.Views.InputMethods
 {
     public class InputMethodManager : Java.Lang.Object
     {
-        Android.Views.View servedView;
-
-        // Whether the soft keyboard is up for some view.
-        public bool IsAcceptingText => servedView != null;
-
-        public bool ShowSoftInput(Android.Views.View view, int flags)
-        {
-            servedView = view;
-            return true;
-        }
-
-        public bool HideSoftInputFromWindow(IBinder windowToken, int flags)
-        {
-            if (servedView == null || windowToken == null || servedView.WindowToken != windowToken)
-                return false;
-            servedView = null;
-            return true;
-        }
+        // No Android view of this phone takes the focus, so no soft keyboard is up to hide.
+        public bool HideSoftInputFromWindow(IBinder windowToken, int flags) => false;
     }
 }
 
@@ -69,12 +51,6 @@ namespace Android.Provider
 
             public static string GetString(ContentResolver resolver, string name) =>
                 resolver.SecureSettings.GetValueOrDefault(name);
-
-            public static bool PutString(ContentResolver resolver, string name, string value)
-            {
-                resolver.SecureSettings[name] = value;
-                return true;
-            }
         }
     }
 }
@@ -89,27 +65,16 @@ namespace Android.Widget
 
     public class Toast : Java.Lang.Object
     {
-        // The device shows toasts through this; with no listener they go to the console.
-        public static event Action<string, ToastLength> Shown;
+        // The device prints each toast shown through this.
+        public static event Action<string> Shown;
 
         readonly string text;
-        readonly ToastLength duration;
 
-        Toast(string text, ToastLength duration)
-        {
-            this.text = text;
-            this.duration = duration;
-        }
+        Toast(string text) => this.text = text;
 
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new(text, duration);
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new(text);
 
-        public void Show()
-        {
-            if (Shown != null)
-                Shown(text, duration);
-            else
-                Console.WriteLine($"Toast: {text}");
-        }
+        public void Show() => Shown?.Invoke(text);
     }
 }
 

@@ -18,18 +18,14 @@ namespace CommunityToolkit.Maui.Core
 
     public class CameraInfo
     {
-        public CameraInfo(string name, CameraPosition position, IEnumerable<Size> supportedResolutions)
+        public CameraInfo(CameraPosition position, IEnumerable<Size> supportedResolutions)
         {
-            Name = name;
             Position = position;
             SupportedResolutions = supportedResolutions.ToList();
         }
 
-        public string Name { get; }
         public CameraPosition Position { get; }
         public IReadOnlyList<Size> SupportedResolutions { get; }
-
-        public override string ToString() => Name;
     }
 }
 
@@ -56,8 +52,8 @@ namespace CommunityToolkit.Maui.Views
         // The phone's cameras, the same objects on every call, as the platform's camera list is.
         static readonly IReadOnlyList<CameraInfo> cameras = new[]
         {
-            new CameraInfo("Back camera", CameraPosition.Rear, new Size[] { new(4032, 3024), new(1920, 1080), new(1280, 720), new(800, 600), new(640, 480) }),
-            new CameraInfo("Front camera", CameraPosition.Front, new Size[] { new(1920, 1080), new(1280, 720), new(640, 480) }),
+            new CameraInfo(CameraPosition.Rear, new Size[] { new(4032, 3024), new(1920, 1080), new(1280, 720), new(800, 600), new(640, 480) }),
+            new CameraInfo(CameraPosition.Front, new Size[] { new(1920, 1080), new(1280, 720), new(640, 480) }),
         };
 
         public static readonly BindableProperty SelectedCameraProperty = BindableProperty.Create(nameof(SelectedCamera), typeof(CameraInfo), typeof(CameraView), null, BindingMode.TwoWay);

@@ -4,8 +4,6 @@ namespace CommunityToolkit.Maui
 {
     public static class AppBuilderExtensions
     {
-        /// <summary>The stand-in's views need no handlers or services, so there is nothing to register.</summary>
-        public static MauiAppBuilder UseMauiCommunityToolkit(this MauiAppBuilder builder) => builder;
     }
 }
 
@@ -13,9 +11,6 @@ namespace CommunityToolkit.Maui.Alerts
 {
     public class Toast
     {
-        public string Text { get; private init; }
-
-        public static Toast Make(string text) => new() { Text = text };
     }
 }
 

@@ -14,7 +14,7 @@ public class Popup : ContentView
     public static readonly BindableProperty ColorProperty = BindableProperty.Create(nameof(Color), typeof(Color), typeof(Popup), Colors.LightGray);
     public static readonly BindableProperty CanBeDismissedByTappingOutsideOfPopupProperty = BindableProperty.Create(nameof(CanBeDismissedByTappingOutsideOfPopup), typeof(bool), typeof(Popup), true);
 
-    TaskCompletionSource<object> result = new();
+    readonly TaskCompletionSource<object> result = new();
 
     public Size Size
     {
@@ -34,15 +34,12 @@ public class Popup : ContentView
         set => SetValue(CanBeDismissedByTappingOutsideOfPopupProperty, value);
     }
 
-    /// <summary>The value given to Close; completes when the popup closes.</summary>
-    public Task<object> Result => result.Task;
-
-    internal void Open(Page parent)
+    /// <summary>Shows the popup over the page; completes with the value given to Close.</summary>
+    internal Task<object> Open(Page parent)
     {
-        if (result.Task.IsCompleted)
-            result = new TaskCompletionSource<object>();
         Parent = parent;
         openPopups.Add(this);
+        return result.Task;
     }
 
     public void Close(object result = null)
@@ -62,22 +59,11 @@ public class Popup : ContentView
 
 public static class PopupExtensions
 {
-    /// <summary>Opens the popup over the page on view and completes with the result passed to Close.</summary>
+    /// <summary>Opens the popup over the page on view (the app's navigation page shows its current page) and completes
+    /// with the result passed to Close.</summary>
     public static Task<object> ShowPopupAsync(this Page page, Popup popup, CancellationToken token = default)
     {
         token.ThrowIfCancellationRequested();
-        if (page.Navigation.ModalStack.Count > 0)
-            page = page.Navigation.ModalStack[^1];
-        popup.Open(CurrentPage(page));
-        return popup.Result.WaitAsync(token);
+        return popup.Open(page is NavigationPage navigation ? navigation.CurrentPage : page).WaitAsync(token);
     }
-
-    static Page CurrentPage(Page page) => page switch
-    {
-        Shell shell when shell.CurrentPage != null => CurrentPage(shell.CurrentPage),
-        NavigationPage navigation when navigation.CurrentPage != null => CurrentPage(navigation.CurrentPage),
-        FlyoutPage flyout when flyout.Detail != null => CurrentPage(flyout.Detail),
-        TabbedPage tabbed when tabbed.CurrentPage != null => CurrentPage(tabbed.CurrentPage),
-        _ => page,
-    };
 }

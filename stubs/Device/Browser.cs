@@ -1,5 +1,5 @@
 // Stands in for Android's web view behind MAUI's WebView: loads its source URL over HTTP (or takes its HTML), shows
-// the page's text, form fields, buttons and links as views the screen prints and touches, submits a form as a browser
+// the page's text, form fields and buttons as views the screen prints and touches, submits a form as a browser
 // does (a plain form post, following redirects), and raises the WebView's Navigating and Navigated events for each load.
 using System.Net;
 using System.Runtime.CompilerServices;
@@ -20,10 +20,10 @@ class WebBrowser
     object source;
     string url;
 
-    /// <summary>The address of the page shown (after links, form posts and redirects).</summary>
+    /// <summary>The address of the page shown (after form posts and redirects).</summary>
     public string Address { get; private set; }
 
-    /// <summary>The page as views: a label a line of text, an entry a field, a button a submit button, a tappable label a link.</summary>
+    /// <summary>The page as views: a label a line of text, an entry a field, a button a submit button.</summary>
     public VerticalStackLayout Document { get; private set; } = new();
 
     /// <summary>The browser of a WebView; a new or changed URL is loaded as the platform view loads it, an HTML source is shown as it is.</summary>
@@ -54,6 +54,7 @@ class WebBrowser
                     view.Dispatcher.Dispatch(() => ((IWebViewController)view).SendNavigating(go));
                     if (go.Cancel) return;
                     string html;
+                    var result = WebNavigationResult.Success;
                     try
                     {
                         if (!Essentials.Network.On) throw new HttpRequestException("net::ERR_INTERNET_DISCONNECTED");
@@ -67,17 +68,12 @@ class WebBrowser
                     }
                     catch (HttpRequestException e)
                     {
-                        view.Dispatcher.Dispatch(() =>
-                        {
-                            Show(uri.AbsoluteUri, $"<p>Webpage not available</p><p>{WebUtility.HtmlEncode(e.Message)}</p>");
-                            ((IWebViewController)view).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, view.Source, uri.AbsoluteUri, WebNavigationResult.Failure));
-                        });
-                        return;
+                        (html, result) = ($"<p>Webpage not available</p><p>{WebUtility.HtmlEncode(e.Message)}</p>", WebNavigationResult.Failure);
                     }
                     view.Dispatcher.Dispatch(() =>
                     {
                         Show(uri.AbsoluteUri, html);
-                        ((IWebViewController)view).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, view.Source, uri.AbsoluteUri, WebNavigationResult.Success));
+                        ((IWebViewController)view).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, view.Source, uri.AbsoluteUri, result));
                     });
                     return;
                 }
@@ -89,20 +85,22 @@ class WebBrowser
         });
     }
 
+    static string Collapse(StringBuilder text) => Regex.Replace(text.ToString(), @"\s+", " ").Trim();
+
     /// <summary>Lays the page out as views: text runs up to a block tag make a line, table cells are joined by " | ".</summary>
     void Show(string address, string html)
     {
         Address = address;
         var document = new VerticalStackLayout { Parent = view };
         var line = new StringBuilder();
-        string skip = null, form = null, method = "get", linkHref = null, buttonName = null, buttonValue = null;
+        string skip = null, form = null, buttonName = null, buttonValue = null;
         bool noValidate = false;
         var fields = new List<(string Name, Func<string> Value)>();
         StringBuilder inline = null;
 
         void Flush()
         {
-            var text = Regex.Replace(line.ToString(), @"\s+", " ").Trim(' ', '|');
+            var text = Collapse(line).Trim(' ', '|');
             if (text != "") document.Add(new Label { Text = text });
             line.Clear();
         }
@@ -130,47 +128,36 @@ class WebBrowser
             if (tag is "td" or "th" && !closing) line.Append(" | ");
             else if (tag == "form" && !closing)
             {
-                (form, method) = (new Uri(new Uri(address), Attr("action") ?? "").ToString(), Attr("method")?.ToLowerInvariant() ?? "get");
+                form = new Uri(new Uri(address), Attr("action") ?? "").ToString();
                 fields = new();
             }
-            else if (tag == "input" && Attr("type")?.ToLowerInvariant() is var type)
+            else if (tag == "input")
             {
                 var name = Attr("name");
-                if (type == "hidden")
+                if (Attr("type") == "hidden")
                 {
                     var value = Attr("value") ?? "";
                     if (name != null) fields.Add((name, () => value));
                 }
-                else if (type is "submit" or "button")
-                    document.Add(SubmitButton(Attr("value") ?? "Submit", name, Attr("value"), attrs.ContainsKey("formnovalidate"), form, method, fields));
                 else
                 {
-                    var label = Regex.Replace(line.ToString(), @"\s+", " ").Trim();
+                    var label = Collapse(line);
                     line.Clear();
-                    var entry = new Entry { StyleId = name, Placeholder = label != "" ? label : Attr("placeholder") ?? name, Text = Attr("value"), IsPassword = type == "password" };
+                    var entry = new Entry { StyleId = name, Placeholder = label != "" ? label : Attr("placeholder") ?? name, Text = Attr("value") };
                     if (attrs.ContainsKey("required")) entry.ClassId = "required";
                     document.Add(entry);
                     if (name != null) fields.Add((name, () => entry.Text ?? ""));
                 }
             }
-            else if (tag is "a" or "button" && !closing)
+            else if (tag == "button" && !closing)
             {
                 Flush();
                 inline = new StringBuilder();
-                (linkHref, buttonName, buttonValue, noValidate) = (tag == "a" ? Attr("href") : null, Attr("name"), Attr("value") ?? "", attrs.ContainsKey("formnovalidate"));
+                (buttonName, buttonValue, noValidate) = (Attr("name"), Attr("value") ?? "", attrs.ContainsKey("formnovalidate"));
             }
-            else if (tag is "a" or "button" && closing && inline != null)
+            else if (tag == "button" && inline != null)
             {
-                var text = Regex.Replace(inline.ToString(), @"\s+", " ").Trim();
-                if (tag == "button")
-                    document.Add(SubmitButton(text, buttonName, buttonValue, noValidate, form, method, fields));
-                else if (linkHref != null)
-                {
-                    var target = new Uri(new Uri(address), linkHref);
-                    var link = new Label { Text = text == "" ? target.AbsoluteUri : text, StyleId = target.AbsoluteUri, TextDecorations = TextDecorations.Underline };
-                    link.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => Load(HttpMethod.Get, target, null)) });
-                    document.Add(link);
-                }
+                document.Add(SubmitButton(Collapse(inline), buttonName, buttonValue, noValidate, form, fields));
                 inline = null;
             }
         }
@@ -178,8 +165,8 @@ class WebBrowser
         Document = document;
     }
 
-    /// <summary>A submit button: posts (or gets) the form's fields with its own name and value, after the browser's check of required fields.</summary>
-    Button SubmitButton(string text, string name, string value, bool noValidate, string form, string method, List<(string Name, Func<string> Value)> fields)
+    /// <summary>A submit button: posts the form's fields with its own name and value, after the browser's check of required fields.</summary>
+    Button SubmitButton(string text, string name, string value, bool noValidate, string form, List<(string Name, Func<string> Value)> fields)
     {
         var button = new Button { Text = text };
         button.Clicked += (_, _) =>
@@ -193,11 +180,7 @@ class WebBrowser
             }
             var values = fields.Select(f => new KeyValuePair<string, string>(f.Name, f.Value())).ToList();
             if (name != null) values.Add(new(name, value ?? ""));
-            var content = new FormUrlEncodedContent(values);
-            if (method == "post")
-                Load(HttpMethod.Post, new Uri(form), content);
-            else
-                Load(HttpMethod.Get, new UriBuilder(form) { Query = content.ReadAsStringAsync().Result }.Uri, null);
+            Load(HttpMethod.Post, new Uri(form), new FormUrlEncodedContent(values));
         };
         return button;
     }

@@ -1,5 +1,5 @@
 // Stands in for the Android implementations of MAUI Essentials that the app reaches (preferences, storage, network,
-// GPS, reverse geocoding, app and device info, display, battery, browser, e-mail) and for the Android permission dialogs.
+// GPS, reverse geocoding, app and device info, display, battery, e-mail) and for the Android permission dialogs.
 using System.Reflection;
 using System.Text.Json;
 using HarmonyLib;
@@ -24,7 +24,6 @@ static class Essentials
         Plug(typeof(DeviceInfo), "SetCurrent", new Phone());
         Plug(typeof(DeviceDisplay), "SetCurrent", new Display());
         Plug(typeof(Battery), "SetDefault", new Power());
-        Plug(typeof(Browser), "SetDefault", new Web());
         Plug(typeof(Email), "SetDefault", new Mail());
 
         var harmony = new Harmony("device.permissions");
@@ -95,14 +94,16 @@ static class Essentials
         public Task<bool> AppPackageFileExistsAsync(string filename) => Task.FromResult(File.Exists(Path.Combine(Raw, filename)));
     }
 
+    /// <summary>The app's package as Android's package manager has it.</summary>
     class App : IAppInfo
     {
-        static readonly AssemblyName Assembly = typeof(TalviBex.MainApplication).Assembly.GetName();
-        public string PackageName => "com.talvibex.app";
+        static Android.Content.Context Context => Android.App.Application.Context;
+        static Android.Content.PM.PackageInfo Package => Context.PackageManager.GetPackageInfo(Context.PackageName, 0);
+        public string PackageName => Context.PackageName;
         public string Name => "TalviBex";
-        public string VersionString => Version.ToString(3);
-        public Version Version => Assembly.Version;
-        public string BuildString => Version.Revision.ToString();
+        public string VersionString => Package.VersionName;
+        public Version Version => Version.Parse(VersionString);
+        public string BuildString => Package.VersionCode.ToString();
         public AppTheme RequestedTheme => AppTheme.Light;
         public AppPackagingModel PackagingModel => AppPackagingModel.Packaged;
         public LayoutDirection RequestedLayoutDirection => LayoutDirection.LeftToRight;
@@ -136,15 +137,6 @@ static class Essentials
         public EnergySaverStatus EnergySaverStatus => EnergySaverStatus.Off;
         public event EventHandler<BatteryInfoChangedEventArgs> BatteryInfoChanged { add { } remove { } }
         public event EventHandler<EnergySaverStatusChangedEventArgs> EnergySaverStatusChanged { add { } remove { } }
-    }
-
-    class Web : IBrowser
-    {
-        public Task<bool> OpenAsync(Uri uri, BrowserLaunchOptions options)
-        {
-            Screen.Print($"[browser] {uri}");
-            return Task.FromResult(true);
-        }
     }
 
     class Mail : IEmail
@@ -194,29 +186,20 @@ class Network : IConnectivity
     }
 }
 
-/// <summary>The GPS: its position is set with `gps LAT LON`.</summary>
+/// <summary>The GPS: its position is set with `gps LAT LON`. The app asks for the position and never listens for changes.</summary>
 class Gps : IGeolocation
 {
-    public Location Position = new(40.10012, -74.85710) { Timestamp = DateTimeOffset.Now, Accuracy = 10 };
-    public bool IsListeningForeground { get; private set; }
+    public Location Position;
+    public Gps() => Move(40.10012, -74.85710);
+    public bool IsListeningForeground => false;
     public bool IsEnabled => true;
-    public event EventHandler<GeolocationLocationChangedEventArgs> LocationChanged;
+    public event EventHandler<GeolocationLocationChangedEventArgs> LocationChanged { add { } remove { } }
     public event EventHandler<GeolocationListeningFailedEventArgs> ListeningFailed { add { } remove { } }
 
-    public void Move(double latitude, double longitude)
-    {
-        Position = new Location(latitude, longitude) { Timestamp = DateTimeOffset.Now, Accuracy = 10 };
-        if (IsListeningForeground) LocationChanged?.Invoke(this, new GeolocationLocationChangedEventArgs(Position));
-    }
+    public void Move(double latitude, double longitude) => Position = new Location(latitude, longitude) { Timestamp = DateTimeOffset.Now, Accuracy = 10 };
 
     public Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Position);
     public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) => Task.FromResult(Position);
-
-    public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request)
-    {
-        IsListeningForeground = true;
-        return Task.FromResult(true);
-    }
-
-    public void StopListeningForeground() => IsListeningForeground = false;
+    public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request) => throw new NotSupportedException();
+    public void StopListeningForeground() { }
 }

@@ -132,7 +132,7 @@ class DeviceHandler : IViewHandler, IWindowHandler
     public static IMauiContext Context;
 
     public object PlatformView => null;
-    public IView VirtualView { get; private set; }
+    public IView VirtualView => Element as IView;
     IElement IElementHandler.VirtualView => Element;
     IWindow IWindowHandler.VirtualView => Element as IWindow;
     IElement Element;
@@ -152,16 +152,9 @@ class DeviceHandler : IViewHandler, IWindowHandler
 
     public void SetMauiContext(IMauiContext mauiContext) => MauiContext = mauiContext;
 
-    public void SetVirtualView(IElement view)
-    {
-        Element = view;
-        VirtualView = view as IView;
-    }
+    public void SetVirtualView(IElement view) => Element = view;
 
-    public void UpdateValue(string property)
-    {
-        if (property == nameof(IWindow.Content) && Element is IWindow window) Attach(window.Content);
-    }
+    public void UpdateValue(string property) { }
 
     public void Invoke(string command, object args = null)
     {
@@ -179,7 +172,7 @@ class DeviceHandler : IViewHandler, IWindowHandler
     public void PlatformArrange(Rect frame) { }
 }
 
-/// <summary>Open alerts, action sheets and prompts, newest last, until the user answers them.</summary>
+/// <summary>Open alerts and action sheets, newest last, until the user answers them.</summary>
 static class Dialogs
 {
     public record Dialog(string Kind, string Title, string Message, string[] Buttons, Action<string> Answer)
@@ -210,14 +203,17 @@ static class Dialogs
         Show("sheet", a.Title, null, (a.Buttons ?? []).Append(a.Destruction).Append(a.Cancel), a.Result, text => text);
 
     public static Task<string> Prompt(Page page, PromptArguments a) =>
-        Show("prompt", a.Title, a.Message + (string.IsNullOrEmpty(a.InitialValue) ? "" : $" ({a.InitialValue})"), [a.Accept, a.Cancel], a.Result,
-            text => text == a.Cancel ? null : text);
+        Show("prompt", a.Title, a.Message, [a.Accept, a.Cancel], a.Result, text => text == a.Cancel ? null : text);
+
+    static Dialog Newest()
+    {
+        lock (Open) return Open.LastOrDefault();
+    }
 
     /// <summary>Answers the newest dialog: a button of an alert or sheet, or the text typed into a prompt.</summary>
     public static string Answer(string text)
     {
-        Dialog dialog;
-        lock (Open) dialog = Open.LastOrDefault();
+        var dialog = Newest();
         if (dialog == null) return "no dialog open";
         if (dialog.Kind != "prompt")
         {
@@ -233,11 +229,9 @@ static class Dialogs
     /// <summary>The back key: dismisses the newest dialog, which then gives null (false for an alert), as on Android.</summary>
     public static bool Cancel()
     {
-        Dialog dialog;
-        lock (Open) dialog = Open.LastOrDefault();
-        if (dialog == null) return false;
-        dialog.Answer(null);
-        return true;
+        var dialog = Newest();
+        dialog?.Answer(null);
+        return dialog != null;
     }
 }
 

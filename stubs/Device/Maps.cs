@@ -14,9 +14,10 @@ static class Maps
         public void OnMapReady(GoogleMap googleMap) => Map = googleMap;
     }
 
-    public static bool Read(Element e, List<Node> nodes)
+    static string At(double latitude, double longitude) => $"{latitude:0.0000},{longitude:0.0000}";
+
+    public static void Read(Map map, List<Node> nodes)
     {
-        if (e is not Map map) return false;
         if (map.Handler == null)
         {
             var handler = DeviceHandler.Context.Handlers.GetHandler(map.GetType());
@@ -24,29 +25,26 @@ static class Maps
             map.Handler = (IViewHandler)handler;
         }
         var ready = new Ready();
-        (map.Handler.PlatformView as MapView)?.GetMapAsync(ready);
+        ((MapView)map.Handler.PlatformView).GetMapAsync(ready);
         var google = ready.Map;
-        var region = map.VisibleRegion;
+        var center = map.VisibleRegion.Center;
         nodes.Add(new Node
         {
-            Element = map, Kind = "map", Name = map.StyleId,
-            Text = region == null ? "" : $"{region.Center.Latitude:0.0000},{region.Center.Longitude:0.0000} radius {region.Radius.Miles:0.00} mi",
-            Tap = () => google?.ClickMap(new(region.Center.Latitude, region.Center.Longitude)),
+            Element = map, Kind = "map", Name = map.StyleId, Text = $"{At(center.Latitude, center.Longitude)} radius {map.VisibleRegion.Radius.Miles:0.00} mi",
+            Tap = () => google.ClickMap(new(center.Latitude, center.Longitude)),
         });
         if (map.IsShowingUser)
-            nodes.Add(new Node { Element = map, Kind = "you", Text = $"{Essentials.Gps.Position.Latitude:0.0000},{Essentials.Gps.Position.Longitude:0.0000}" });
-        if (google == null) return true;
+            nodes.Add(new Node { Element = map, Kind = "you", Text = At(Essentials.Gps.Position.Latitude, Essentials.Gps.Position.Longitude) });
         foreach (var marker in google.Markers)
         {
             var text = $"{marker.Title}{(string.IsNullOrEmpty(marker.Snippet) ? "" : $" ({marker.Snippet})")}";
             nodes.Add(new Node
             {
                 Element = map, Kind = "pin", Text = marker.Title, Tap = () => google.ClickMarker(marker),
-                Hint = $"{marker.Position.Latitude:0.0000},{marker.Position.Longitude:0.0000} hue {marker.Icon.Hue:0}",
+                Hint = $"{At(marker.Position.Latitude, marker.Position.Longitude)} hue {marker.Icon.Hue:0}",
             });
             if (marker.IsInfoWindowShown)
                 nodes.Add(new Node { Element = map, Kind = "infowindow", Text = text, Tap = () => google.ClickInfoWindow(marker) });
         }
-        return true;
     }
 }

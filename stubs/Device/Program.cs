@@ -1,6 +1,7 @@
 // Stands in for the Android phone: plugs in the phone's services, starts the app as Android does (MainApplication, then
 // MainActivity), then reads one command a line from standard input and prints the screen after each, followed by ">".
 using System.Diagnostics;
+using System.Globalization;
 using Android.Runtime;
 using Microsoft.Maui.Dispatching;
 using TalviBex.Model;
@@ -9,7 +10,7 @@ namespace Device;
 
 static class Program
 {
-    static int Main(string[] args)
+    static void Main(string[] args)
     {
         var server = "http://127.0.0.1:5080/api";
         var data = "device-data";
@@ -31,7 +32,7 @@ static class Program
         Constants.BaseServerUrls.Insert(0, new ApiUrlConfiguration(server, true));
         Android.App.Application.FilesRoot = Path.Combine(data, "external");
         Android.App.Application.ActivityStarted += intent => Screen.Print($"[activity] {intent.Action}");
-        Android.Widget.Toast.Shown += (text, length) => Screen.Print($"[toast] {text}");
+        Android.Widget.Toast.Shown += text => Screen.Print($"[toast] {text}");
         Essentials.Install(data);
         DispatcherProvider.SetCurrent(new DeviceDispatcher());
         DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new FontSizes());
@@ -75,7 +76,6 @@ static class Program
             Settle();
         }
         Environment.Exit(0);
-        return 0;
     }
 
     static string Run(string verb, string rest)
@@ -87,8 +87,8 @@ static class Program
             case "tap": return Screen.Tap(rest);
             case "type": return Screen.Type(rest);
             case "enter": return Screen.Enter(rest);
-            case "pick": return Screen.Pick(rest);
             case "check": return Screen.Check(rest);
+            case "pick": return Screen.Pick(rest);
             case "draw": return Screen.Draw(rest);
             case "answer": return Dialogs.Answer(rest);
             case "back": Screen.Back(); return null;
@@ -99,8 +99,8 @@ static class Program
                 return null;
             case "gps":
                 var parts = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                if (parts.Length != 2 || !double.TryParse(parts[0], System.Globalization.CultureInfo.InvariantCulture, out var latitude)
-                    || !double.TryParse(parts[1], System.Globalization.CultureInfo.InvariantCulture, out var longitude))
+                if (parts.Length != 2 || !double.TryParse(parts[0], CultureInfo.InvariantCulture, out var latitude)
+                    || !double.TryParse(parts[1], CultureInfo.InvariantCulture, out var longitude))
                     return "usage: gps LAT LON";
                 Essentials.Gps.Move(latitude, longitude);
                 return null;
@@ -109,7 +109,7 @@ static class Program
                 try
                 {
                     // The phone's timers see the whole span pass at once; real time passes for at most a second.
-                    var span = TimeSpan.FromSeconds(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture));
+                    var span = TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture));
                     DeviceDispatcher.Pass(span);
                     Thread.Sleep(span < TimeSpan.FromSeconds(1) ? span : TimeSpan.FromSeconds(1));
                 }

@@ -1,11 +1,9 @@
 // Stands in for the phone's display and touch screen: prints the page on top as text, one line per element a person
-// reads or touches, and turns typed commands into the touches (taps, typing, picking, toggling) the views would get.
-using System.Collections;
+// reads or touches, and turns typed commands into the touches (taps, typing, picking, toggling, drawing) the views would get.
+using System.Globalization;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Net;
 using System.Text;
-using System.Text.RegularExpressions;
 using Microsoft.Maui.Controls.Internals;
 using Popup = CommunityToolkit.Maui.Views.Popup;
 using SfListView = Syncfusion.Maui.ListView.SfListView;
@@ -44,23 +42,12 @@ static class Screen
 
     public static void Error(Exception e) => Print($"[error] {e.GetBaseException().GetType().Name}: {e.GetBaseException().Message}");
 
-    public static Page TopPage()
+    /// <summary>The modal page on top, else the current page of the app's navigation page.</summary>
+    static Page TopPage()
     {
         var window = Application.Current?.Windows.FirstOrDefault();
-        Page page = window?.Navigation.ModalStack.LastOrDefault() ?? window?.Page;
-        while (true)
-        {
-            var inner = page switch
-            {
-                NavigationPage n => n.CurrentPage,
-                FlyoutPage f => f.IsPresented ? f.Flyout : f.Detail,
-                TabbedPage t => t.CurrentPage,
-                Shell s => s.CurrentPage,
-                _ => null,
-            };
-            if (inner == null || inner == page) return page;
-            page = inner;
-        }
+        var page = window?.Navigation.ModalStack.LastOrDefault() ?? window?.Page;
+        return page is NavigationPage navigation ? navigation.CurrentPage : page;
     }
 
     /// <summary>The screen as elements in tree order: page, toolbar, content, open popups.</summary>
@@ -115,9 +102,6 @@ static class Screen
             case Button b:
                 Add("button", Glyphs(b.Text) ?? Image(b.ImageSource), Enabled(b.IsEnabled, () => Press(b)));
                 break;
-            case ImageButton b:
-                Add("button", Image(b.Source), Enabled(b.IsEnabled, () => Press(b)));
-                break;
             case InputView input:
                 name = outer == null ? name : outer == "" ? null : outer;
                 Add(input is Editor ? "editor" : "entry", input is Entry { IsPassword: true } ? new string('*', input.Text?.Length ?? 0) : input.Text,
@@ -129,11 +113,8 @@ static class Screen
             case Switch s:
                 Add("switch", s.IsToggled ? "on" : "off", Enabled(s.IsEnabled, () => s.IsToggled = !s.IsToggled));
                 break;
-            case RadioButton r:
-                Add("radio", (r.IsChecked ? "(o) " : "( ) ") + r.Content, Enabled(r.IsEnabled, () => r.IsChecked = true));
-                break;
             case Picker p:
-                Add("picker", $"{p.SelectedItem} {{{string.Join(" | ", PickerItems(p))}}}", hint: p.Title);
+                Add("picker", $"{p.SelectedItem} {{{string.Join(" | ", p.Items)}}}", hint: p.Title);
                 break;
             case SfCalendar c:
                 Add("calendar", c.SelectedDate?.ToString("MM/dd/yyyy"));
@@ -152,12 +133,6 @@ static class Screen
                         Set = field is TextFormField typed ? value => typed.Text = value : null,
                     });
                 break;
-            case DatePicker d:
-                Add("date", d.Date?.ToString("MM/dd/yyyy"));
-                break;
-            case TimePicker t:
-                Add("time", t.Time?.ToString(@"hh\:mm"));
-                break;
             case Image i:
                 Add("image", Image(i.Source));
                 break;
@@ -173,18 +148,16 @@ static class Screen
                 Walk(tab.Document, nodes, tap, outer);
                 break;
             case ItemsView list:
-                Items(list, list.ItemsSource, list.ItemTemplate, nodes, outer);
-                if (list is StructuredItemsView { Header: { } header }) Walk(header as Element ?? new Label { Text = header.ToString() }, nodes, tap, outer);
-                if (list.ItemsSource?.Cast<object>().Any() != true && list.EmptyView is { } empty) Walk(empty as Element ?? new Label { Text = empty.ToString() }, nodes, tap, outer);
-                return;
-            case ListView list:
-                Items(list, list.ItemsSource, list.ItemTemplate, nodes, outer);
+                Items(list, nodes, outer);
+                if (list.ItemsSource?.Cast<object>().Any() != true && list.EmptyView is { } empty) Walk(new Label { Text = empty.ToString() }, nodes, tap, outer);
                 return;
             case SfListView list:
                 Items(list, nodes, tap, outer);
                 return;
+            case Microsoft.Maui.Controls.Maps.Map map:
+                Maps.Read(map, nodes);
+                return;
         }
-        if (Maps.Read(e, nodes)) return;
         // A field inside an input control of its own XAML (TextEntry, NumericEntry) goes by the name the page gives the control.
         var inner = e is ContentView && NameScope.GetNameScope(e) != null && e.GetType().GetProperty("Placeholder") != null ? name ?? "" : outer;
         foreach (var child in ((IVisualTreeElement)e).GetVisualChildren().OfType<Element>())
@@ -192,31 +165,26 @@ static class Screen
     }
 
     /// <summary>A list shows one line per item, made from its template with the item as binding context.</summary>
-    static void Items(Element list, IEnumerable source, DataTemplate template, List<Node> nodes, string outer)
+    static void Items(ItemsView list, List<Node> nodes, string outer)
     {
         var views = itemViews.GetOrCreateValue(list);
-        var index = 0;
-        foreach (var item in source ?? Array.Empty<object>())
+        foreach (var item in list.ItemsSource ?? Array.Empty<object>())
         {
             if (item == null) continue;
             if (!views.TryGetValue(item, out var view))
             {
-                var chosen = template is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : template;
-                var content = chosen?.CreateContent();
-                view = content as View ?? (content as ViewCell)?.View ?? new Label { Text = item.ToString() };
+                view = (View)list.ItemTemplate.CreateContent();
                 view.BindingContext = item;
                 view.Parent = list;
                 views[item] = view;
             }
-            int at = index++;
             var selected = list switch
             {
                 SelectableItemsView { SelectionMode: SelectionMode.Single } s => Equals(s.SelectedItem, item),
                 SelectableItemsView { SelectionMode: SelectionMode.Multiple } s => s.SelectedItems?.Contains(item) == true,
-                ListView l => Equals(l.SelectedItem, item),
                 _ => false,
             };
-            Item(list, view, selected, () => Select(list, item, at), nodes, outer);
+            Item(list, view, selected, () => Select(list, item), nodes, outer);
         }
     }
 
@@ -243,7 +211,7 @@ static class Screen
     }
 
     /// <summary>A tap on a list item selects it as the list's own selection does.</summary>
-    static void Select(Element list, object item, int index)
+    static void Select(ItemsView list, object item)
     {
         switch (list)
         {
@@ -255,9 +223,6 @@ static class Screen
                 if (!selected.Remove(item)) selected.Add(item);
                 // As the platform does: the bound list itself changes, so whoever bound it sees the choice.
                 s.UpdateSelectedItems(selected);
-                break;
-            case ListView l:
-                l.NotifyRowTapped(index, null);
                 break;
         }
     }
@@ -296,11 +261,12 @@ static class Screen
     static FieldInfo[] Fields(Type type)
     {
         lock (fields)
+        {
             if (!fields.TryGetValue(type, out var found))
                 fields[type] = found = type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
                     .Where(f => typeof(Element).IsAssignableFrom(f.FieldType) && !f.Name.StartsWith('<')).ToArray();
-            else return found;
-        return fields[type];
+            return found;
+        }
     }
 
     /// <summary>The hint a wrapping input layout shows for a field (as Syncfusion's text input layout does).</summary>
@@ -310,16 +276,6 @@ static class Screen
             if (up.GetType().GetProperty("Hint")?.GetValue(up) is string hint && hint != "") return hint;
             else if (up.GetType().GetProperty("Placeholder")?.GetValue(up) is string placeholder && placeholder != "") return placeholder;
         return null;
-    }
-
-    static IEnumerable<string> PickerItems(Picker p) => p.ItemsSource == null ? p.Items
-        : p.ItemsSource.Cast<object>().Select(i => p.ItemDisplayBinding == null ? i?.ToString() : Evaluate(p.ItemDisplayBinding, i));
-
-    static string Evaluate(BindingBase binding, object item)
-    {
-        var label = new Label { BindingContext = item };
-        label.SetBinding(Label.TextProperty, binding);
-        return label.Text;
     }
 
     static string Image(ImageSource source) => source switch
@@ -385,7 +341,7 @@ static class Screen
         var words = rest.Split(' ');
         // A calendar is given a date (MM/dd/yyyy) as a tap on that day selects it.
         if (words.Length == 2 && Find(nodes.Where(n => n.Element is SfCalendar), words[0])?.Element is SfCalendar calendar
-            && DateTime.TryParseExact(words[1], "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var day))
+            && DateTime.TryParseExact(words[1], "MM/dd/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out var day))
         {
             calendar.SelectedDate = day;
             return null;
@@ -421,24 +377,21 @@ static class Screen
         {
             case Entry entry: ((IEntry)entry).Completed(); break;
             case Editor editor: ((IEditor)editor).Completed(); break;
-            case SearchBar search: ((ISearchBar)search).SearchButtonPressed(); break;
         }
         return null;
     }
 
+    /// <summary>Opens a picker (named by its x:Name or title) and chooses an item by its text.</summary>
     public static string Pick(string rest)
     {
         var nodes = Touchable().Where(n => n.Element is Picker).ToList();
         var words = rest.Split(' ');
         for (int take = 1; take < words.Length; take++)
         {
-            var node = Find(nodes, string.Join(' ', words.Take(take)));
-            if (node == null) continue;
-            var picker = (Picker)node.Element;
-            var items = PickerItems(picker).ToList();
+            if (Find(nodes, string.Join(' ', words.Take(take)))?.Element is not Picker picker) continue;
             var want = string.Join(' ', words.Skip(take));
-            var index = items.IndexOf(want);
-            if (index < 0) index = items.FindIndex(i => i?.Contains(want, StringComparison.OrdinalIgnoreCase) == true);
+            var index = picker.Items.IndexOf(want);
+            if (index < 0) index = picker.Items.ToList().FindIndex(i => i?.Contains(want, StringComparison.OrdinalIgnoreCase) == true);
             if (index < 0) return $"no item: {want}";
             Focus(picker);
             picker.SelectedIndex = index;
@@ -471,7 +424,7 @@ static class Screen
         if (words.Length < 2) return "usage: draw NAME X,Y X,Y …";
         if (Find(Touchable().Where(n => n.Element is SfSignaturePad), words[0])?.Element is not SfSignaturePad pad) return $"no element: {words[0]}";
         var points = words.Skip(1).Select(w => w.Split(',')).Select(xy => new PointF(
-            float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture)));
+            float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture)));
         pad.AddStroke(points.ToList());
         return null;
     }

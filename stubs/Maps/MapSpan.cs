@@ -14,8 +14,6 @@ namespace Microsoft.Maui.Maps
         public Distance Radius { get; }
 
         public static MapSpan FromCenterAndRadius(Location center, Distance radius) => new(center, radius);
-
-        public override string ToString() => $"{Center.Latitude}, {Center.Longitude} within {Radius.Miles:0.##} mi";
     }
 
     public readonly struct Distance

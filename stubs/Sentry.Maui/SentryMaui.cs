@@ -1,6 +1,6 @@
 // Stand-in for Sentry.Maui: UseSentry and SentryMauiOptions. No error-report server exists here, so
-// UseSentry keeps the options the app gives in the app's services and starts no Sentry client
-// (SentrySdk stays disabled and sends nothing).
+// UseSentry takes the options the app gives and starts no Sentry client (SentrySdk stays disabled and
+// sends nothing).
 using Sentry.Extensions.Logging;
 using Sentry.Maui;
 
@@ -18,9 +18,7 @@ namespace Sentry
     {
         public static MauiAppBuilder UseSentry(this MauiAppBuilder builder, Action<SentryMauiOptions> configureOptions)
         {
-            var options = new SentryMauiOptions();
-            configureOptions?.Invoke(options);
-            builder.Services.AddSingleton(options);
+            configureOptions?.Invoke(new SentryMauiOptions());
             return builder;
         }
     }

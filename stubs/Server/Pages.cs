@@ -33,21 +33,20 @@ public static class Pages
         {
             var statusNames = state.Petitions.TryGetValue(user.PetitionId, out var petition)
                 ? petition["KnockStatuses"].ToDictionary(k => (int)k["LocalId"], k => (string)k["Name"]) : new();
+            string Label(int status) => statusNames.TryGetValue(status, out var n) ? n : "Status " + status;
             var knocks = state.Knocks.Where(k => k.User == user.Username && k.Received >= today).ToList();
             int surveys = state.Answers.Count(a => a.User == user.Username && a.Received >= today);
             html.Append($"<p>{E(user.FirstName + " " + user.LastName)}, {today:yyyy-MM-dd}: {knocks.Count} knocks, {surveys} surveys.</p>");
             html.Append("<table border=\"1\"><tr><th>Outcome</th><th>Doors</th></tr>");
             foreach (var group in knocks.GroupBy(k => k.KnockStatus).OrderBy(g => g.Key))
             {
-                var label = statusNames.TryGetValue(group.Key, out var n) ? n : "Status " + group.Key;
-                html.Append($"<tr><td>{E(label)}</td><td>{group.Count()}</td></tr>");
+                html.Append($"<tr><td>{E(Label(group.Key))}</td><td>{group.Count()}</td></tr>");
             }
             html.Append("</table><ul>");
             foreach (var k in knocks)
             {
                 var s = state.FindSubject(k.Hid)?.Subject;
-                var label = statusNames.TryGetValue(k.KnockStatus, out var n) ? n : "Status " + k.KnockStatus;
-                html.Append($"<li>{k.Received:HH:mm} {E(s == null ? "Hid " + k.Hid : s.FirstName + " " + s.LastName + ", " + s.Address)}: {E(label)}</li>");
+                html.Append($"<li>{k.Received:HH:mm} {E(s == null ? "Hid " + k.Hid : s.FirstName + " " + s.LastName + ", " + s.Address)}: {E(Label(k.KnockStatus))}</li>");
             }
             return Page(name, html.Append("</ul>").ToString());
         }

@@ -13,11 +13,12 @@ namespace TalviBex.Server;
 public static class ServerApp
 {
     const string TimeFormat = "MM/dd/yyyy HH:mm:ss";
+    const string HtmlType = "text/html; charset=utf-8";
 
     /// <summary>
     /// Builds the server. Without --urls (or ASPNETCORE_URLS) it listens on http://127.0.0.1:5080; after
     /// StartAsync, app.Urls holds the bound address (for a server started on http://127.0.0.1:0). The state is
-    /// app.Services.GetRequiredService&lt;ServerState&gt;() and ServerState.Current.
+    /// app.Services.GetRequiredService&lt;ServerState&gt;().
     /// </summary>
     public static WebApplication Build(string[] args, string dataDir = null)
     {
@@ -27,7 +28,8 @@ public static class ServerApp
             builder.WebHost.UseUrls("http://127.0.0.1:5080");
         }
         builder.WebHost.ConfigureKestrel(o => o.Limits.MaxRequestBodySize = 200_000_000);
-        var state = new ServerState(dataDir ?? Path.Combine(AppContext.BaseDirectory, "data"));
+        dataDir ??= Path.Combine(AppContext.BaseDirectory, "data");
+        var state = new ServerState(dataDir);
         builder.Services.AddSingleton(state);
         var app = builder.Build();
         var files = new Dictionary<string, (byte[], string)>(StringComparer.OrdinalIgnoreCase)
@@ -35,9 +37,9 @@ public static class ServerApp
             ["PetitionStamp.pdf"] = (PdfStamp.Build(), "application/pdf"),
             ["logo_huge.png"] = (Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="), "image/png"),
         };
-        foreach (var file in Directory.EnumerateFiles(Path.Combine(dataDir ?? Path.Combine(AppContext.BaseDirectory, "data"), "files")))
+        foreach (var file in Directory.EnumerateFiles(Path.Combine(dataDir, "files")))
         {
-            files[Path.GetFileName(file)] = (File.ReadAllBytes(file), file.EndsWith(".html") ? "text/html; charset=utf-8" : "application/octet-stream");
+            files[Path.GetFileName(file)] = (File.ReadAllBytes(file), file.EndsWith(".html") ? HtmlType : "application/octet-stream");
         }
 
         app.MapGet("/files/{name}", (string name) =>
@@ -85,7 +87,7 @@ public static class ServerApp
                 var body = await ReadJson(ctx);
                 lock (state)
                 {
-                    state.Events.Add(new EventRecord { Kind = kind, User = Me(ctx).Username, Imei = ctx.Request.Headers["imei"], Received = DateTime.Now, Body = body });
+                    state.Events.Add(new EventRecord { Kind = kind, User = Me(ctx).Username, Imei = ctx.Request.Headers["imei"], Body = body });
                 }
                 return Results.Ok();
             });
@@ -184,7 +186,7 @@ public static class ServerApp
                 {
                     return Json(new { Message = "Survey " + surveyId + " was already received." }, 409);
                 }
-                int petitionId = (int?)body["Id"] is int id && state.Petitions.ContainsKey(id) ? id : user.PetitionId;
+                int petitionId = ScriptOf(state, body["Id"], user);
                 var sent = body["Subject"]?.ToObject<Subject>() ?? new Subject();
                 var variables = state.QuestionVariables(petitionId);
                 var contact = new Dictionary<string, string>();
@@ -230,7 +232,7 @@ public static class ServerApp
                 record.UpdatedAt = DateTime.Now;
                 state.Answers.Add(new Submission
                 {
-                    MobileSurveyId = surveyId, User = user.Username, PetitionId = petitionId, Hid = s.Hid,
+                    MobileSurveyId = surveyId, User = user.Username, Hid = s.Hid,
                     CreatedSubject = record.Subject == sent, Received = DateTime.Now, Body = body,
                 });
                 return Json(new { MobileSurveyId = surveyId, s.Hid });
@@ -326,7 +328,7 @@ public static class ServerApp
             var user = Me(ctx);
             lock (state)
             {
-                int petitionId = (int?)body["petitionid"] is int id && state.Petitions.ContainsKey(id) ? id : user.PetitionId;
+                int petitionId = ScriptOf(state, body["petitionid"], user);
                 var key = ServerState.PhoneKey(to);
                 if (!state.Chats.TryGetValue(key, out var thread)) state.Chats[key] = thread = new List<TextMessage>();
                 var now = DateTime.Now.ToString(TimeFormat, CultureInfo.InvariantCulture);
@@ -363,13 +365,13 @@ public static class ServerApp
             lock (state)
             {
                 var html = Pages.Report(state, user, name);
-                return html == null ? Results.NotFound() : Results.Content(html, "text/html; charset=utf-8");
+                return html == null ? Results.NotFound() : Results.Content(html, HtmlType);
             }
         });
 
         // The hosted card page (a WebView page, no token): a plain form whose submit goes to the result page.
         app.MapGet("/PaymentRequestAnon.aspx", (HttpContext ctx) =>
-            Results.Content(Pages.CardForm(ctx.Request.Query), "text/html; charset=utf-8"));
+            Results.Content(Pages.CardForm(ctx.Request.Query), HtmlType));
 
         app.MapPost("/PaymentRequestAnon.aspx", async (HttpContext ctx) =>
         {
@@ -380,12 +382,7 @@ public static class ServerApp
                 return Results.Redirect("/PaymentResultAnon.aspx?action=cancel&localToken=" + Uri.EscapeDataString(token ?? ""));
             }
             var card = new string(((string)form["cardNumber"] ?? "").Where(char.IsDigit).ToArray());
-            var payment = new HostedPayment
-            {
-                LocalToken = token, ScriptId = form["scriptId"], Amount = form["amount"], Recurring = form["recurringPattern"],
-                PaymentProcessorTypeId = form["PaymentProcessorTypeId"], UserName = form["UserName"], CardholderName = form["cardholderName"],
-                CardLast4 = card.Length >= 4 ? card[^4..] : card, Received = DateTime.Now,
-            };
+            var payment = new HostedPayment { LocalToken = token };
             lock (state)
             {
                 (payment.Approved, payment.Message) =
@@ -401,31 +398,29 @@ public static class ServerApp
         });
 
         app.MapGet("/PaymentResultAnon.aspx", (HttpContext ctx) =>
-            Results.Content(Pages.CardResult(ctx.Request.Query), "text/html; charset=utf-8"));
+            Results.Content(Pages.CardResult(ctx.Request.Query), HtmlType));
 
-        // Test-only endpoints, answered on loopback only.
+        // Answered on loopback only: what the server holds (to check a run by hand), and the test's own switch that
+        // makes billing approve.
         var test = app.MapGroup("/test").AddEndpointFilter(async (ic, next) =>
             ic.HttpContext.Connection.RemoteIpAddress is { } ip && IPAddress.IsLoopback(ip) ? await next(ic) : Results.NotFound());
         test.MapGet("/state", () =>
         {
             lock (state)
             {
-                return Json(state);
+                return Json(new { state.Subjects, state.Answers, state.Knocks, state.Events, state.Chats, state.HostedPayments, state.Sales, state.IngenicoResponses });
             }
         });
-        test.MapPost("/billing/approve", () => SetBilling(state, true));
-        test.MapPost("/billing/decline", () => SetBilling(state, false));
+        test.MapPost("/billing/approve", () =>
+        {
+            lock (state)
+            {
+                state.BillingApproves = true;
+            }
+            return Json(new { BillingApproves = true });
+        });
 
         return app;
-    }
-
-    static IResult SetBilling(ServerState state, bool approves)
-    {
-        lock (state)
-        {
-            state.BillingApproves = approves;
-        }
-        return Json(new { BillingApproves = approves });
     }
 
     static IResult Json(object value, int status = 200) =>
@@ -445,6 +440,10 @@ public static class ServerApp
     }
 
     static User Me(HttpContext ctx) => (User)ctx.Items["user"];
+
+    /// <summary>The script the app names, if this server has it; else the user's own. Call under the state lock.</summary>
+    static int ScriptOf(ServerState state, JToken id, User user) =>
+        (int?)id is int script && state.Petitions.ContainsKey(script) ? script : user.PetitionId;
 
     /// <summary>The user of the first issued token among the Authorization values (the app's shared client can repeat the header).</summary>
     static User UserOf(ServerState state, HttpContext ctx)

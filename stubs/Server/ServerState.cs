@@ -1,6 +1,5 @@
 // Stand-in for the app's API server: what it holds. Seed data comes from data/*.json; everything the app
 // sends (knocks, answers, events, texts, sales) is kept here in memory. Lock on the instance to read or change it.
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace TalviBex.Server;
@@ -56,7 +55,6 @@ public class Submission
 {
     public string MobileSurveyId { get; set; }
     public string User { get; set; }
-    public int PetitionId { get; set; }
     /// <summary>The subject the answers were applied to (a new one when the app sent Hid 0).</summary>
     public int Hid { get; set; }
     public bool CreatedSubject { get; set; }
@@ -69,10 +67,6 @@ public class KnockRecord
     public string User { get; set; }
     public int Hid { get; set; }
     public int KnockStatus { get; set; }
-    public string Time { get; set; }
-    public double Latitude { get; set; }
-    public double Longitude { get; set; }
-    public string Imei { get; set; }
     public bool Applied { get; set; }
     public DateTime Received { get; set; }
 }
@@ -83,7 +77,6 @@ public class EventRecord
     public string Kind { get; set; }
     public string User { get; set; }
     public string Imei { get; set; }
-    public DateTime Received { get; set; }
     public JToken Body { get; set; }
 }
 
@@ -101,16 +94,8 @@ public class TextMessage
 public class HostedPayment
 {
     public string LocalToken { get; set; }
-    public string ScriptId { get; set; }
-    public string Amount { get; set; }
-    public string Recurring { get; set; }
-    public string PaymentProcessorTypeId { get; set; }
-    public string UserName { get; set; }
-    public string CardholderName { get; set; }
-    public string CardLast4 { get; set; }
     public bool Approved { get; set; }
     public string Message { get; set; }
-    public DateTime Received { get; set; }
 }
 
 public class Sale
@@ -120,7 +105,6 @@ public class Sale
     public string MobileSurveyId { get; set; }
     public string Amount { get; set; }
     public int PaymentMethodType { get; set; }
-    public int? PaymentProcessorTypeId { get; set; }
     public string RecurringPattern { get; set; }
     public bool IsHostedFormPayment { get; set; }
     public int Status { get; set; }
@@ -131,12 +115,9 @@ public class Sale
 
 public class ServerState
 {
-    /// <summary>The state of the server built last (tests that start one server in-process read it here).</summary>
-    public static ServerState Current { get; private set; }
-
-    [JsonIgnore] public List<User> Users { get; } = new();
+    public List<User> Users { get; } = new();
     /// <summary>Scripts by Id, as the data file gives them (with "_base" entries already merged).</summary>
-    [JsonIgnore] public Dictionary<int, JObject> Petitions { get; } = new();
+    public Dictionary<int, JObject> Petitions { get; } = new();
     /// <summary>Issued tokens → user name. Tokens never expire and outlive logout (queued requests replay with them).</summary>
     public Dictionary<string, string> Tokens { get; } = new();
     public List<SubjectRecord> Subjects { get; } = new();
@@ -182,8 +163,6 @@ public class ServerState
         {
             Chats[PhoneKey((string)thread["Number"])] = thread["Messages"].ToObject<List<TextMessage>>();
         }
-
-        Current = this;
     }
 
     public User UserByName(string name) =>

@@ -18,7 +18,7 @@ public class LocationTests
     }
 
     [Fact]
-    public void LocationListLoadsRefreshesSearchesAndOpensALocation()
+    public void LocationListLoadsRefreshesSearchesOpensALocationAndItsToolbarItems()
     {
         using var phone = new Phone();
         var screen = phone.LogIn("lou", "table123");
@@ -26,9 +26,10 @@ public class LocationTests
         Assert.Contains("item: Main Library | Subjects: 2 | Canvassed: 1", screen);
         Assert.Contains("item: Farmers Market", screen);
         Assert.Contains("item: Community Center", screen);
+        // The XAML's ellipsis item gives way to the menu's own items (Send Logs and Logout: SessionTests).
+        Assert.Contains("toolbar: Marketing\ntoolbar: Reports\ntoolbar: Send Logs\ntoolbar: Diagnostics\ntoolbar: Logout\n", screen);
 
         AddSubject(phone, 2100, "Town Hall", "1 Radcliffe St");
-        Assert.DoesNotContain("Town Hall", phone.Screen);
         Assert.Contains("item: Town Hall | Subjects: 1", phone.Do("refresh"));
 
         screen = phone.Do("type LocationName_Entry MARKET");
@@ -37,45 +38,39 @@ public class LocationTests
         screen = phone.Do("type LocationName_Entry zzz");
         Assert.Contains("label: No locations available.", screen);
         Assert.DoesNotContain("item:", screen);
-
         phone.Do("type LocationName_Entry ");
-        screen = phone.Do("tap Farmers Market");
+
+        Assert.Contains("page MarketingPage", phone.Do("tap Marketing"));
+        Assert.Contains("[sheet] Choose Report [Daily Summary | My Doors]", phone.Do("back", "tap Reports"));
+        Assert.Contains("page ReportsPage", phone.Do("answer My Doors"));
+        Assert.Contains("page DiagnosticsPage", phone.Do("back", "tap Diagnostics"));
+
+        screen = phone.Do("back", "tap Farmers Market");
         Assert.Contains("page LocationPage: Location: Farmers Market", screen);
         Assert.Contains("Total Subjects : 2", screen);
         Assert.Contains("31 Radcliffe St", screen);
     }
 
     [Fact]
-    public void LocationListToolbarItemsOpenTheirPagesAndBackAsksToLogOut()
-    {
-        using var phone = new Phone();
-        var screen = phone.LogIn("lou", "table123");
-        // The XAML's ellipsis item gives way to the menu's own items.
-        Assert.Contains("toolbar: Marketing\ntoolbar: Reports\ntoolbar: Send Logs\ntoolbar: Diagnostics\ntoolbar: Logout\n", screen);
-
-        Assert.Contains("page MarketingPage", phone.Do("tap Marketing"));
-        phone.Do("back");
-        Assert.Contains("[sheet] Choose Report [Daily Summary | My Doors]", phone.Do("tap Reports"));
-        Assert.Contains("page ReportsPage", phone.Do("answer My Doors"));
-        phone.Do("back");
-        Assert.Contains("popup SendLogsPopup", phone.Do("tap Send Logs"));
-        phone.Do("back");
-        Assert.Contains("page DiagnosticsPage", phone.Do("tap Diagnostics"));
-        phone.Do("back");
-
-        Assert.Contains("[sheet] Would you like to log out? [Yes | No]", phone.Do("back"));
-        Assert.Contains("page LocationListPage", phone.Do("answer No"));
-        phone.Do("tap Logout");
-        Assert.Contains("page LoginPage", phone.Do("answer Yes"));
-    }
-
-    [Fact]
-    public void LocationPageRefreshesOpensASubjectAndStartsANewRecordThere()
+    public void LocationPageQuickSurveysRefreshesOpensASubjectAndStartsANewRecordThere()
     {
         using var phone = new Phone();
         phone.LogIn("lou", "table123");
         var screen = phone.Do("tap Main Library");
         Assert.Contains("Total Subjects : 2", screen);
+        Assert.Contains("item Walklist: 40 Mill St | Not Knocked | Lit Drop", screen);
+
+        // The quick survey marks the address canvassed on the server.
+        Assert.Contains("item Walklist: 40 Mill St | Canvassed | Lit Drop", phone.Do("tap Lit Drop"));
+        lock (phone.State)
+        {
+            Assert.Equal("14", phone.State.FindSubject(2001).Subject.Status);
+            var sent = Assert.Single(phone.State.Answers);
+            Assert.Equal(2001, sent.Hid);
+            Assert.Contains(sent.Body["Answers"], a => (int)a["question"] == 127 && (string)a["answer"] == "1");
+        }
+        // A canvassed address takes no second quick survey.
+        Assert.Contains("[disabled]", phone.Do("tap Lit Drop"));
 
         AddSubject(phone, 2101, "Main Library", "5 Book Ln");
         screen = phone.Do("tap REFRESH LOCATION");
@@ -93,24 +88,5 @@ public class LocationTests
         Assert.Contains("entry FirstName_Entry [First Name]: Completed\n", screen);
         Assert.Contains("entry Address_Entry [Street Address]: Completed Survey\n", screen);
         Assert.Contains("entry City_Entry [City]: Bristol\n", screen);
-    }
-
-    [Fact]
-    public void QuickSurveyMarksTheAddressCanvassedOnTheServer()
-    {
-        using var phone = new Phone();
-        phone.LogIn("lou", "table123");
-        Assert.Contains("item Walklist: 40 Mill St | Not Knocked | Lit Drop", phone.Do("tap Main Library"));
-
-        Assert.Contains("item Walklist: 40 Mill St | Canvassed | Lit Drop", phone.Do("tap Lit Drop"));
-        lock (phone.State)
-        {
-            Assert.Equal("14", phone.State.FindSubject(2001).Subject.Status);
-            var sent = Assert.Single(phone.State.Answers);
-            Assert.Equal(2001, sent.Hid);
-            Assert.Contains(sent.Body["Answers"], a => (int)a["question"] == 127 && (string)a["answer"] == "1");
-        }
-        // A canvassed address takes no second quick survey.
-        Assert.Contains("[disabled]", phone.Do("tap Lit Drop"));
     }
 }

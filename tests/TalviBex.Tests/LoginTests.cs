@@ -3,7 +3,7 @@ namespace TalviBex.Tests;
 public class LoginTests
 {
     [Fact]
-    public void StartShowsLoginPageAndAnEmptyPasswordIsRefused()
+    public void StartShowsLoginPageAndAnEmptyOrWrongPasswordIsRefused()
     {
         using var phone = new Phone();
         Assert.Contains("page LoginPage", phone.Screen);
@@ -14,6 +14,14 @@ public class LoginTests
         screen = phone.Do("answer OK");
         Assert.DoesNotContain("[alert]", screen);
         Assert.Contains("page LoginPage", screen);
-        Assert.Empty(phone.State.Events);
+
+        screen = phone.Do("type Password walk124", "tap LOGIN");
+        Assert.Contains("[toast] Login Error. Login failed", screen);
+        Assert.Contains("page LoginPage", screen);
+        lock (phone.State)
+        {
+            Assert.Empty(phone.State.Tokens);
+            Assert.Empty(phone.State.Events);
+        }
     }
 }

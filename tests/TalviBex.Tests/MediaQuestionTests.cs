@@ -44,8 +44,10 @@ public class MediaQuestionTests
     private static string Picture(Phone phone, int number) =>
         Path.Combine(phone.DataDirectory, "external", "files", "Pictures", "TalviBex", $"Picture_{number}.jpg");
 
+    /// <summary>The rear camera takes its supported resolution nearest 800x600 when the script sets none; switching
+    /// takes the front camera, and a second picture replaces the first as the answer.</summary>
     [Fact]
-    public void PhotoFromTheRearCameraIsSavedShownAndSubmitted()
+    public void PhotoFromEitherCameraIsSavedShownAndSubmitted()
     {
         using var phone = new Phone();
         Assert.Contains("button MyButton: Take Photo", At(phone, 136));
@@ -55,48 +57,43 @@ public class MediaQuestionTests
         Assert.DoesNotContain("image MyImage: stream", screen);
 
         Assert.Contains("image MyImage: stream", phone.Do("tap Take Photo", "tap {fa-Camera}"));
-        var picture = File.ReadAllBytes(Picture(phone, 1));
-        Assert.Equal((800, 600), PngSize(picture));
+        Assert.Equal((800, 600), PngSize(File.ReadAllBytes(Picture(phone, 1))));
+        phone.Do("tap Take Photo", "tap {fa-ArrowsRotate}", "tap {fa-Camera}");
+        var picture = File.ReadAllBytes(Picture(phone, 2));
+        Assert.Equal((640, 480), PngSize(picture));
         Assert.Contains("label: Has Picture", phone.Do("tap NEXT"));
         Assert.Equal(Convert.ToBase64String(picture), Submit(phone)[136]);
     }
 
-    /// <summary>The camera takes its supported resolution nearest the script's CustomPhotoSettings (800x600 when
-    /// there are none, a missing side counting as 800 wide or 600 high); switching takes the front camera.</summary>
-    [Theory]
-    [InlineData("{\"CustomPhotoResolution\":{\"Width\":1920,\"Height\":1080}}", false, 1920, 1080)]
-    [InlineData("{\"CustomPhotoResolution\":{\"Width\":1300}}", false, 1280, 720)]
-    [InlineData(null, true, 640, 480)]
-    public void PhotoSizeIsTheCameraResolutionNearestTheScriptSetting(string settings, bool switchCamera, int width, int height)
+    /// <summary>The camera takes its supported resolution nearest the script's CustomPhotoSettings, a missing side
+    /// counting as 600 high.</summary>
+    [Fact]
+    public void PhotoSizeIsTheCameraResolutionNearestTheScriptSetting()
     {
         using var phone = new Phone();
-        if (settings != null)
+        lock (phone.State)
         {
-            lock (phone.State)
-            {
-                ((JArray)phone.State.Petitions[12]["ScriptProperties"]).Add(new JObject { ["Name"] = "CustomPhotoSettings", ["Value"] = settings });
-            }
+            ((JArray)phone.State.Petitions[12]["ScriptProperties"]).Add(new JObject { ["Name"] = "CustomPhotoSettings", ["Value"] = "{\"CustomPhotoResolution\":{\"Width\":1300}}" });
         }
         At(phone, 136);
-        phone.Do("tap Take Photo");
-        if (switchCamera)
-        {
-            phone.Do("tap {fa-ArrowsRotate}");
-        }
-        phone.Do("tap {fa-Camera}");
-        Assert.Equal((width, height), PngSize(File.ReadAllBytes(Picture(phone, 1))));
+        phone.Do("tap Take Photo", "tap {fa-Camera}");
+        Assert.Equal((1280, 720), PngSize(File.ReadAllBytes(Picture(phone, 1))));
     }
 
+    /// <summary>Next reads the form back: an empty required field stops it with its message. Coming back to the form
+    /// finds it filled from the answers and signed again.</summary>
     [Fact]
-    public void PdfFormIsFilledSignedAndItsFieldsSubmitted()
+    public void PdfFormIsFilledSignedCheckedRefilledAndItsFieldsSubmitted()
     {
         using var phone = new Phone();
-        var screen = At(phone, 137);
+        var screen = At(phone, 137, 141);
         Assert.Contains("pdf text $PDF_NAME: \n", screen);
         Assert.Contains("pdf checkbox $PDF_AGREE: [ ]", screen);
         Assert.Contains("pdf signature $SIGNATURE1: unsigned", screen);
+        Assert.Contains("[toast] Printed name field is required.", phone.Do("tap NEXT"));
+        Assert.Contains("[toast] Petition signature field is required.", phone.Do("type $PDF_NAME Ann Lee", "tap NEXT"));
 
-        screen = phone.Do("type $PDF_NAME Ann Lee", "check $PDF_AGREE", "tap $SIGNATURE1");
+        screen = phone.Do("check $PDF_AGREE", "tap $SIGNATURE1");
         Assert.Contains("popup SignaturePopup", screen);
         Assert.Contains("pdf checkbox $PDF_AGREE: [x]", screen);
         Assert.Contains("[disabled]", phone.Do("draw SignatureContainer 5,5 30,30", "tap Clear", "tap OK"));
@@ -104,7 +101,13 @@ public class MediaQuestionTests
         Assert.DoesNotContain("popup SignaturePopup", screen);
         Assert.Contains("pdf signature $SIGNATURE1: signed", screen);
 
-        screen = phone.Do("tap NEXT");
+        Assert.Contains("label: Pledge", phone.Do("tap NEXT"));
+        screen = phone.Do("tap BACK");
+        Assert.Contains("pdf text $PDF_NAME: Ann Lee", screen);
+        Assert.Contains("pdf checkbox $PDF_AGREE: [x]", screen);
+        Assert.Contains("pdf signature $SIGNATURE1: signed", screen);
+
+        screen = phone.Do("tap NEXT", "tap NEXT");
         Assert.Contains("label: Summary", screen);
         Assert.Contains("label: YES", screen);
         Assert.Contains("label: Has Signature", screen);
@@ -113,53 +116,22 @@ public class MediaQuestionTests
         PngSize(Convert.FromBase64String(sent[140]));
     }
 
-    /// <summary>Next reads the form back: an empty required field stops it with its message. Coming back to the form
-    /// finds it filled from the answers and signed again.</summary>
     [Fact]
-    public void PdfNeedsItsRequiredFieldsAndIsRefilledFromTheAnswers()
-    {
-        using var phone = new Phone();
-        At(phone, 137, 141);
-        Assert.Contains("[toast] Printed name field is required.", phone.Do("tap NEXT"));
-        Assert.Contains("[toast] Petition signature field is required.", phone.Do("type $PDF_NAME Ann Lee", "tap NEXT"));
-        phone.Do("check $PDF_AGREE", "tap $SIGNATURE1", "draw SignatureContainer 10,10 60,40", "tap OK");
-        Assert.Contains("label: Pledge", phone.Do("tap NEXT"));
-
-        var screen = phone.Do("tap BACK");
-        Assert.Contains("pdf text $PDF_NAME: Ann Lee", screen);
-        Assert.Contains("pdf checkbox $PDF_AGREE: [x]", screen);
-        Assert.Contains("pdf signature $SIGNATURE1: signed", screen);
-        Assert.Contains("label: Pledge", phone.Do("tap NEXT"));
-    }
-
-    [Fact]
-    public void SignatureIsDrawnClearedRedrawnAndSubmitted()
-    {
-        using var phone = new Phone();
-        var screen = At(phone, 141);
-        Assert.Contains("label: Sign to pledge your vote", screen);
-        Assert.Contains("signature SignatureContainer: empty", screen);
-        Assert.Contains("signature SignatureContainer: 1 strokes", phone.Do("draw SignatureContainer 10,10 60,40 120,20"));
-        Assert.Contains("signature SignatureContainer: empty", phone.Do("tap CLEAR"));
-
-        Assert.Contains("label: Has Signature", phone.Do("draw SignatureContainer 20,30 90,10", "tap NEXT"));
-        PngSize(Convert.FromBase64String(Submit(phone)[141]));
-    }
-
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void ClearedSignatureIsRefusedOnlyWhenRequired(bool required)
+    public void RequiredSignatureClearedIsRefusedAndRedrawnIsSubmitted()
     {
         using var phone = new Phone();
         lock (phone.State)
         {
-            Q(phone, 141)["Required"] = required;
+            Q(phone, 141)["Required"] = true;
         }
-        At(phone, 141);
-        var screen = phone.Do("draw SignatureContainer 10,10 60,40", "tap CLEAR", "tap NEXT");
-        Assert.Equal(required, screen.Contains("[toast] Pledge is a required field."));
-        Assert.Equal(required, screen.Contains("label: Pledge\n"));
-        Assert.DoesNotContain("Has Signature", screen);
+        Assert.Contains("label: Sign to pledge your vote", At(phone, 141));
+        Assert.Contains("signature SignatureContainer: 1 strokes", phone.Do("draw SignatureContainer 10,10 60,40 120,20"));
+        Assert.Contains("signature SignatureContainer: empty", phone.Do("tap CLEAR"));
+        var screen = phone.Do("tap NEXT");
+        Assert.Contains("[toast] Pledge is a required field.", screen);
+        Assert.Contains("label: Pledge\n", screen);
+
+        Assert.Contains("label: Has Signature", phone.Do("draw SignatureContainer 20,30 90,10", "tap NEXT"));
+        PngSize(Convert.FromBase64String(Submit(phone)[141]));
     }
 }

@@ -34,13 +34,15 @@ public class PaymentTests
         lock (phone.State) return phone.State.Sales.ToList();
     }
 
+    /// <summary>Stripe (9) takes no e-checks.</summary>
     [Fact]
     public void DonationChecksItsChoicesAndCashSubmitsWithoutASale()
     {
-        using var phone = AtDonation();
+        using var phone = AtDonation(9);
         Assert.Contains("[toast] Please select a donation amount", phone.Do("tap NEXT"));
         phone.Do("tap $ 10");
         Assert.Contains("[toast] Please select a payment type", phone.Do("tap NEXT"));
+        Assert.Contains("[toast] Payment processor doesn't support ACH.", phone.Do("tap E-Check", "tap NEXT"));
         phone.Do("tap Cash", "type Other Amount 12,x");
         Assert.Contains("[toast] Other Amount is incorrectly formatted", phone.Do("tap NEXT"));
 
@@ -53,12 +55,13 @@ public class PaymentTests
         Assert.Empty(Sales(phone));
     }
 
+    /// <summary>A declined card shows the error and goes back to the question; once the test's own call makes
+    /// billing approve, the card resumes the survey.</summary>
     [Fact]
-    public void CardPageOpensAtTheBuiltUrlAndADeclinedCardShowsTheError()
+    public void CardPageOpensAtTheBuiltUrlDeclinesThenApprovesAndTheSaleGoesWithTheAnswers()
     {
         using var phone = AtDonation();
-        phone.Do("tap Credit Card", "type Other Amount 12.50");
-        var screen = phone.Do("tap NEXT");
+        var screen = phone.Do("tap Credit Card", "type Other Amount 12.50", "tap NEXT");
         Assert.Contains("page CreditCardPaymentPage", screen);
         Assert.Matches(@"web: http://127\.0\.0\.1:\d+/PaymentRequestAnon\.aspx\?scriptId=12&localToken=[0-9a-f-]{36}&amount=12\.50&.*recurringPattern=ONE-TIME&Address1=12\+Elm\+St.*&PaymentProcessorTypeId=7&name=Pat\+Payer&UserName=casey", screen);
         Assert.Contains("entry cardholderName [Name on card]: Pat Payer", screen);
@@ -71,17 +74,12 @@ public class PaymentTests
         Assert.Contains("page CreditCardPaymentPage", screen);
         lock (phone.State) Assert.False(phone.State.HostedPayments.Single().Approved);
         Assert.Contains("label: Would you like to chip in to the campaign?", phone.Do("tap BACK"));
-    }
 
-    [Fact]
-    public void ApprovedCardResumesTheSurveyAndTheSaleGoesWithTheAnswers()
-    {
-        using var phone = AtDonation();
         using (var http = new HttpClient())
             http.PostAsync(phone.Server.Urls.First() + "/test/billing/approve", null).Result.EnsureSuccessStatusCode();
-        phone.Do("tap MONTHLY", "tap $ 20", "tap Credit Card", "tap NEXT");
+        phone.Do("tap MONTHLY", "tap $ 20", "tap NEXT");
         phone.Do("type cardNumber 4111 1111 1111 1111", "type expiry 12/29", "type cvv 123");
-        var screen = phone.Do("tap Pay");
+        screen = phone.Do("tap Pay");
         Assert.Contains("page QuestionsPage", screen);
         Assert.Contains("label: Summary", screen);
 
@@ -95,11 +93,13 @@ public class PaymentTests
         Assert.Equal("APPROVED", (string)sent.Body["PaymentResponse"]);
     }
 
+    /// <summary>Vantiv (2) takes e-checks, and cards only through a backup processor, which this script lacks.</summary>
     [Fact]
     public void ECheckNeedsNineDigitRoutingAndADeclinedSaleCanBeSubmittedAnyway()
     {
-        using var phone = AtDonation();
-        Assert.Contains("page ACHPaymentPage", phone.Do("tap E-Check", "tap $ 10", "tap NEXT"));
+        using var phone = AtDonation(2);
+        Assert.Contains("[toast] Please enable backup payment processing.", phone.Do("tap Credit Card", "tap $ 10", "tap NEXT"));
+        Assert.Contains("page ACHPaymentPage", phone.Do("tap E-Check", "tap NEXT"));
         phone.Do("type Routing number 12345678", "type Account number 123");
         Assert.Contains("[toast] Please enter a valid 9-digit routing number.", phone.Do("tap NEXT"));
         phone.Do("type Routing number 123456789");
@@ -116,16 +116,5 @@ public class PaymentTests
         var sent = Sent(phone);
         Assert.Equal("DECLINED", (string)sent.Body["PaymentResponse"]);
         Assert.Equal((true, "123456789"), ((bool)sent.Body["Cart"]["ACH"], (string)sent.Body["Cart"]["ABARouting"]));
-    }
-
-    [Theory]
-    [InlineData(9, "E-Check", "Payment processor doesn't support ACH.")]
-    [InlineData(2, "Credit Card", "Please enable backup payment processing.")]
-    public void ProcessorsRefuseWhatTheyCannotTake(int processor, string paymentType, string toast)
-    {
-        using var phone = AtDonation(processor);
-        var screen = phone.Do($"tap {paymentType}", "tap $ 10", "tap NEXT");
-        Assert.Contains($"[toast] {toast}", screen);
-        Assert.Contains("label: Would you like to chip in to the campaign?", screen);
     }
 }

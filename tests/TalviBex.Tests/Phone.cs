@@ -54,11 +54,21 @@ public sealed class Phone : IDisposable
         return new Phone(Server, DataDirectory);
     }
 
+    /// <summary>Lines the device prints when it cannot carry out a command.</summary>
+    private static readonly string[] refusals = { "no element:", "no item:", "no button:", "no dialog open", "a dialog is open", "unknown command:", "usage:" };
+
+    /// <summary>Types one command and returns the screen; a command the device cannot carry out fails the test.</summary>
     public string Do(string command)
     {
         device.StandardInput.WriteLine(command);
         device.StandardInput.Flush();
-        return Screen = ReadScreen();
+        Screen = ReadScreen();
+        var refused = Screen.Split('\n').FirstOrDefault(line => refusals.Any(line.StartsWith));
+        if (refused != null)
+        {
+            throw new InvalidOperationException($"{command}: {refused}");
+        }
+        return Screen;
     }
 
     /// <summary>Runs each command in turn and returns the last screen.</summary>

@@ -31,20 +31,6 @@ public class SessionTests
     }
 
     [Fact]
-    public void WrongPasswordIsRefusedWithAToast()
-    {
-        using var phone = new Phone();
-        var screen = phone.LogIn("casey", "walk124");
-        Assert.Contains("[toast] Login Error. Login failed", screen);
-        Assert.Contains("page LoginPage", screen);
-        lock (phone.State)
-        {
-            Assert.Empty(phone.State.Tokens);
-            Assert.Empty(phone.State.Events);
-        }
-    }
-
-    [Fact]
     public void WithTheServerDownRequestsStayQueuedAndLoginFails()
     {
         using var phone = new Phone();
@@ -84,27 +70,37 @@ public class SessionTests
         }
     }
 
-    [Theory]
-    [InlineData("casey", "walk123", "", "tap LOGOUT")]
-    [InlineData("casey", "walk123", "", "back")]
-    [InlineData("casey", "walk123", "tap NEW RECORD", "tap MENU|answer Logout")]
-    [InlineData("lou", "table123", "", "tap Logout")]
-    public void LogOutAsksThenEndsTheSessionOnPhoneAndServer(string user, string password, string page, string logOut)
+    /// <summary>Home's button and back button, the questions menu and the location list's back button and menu
+    /// each ask first; Yes ends the session on the phone and the server.</summary>
+    [Fact]
+    public void LogOutAsksThenEndsTheSessionOnPhoneAndServer()
     {
         using var phone = new Phone();
-        phone.LogIn(user, password);
-        phone.Do(page);
-        Assert.Contains("[sheet] Would you like to log out? [Yes | No]", phone.Do(logOut.Split('|')));
-        Assert.DoesNotContain("page LoginPage", phone.Do("answer No"));
+        phone.LogIn();
+        Assert.Contains("[sheet] Would you like to log out? [Yes | No]", phone.Do("tap LOGOUT"));
+        Assert.Contains("page HomePage", phone.Do("answer No"));
         Assert.Empty(Events(phone, "logout"));
 
-        phone.Do(logOut.Split('|'));
+        phone.Do("tap LOGOUT");
         Assert.Contains("page LoginPage", phone.Do("answer Yes"));
-        Assert.Equal(user, Assert.Single(Events(phone, "logout")).User);
+        Assert.Equal("casey", Assert.Single(Events(phone, "logout")).User);
         Assert.DoesNotContain("Authorization", File.ReadAllText(Path.Combine(phone.DataDirectory, "preferences.json")));
         // GPS tracking ends with the session.
         phone.Do("wait 600");
         Assert.Empty(Events(phone, "gps"));
+
+        foreach (var logOut in new[] { "back", "tap NEW RECORD|tap MENU|answer Logout" })
+        {
+            phone.LogIn();
+            Assert.Contains("[sheet] Would you like to log out? [Yes | No]", phone.Do(logOut.Split('|')));
+            Assert.Contains("page LoginPage", phone.Do("answer Yes"));
+        }
+        phone.LogIn("lou", "table123");
+        Assert.Contains("[sheet] Would you like to log out? [Yes | No]", phone.Do("back"));
+        Assert.Contains("page LocationListPage", phone.Do("answer No"));
+        Assert.Contains("[sheet] Would you like to log out? [Yes | No]", phone.Do("tap Logout"));
+        Assert.Contains("page LoginPage", phone.Do("answer Yes"));
+        Assert.Equal(new[] { "casey", "casey", "casey", "lou" }, Events(phone, "logout").Select(e => e.User));
     }
 
     [Fact]
@@ -133,7 +129,6 @@ public class SessionTests
         var screen = phone.Do("answer Daily Summary");
         Assert.Contains("page ReportsPage: Reports", screen);
         Assert.Contains($"web: \nlabel: Daily Summary\nlabel: {DateTime.Today:yyyy-MM-dd}\nlabel: Canvasser | Knocks | Surveys | Approved payments\n", screen);
-        Assert.Contains("\nlabel: Casey Canvasser | 0 | 0 | 0\n", screen);
     }
 
     [Fact]

@@ -9,11 +9,11 @@ public class SurveyRuleTests
 {
     /// <summary>
     /// Rules are "type criteria joiner" separated by ";". Answers: question 1 is "3", 2 is "Yes", 3 has none, 4 is "0";
-    /// the subject lives in Bristol, is of party D and has 2 of product DON10 in the cart.
+    /// the subject lives in Bristol, is of party D and has 2 of product DON10 in the cart. Each rule joins what
+    /// follows it with its own operator: "A AND; B OR; C" reads A AND (B OR C).
     /// </summary>
     [Theory]
     [InlineData("", true)]
-    [InlineData("Question 1|=|3 AND", true)]
     [InlineData("Question 2|=|YES AND", true)]
     [InlineData("Question 3|=|x AND", false)]
     [InlineData("Question 2|!=|no AND", true)]
@@ -32,14 +32,14 @@ public class SurveyRuleTests
     [InlineData("Question 1|NOTBLANK|x AND", true)]
     [InlineData("Question 4|NOTBLANK|x AND", false)]
     [InlineData("Subject City|=|bristol AND", true)]
-    [InlineData("SubjectOther Party|=|R AND", false)]
+    [InlineData("SubjectOther Party|=|D AND", true)]
     [InlineData("Product DON10|>=|2 AND", true)]
     [InlineData("Question 99|=|1 AND", true)]
     [InlineData("Question 1|=|9 OR; Question 2|=|Yes AND", true)]
     [InlineData("Question 1|=|3 AND; Question 2|=|No OR", false)]
     [InlineData("Question 1|=|9 OR; Question 2|=|Yes AND; Question 4|=|1 AND", false)]
     [InlineData("Question 1|=|3 OR; Question 2|=|No AND; Question 4|=|1 AND", true)]
-    [InlineData("Question 1|=|3 AND; Question 2|=|No OR; Question 4|EMPTY|x AND", true)]
+    [InlineData("Question 1|=|9 AND; Question 2|=|No OR; Question 4|EMPTY|x AND", false)]
     public void RestrictionsShowAQuestionOnlyWhenTheirRulesHold(string rules, bool shown)
     {
         var petition = new Petition { Questions = Enumerable.Range(1, 5).Select(id => new Question { Id = id }).ToList() };

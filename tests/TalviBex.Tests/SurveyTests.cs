@@ -6,29 +6,50 @@ namespace TalviBex.Tests;
 /// <summary>The survey on the device: moving through it, each question type, contact info, summary and submit.</summary>
 public class SurveyTests
 {
+    /// <summary>From Home's new record to submit, with an answer of every type; each required question left empty
+    /// first gives the code's own message.</summary>
     [Fact]
-    public void WholeSurveyFromNewRecordIsSubmittedWithAnAnswerOfEveryType()
+    public void WholeSurveyRefusesEachRequiredAnswerLeftEmptyAndIsSubmittedWithAnAnswerOfEveryType()
     {
         using var phone = new Phone();
-        // The petition form's own checks are the PDF issue's; here it is only passed over.
         Script(phone, s =>
         {
+            foreach (var id in new[] { 120, 122, 123, 124, 127, 129, 130, 132 }) Q(s, id)["Required"] = true;
+            Q(s, 122)["Restrictions"] = null;
+            Q(s, 122)["Branch"] = 0;
+            // The petition form's own checks are the PDF issue's; here it is only passed over.
             Q(s, 138)["Required"] = false;
             Q(s, 140)["Required"] = false;
         });
         phone.LogIn();
+        phone.Do("tap NEW RECORD");
 
-        Assert.Contains("[toast] First Name field is required.", phone.Do("tap NEW RECORD", "tap NEXT"));
-        Assert.Contains("label: Language", phone.Do("type FirstName_Entry Ann", "type LastName_Entry Lee", "type Where do you work? Parks Dept", "tap NEXT"));
-        Assert.Contains("label: Top issue", phone.Do("tap English", "tap NEXT", "tap Yes", "tap NEXT"));
-        Assert.Contains("Repairs 14 playgrounds", phone.Do("type Other Lighting", "tap NEXT", "tap Knock doors", "tap Make calls", "tap NEXT"));
+        void Refused(string message, params string[] then)
+        {
+            Assert.Contains("[toast] " + message, phone.Do("tap NEXT"));
+            phone.Do(then.Append("tap NEXT").ToArray());
+        }
+        Refused("First Name field is required.", "type FirstName_Entry Ann", "type LastName_Entry Lee", "type Where do you work? Parks Dept");
+        Refused("Language is a required field.", "tap English");
+        Refused("Support is a required field.", "tap Yes");
+        Refused("Why not is a required field.", "type What concerns you about the levy? Cost");
+        Refused("Top issue is a required field.", "type Other Lighting");
+        Refused("Volunteer is a required field.", "tap Knock doors", "tap Make calls", "tap Host an event");
+        Assert.Contains("[toast] You have selected more than the 2 allowed answers", phone.Screen);
+        Assert.Contains("Repairs 14 playgrounds", phone.Do("tap Host an event", "tap NEXT"));
         Assert.Contains("/files/levy-facts.html", phone.Do("tap NEXT"));
-        phone.Do("tap NEXT", "tap YES", "tap NEXT", "check _checkbox", "tap NEXT", "tap btn_icon");
-        Assert.Contains("entry Date_Entry [Date]: 07/05/2025", phone.Do("type calendar 07/05/2025", "tap OK"));
-        var screen = phone.Do("tap NEXT", "type Answer_Entry Evenings", "tap NEXT", "type Answer_Entry 2", "tap Own", "tap NO", "tap NEXT");
-        Assert.Contains("label: Donation", screen);
+        phone.Do("tap NEXT");
+        Refused("Literature is a required field.", "tap YES");
+        phone.Do("check _checkbox", "tap NEXT");
+        Refused("Follow-up is a required field.", "type Date_Entry 13452025");
+        Assert.Contains("[alert] Validation Errors Found: Date verification failed.", phone.Screen);
+        Assert.Contains("entry Date_Entry [Date]: 07/05/2025", phone.Do("answer OK", "tap btn_icon", "type calendar 07/05/2025", "tap OK"));
+        phone.Do("tap NEXT");
+        Refused("Best time is a required field.", "type Answer_Entry Evenings");
+        Refused("Adults is a required field.", "type Answer_Entry 2", "tap Own", "tap NO");
+        Assert.Contains("label: Donation", phone.Screen);
         Assert.Contains("label: Photo", phone.Do("tap SKIP"));
-        screen = phone.Do("tap NEXT", "tap NEXT", "tap NEXT");
+        var screen = phone.Do("tap NEXT", "tap NEXT", "tap NEXT");
         Assert.Contains("label: Summary", screen);
         Assert.Contains("label: Ann Lee", screen);
         Assert.Contains("label: Knock doors, Make calls", screen);
@@ -42,8 +63,9 @@ public class SurveyTests
             Assert.True(sent.CreatedSubject);
             var expected = new Dictionary<int, string>
             {
-                [101] = "Ann", [112] = "Parks Dept", [120] = "1201", [121] = "1211", [123] = "Lighting", [124] = "[\"1241\",\"1242\"]",
+                [101] = "Ann", [112] = "Parks Dept", [120] = "1201", [121] = "1211", [122] = "Cost", [123] = "Lighting", [124] = "[\"1241\",\"1242\"]",
                 [127] = "1", [128] = "1281", [129] = "07/05/2025", [130] = "Evenings", [132] = "2", [133] = "1331", [134] = "0",
+                [141] = null, // the signature, not required, passed over unsigned
             };
             Assert.All(expected, e => Assert.Equal(e.Value, Answer(sent, e.Key)));
             var subject = phone.State.FindSubject(sent.Hid).Subject;
@@ -71,56 +93,22 @@ public class SurveyTests
 
     /// <summary>
     /// An answer's branch comes first, then the question's branch, then the order; a question whose restriction
-    /// fails is passed over. Support (121) is given a question branch to Follow-up that its answers always beat.
+    /// fails is passed over without its question branch. Support (121) is given a question branch to Follow-up
+    /// that its answers always beat.
     /// </summary>
-    [Theory]
-    [InlineData("Undecided", "Levy facts", "screen", "Park map")]
-    [InlineData("No", "Why not", "type What concerns you about the levy? Cost", "Literature")]
-    [InlineData("Yes", "Top issue", "screen", "Volunteer")]
-    public void BranchingGoesByAnswerThenQuestionThenOrder(string support, string next, string step, string after)
+    [Fact]
+    public void BranchingGoesByAnswerThenQuestionThenOrder()
     {
         using var phone = new Phone();
         Script(phone, s => Q(s, 121)["Branch"] = 129);
         phone.LogIn();
         phone.Do("tap NEW RECORD", "type FirstName_Entry Ann", "type LastName_Entry Lee", "tap NEXT", "tap NEXT");
-        Assert.Contains("label: " + next, phone.Do("tap " + support, "tap NEXT"));
-        Assert.Contains("label: " + after, phone.Do(step, "tap NEXT"));
-    }
-
-    [Fact]
-    public void EachQuestionTypeRefusesARequiredAnswerLeftEmpty()
-    {
-        using var phone = new Phone();
-        Script(phone, s =>
-        {
-            foreach (var id in new[] { 120, 122, 123, 124, 127, 129, 130, 132 }) Q(s, id)["Required"] = true;
-            Q(s, 122)["Restrictions"] = null;
-            Q(s, 122)["Branch"] = 0;
-        });
-        phone.LogIn();
-        phone.Do("tap NEW RECORD", "type FirstName_Entry Ann", "type LastName_Entry Lee", "tap NEXT");
-
-        void Refused(string message, params string[] then)
-        {
-            Assert.Contains("[toast] " + message, phone.Do("tap NEXT"));
-            phone.Do(then.Append("tap NEXT").ToArray());
-        }
-        Refused("Language is a required field.", "tap English");
-        Refused("Support is a required field.", "tap Yes");
-        Refused("Why not is a required field.", "type What concerns you about the levy? Cost");
-        Refused("Top issue is a required field.", "type Other Lighting");
-        Refused("Volunteer is a required field.", "tap Knock doors", "tap Make calls", "tap Host an event");
-        Assert.Contains("[toast] You have selected more than the 2 allowed answers", phone.Screen);
-        Assert.Contains("label: Park map", phone.Do("tap Host an event", "tap NEXT", "tap NEXT"));
-        phone.Do("tap NEXT");
-        Refused("Literature is a required field.", "tap NO");
-        Assert.Contains("label: Follow-up", phone.Do("tap NEXT"));
-        Refused("Follow-up is a required field.", "type Date_Entry 13452025");
-        Assert.Contains("[alert] Validation Errors Found: Date verification failed.", phone.Screen);
-        phone.Do("answer OK", "type Date_Entry 07042025", "tap NEXT");
-        Refused("Best time is a required field.", "type Answer_Entry Evenings");
-        Refused("Adults is a required field.", "type Answer_Entry 2");
-        Assert.Contains("label: Donation", phone.Screen);
+        Assert.Contains("label: Levy facts", phone.Do("tap Undecided", "tap NEXT"));
+        // No has no branch: Why not is next in order, shown by its restriction, and branches to Literature.
+        Assert.Contains("label: Why not", phone.Do("tap BACK", "tap No", "tap NEXT"));
+        Assert.Contains("label: Literature", phone.Do("type What concerns you about the levy? Cost", "tap NEXT"));
+        // Nor has Yes, and Why not's restriction then passes it over, branch and all.
+        Assert.Contains("label: Top issue", phone.Do("tap BACK", "tap BACK", "tap Yes", "tap NEXT"));
     }
 
     [Fact]

@@ -33,47 +33,34 @@ public class TextMessageTests
         Assert.Contains("item Walklist: See you Thursday | 06/02/2024 09:00:00 | received", phone.Do("tap Refresh"));
 
         Assert.Contains("page WalklistDetailsPage: 12 Main St", phone.Do("tap Back"));
+
+        // The questions menu opens the survey subject's thread too.
+        phone.Do("tap START SURVEY", "tap MENU");
+        Assert.Contains("[sheet] Choose a number: [2155550101 | 2155550100]", phone.Do("answer Message"));
+        screen = phone.Do("answer 2155550101");
+        Assert.Contains("page TextMessagePopup", screen);
+        Assert.Contains("item Walklist: See you Thursday", screen);
     }
 
     [Fact]
-    public void SendStoresTheMessageOnTheServerAndRefusesEmptyOrOfflineSends()
+    public void SendStoresAPresetOnTheServerAndRefusesEmptyOrOfflineSends()
     {
         using var phone = new Phone();
         OpenAnnsThread(phone);
         Assert.Contains("[toast] Please enter a message", phone.Do("tap Send"));
         Assert.Equal(2, Thread(phone).Count);
 
-        phone.Do("type Enter message... Meeting is Thursday at 7");
+        // The script's predefined texts fill the message.
+        Assert.Contains("[sheet] Choose a message [Thanks for talking with us today! | Here are the levy facts: ", phone.Do("tap Presets"));
+        Assert.Contains("entry [Enter message...]: Can we count on your vote on Nov 5?\n", phone.Do("answer Can we count on your vote on Nov 5?"));
         var screen = phone.Do("tap Send");
-        Assert.Contains("item Walklist: Meeting is Thursday at 7 |", screen);
+        Assert.Contains("item Walklist: Can we count on your vote on Nov 5? |", screen);
         Assert.Contains("entry [Enter message...]: \n", screen);
         var sent = Thread(phone).Last();
-        Assert.Equal(("Meeting is Thursday at 7", "2155550101", "+12155550199"), (sent.Body, sent.To, sent.From));
+        Assert.Equal(("Can we count on your vote on Nov 5?", "2155550101", "+12155550199"), (sent.Body, sent.To, sent.From));
 
         phone.Do("net off", "type Enter message... Are you there?");
         Assert.Contains("[toast] Error: Check network connection.", phone.Do("tap Send"));
         Assert.Equal(3, Thread(phone).Count);
-    }
-
-    [Fact]
-    public void PresetsFillTheMessage()
-    {
-        using var phone = new Phone();
-        OpenAnnsThread(phone);
-        var screen = phone.Do("tap Presets");
-        Assert.Contains("[sheet] Choose a message [Thanks for talking with us today! | Here are the levy facts: ", screen);
-        Assert.Contains("entry [Enter message...]: Can we count on your vote on Nov 5?\n", phone.Do("answer Can we count on your vote on Nov 5?"));
-    }
-
-    [Fact]
-    public void QuestionsMenuMessageOpensTheSubjectsThread()
-    {
-        using var phone = new Phone();
-        phone.LogIn();
-        phone.Do("tap MY WALKLIST", "tap 12 Main St", "tap START SURVEY", "tap MENU");
-        Assert.Contains("[sheet] Choose a number: [2155550101 | 2155550100]", phone.Do("answer Message"));
-        var screen = phone.Do("answer 2155550101");
-        Assert.Contains("page TextMessagePopup", screen);
-        Assert.Contains("item Walklist: Happy to help. When is the next volunteer meeting?", screen);
     }
 }

@@ -5,7 +5,7 @@ namespace TalviBex.Tests;
 public class WalklistTests
 {
     [Fact]
-    public void HomeShowsTheButtonsTheScriptEnablesAndOpensTheSurvey()
+    public void HomeShowsTheButtonsTheScriptEnablesAndSubjectLookupOpensTheSurvey()
     {
         using var phone = new Phone();
         var screen = phone.LogIn();
@@ -17,19 +17,12 @@ public class WalklistTests
         // casey's script has no marketing material (dana's has: MarketingOpensFromHomeAndTheQuestionsMenu).
         Assert.DoesNotContain("MARKETING", screen);
 
-        screen = phone.Do("tap NEW RECORD");
-        Assert.Contains("page QuestionsPage", screen);
-        Assert.Contains("entry FirstName_Entry [First Name]: \n", screen);
-
-        phone.Do("back", "tap SUBJECT LOOKUP", "type Last Name Lee", "tap Search");
+        // New record, Diagnostics and Logout are run by the survey and session tests.
+        phone.Do("tap SUBJECT LOOKUP", "type Last Name Lee", "tap Search");
         screen = phone.Do("tap Bob Lee");
         Assert.Contains("page QuestionsPage", screen);
         Assert.Contains("entry FirstName_Entry [First Name]: Bob\n", screen);
         Assert.Contains("entry Address_Entry [Street Address]: 12 Main St\n", screen);
-
-        Assert.Contains("page DiagnosticsPage", phone.Do("back", "tap Diagnostics"));
-        phone.Do("back", "tap LOGOUT");
-        Assert.Contains("page LoginPage", phone.Do("answer Yes"));
     }
 
     [Fact]
@@ -42,24 +35,35 @@ public class WalklistTests
         // An address shows the highest status of its subjects: Ann is not knocked, Bob not home.
         Assert.Contains("item Walklist: 12 Main St | Not Home | Lit Drop\nitem Walklist: 14 Main St | Not Knocked", screen);
 
-        phone.Do("tap KNOCK FILTER", "tap Not Home", "tap Refused");
+        phone.Do("tap KNOCK FILTER", "tap Not Knocked", "tap Refused");
         screen = phone.Do("tap SET FILTER");
-        Assert.Contains("label: Knock status : Not Home, Refused", screen);
-        Assert.Contains("label: Total Addresses : 2", screen);
+        Assert.Contains("label: Knock status : Not Knocked, Refused", screen);
+        Assert.Contains("label: Total Addresses : 9", screen);
+        // Ann is not knocked, so 12 Main St stays, though it shows Bob's higher status.
+        Assert.Contains("item Walklist: 12 Main St | Not Home", screen);
         Assert.Contains("item Walklist: 22 Pine St | Refused", screen);
+        Assert.DoesNotContain("15 Main St", screen);
+        // The filter page shows the choice in force; cancel leaves it.
+        Assert.Contains("item KnockStatusFilter: * Not Knocked\n", phone.Do("tap KNOCK FILTER"));
+        Assert.Contains("label: Total Addresses : 9", phone.Do("tap CANCEL"));
 
-        phone.Do("tap STREET FILTER", "tap Main St");
-        screen = phone.Do("tap SET FILTER");
-        Assert.Contains("label: Street : Main St", screen);
-        Assert.Contains("label: Total Addresses : 1\nbutton: REFRESH WALKLIST\nitem Walklist: 12 Main St | Not Home", screen);
+        phone.Do("tap STREET FILTER", "tap Oak Ave", "tap Pine St", "tap SET FILTER");
+        Assert.Contains("item: * Oak Ave\nitem: * Pine St\n", phone.Do("tap STREET FILTER"));
+        screen = phone.Do("tap CANCEL");
+        Assert.Contains("label: Street : Oak Ave, Pine St", screen);
+        Assert.Contains("label: Total Addresses : 5", screen);
 
-        screen = phone.Do("check OddFilter");
-        Assert.Contains("label: Total Addresses : 0", screen);
-        Assert.DoesNotContain("item Walklist", screen);
+        screen = phone.Do("check EvenFilter");
+        Assert.Contains("label: Total Addresses : 2", screen);
+        Assert.Contains("item Walklist: 4 Oak Ave", screen);
+        Assert.DoesNotContain("3 Oak Ave", screen);
+        // Odd and even together show every number again.
+        Assert.Contains("label: Total Addresses : 5", phone.Do("check OddFilter"));
 
         screen = phone.Do("tap RESET FILTER");
         Assert.Contains("label: Knock status : All\nlabel: Street : All", screen);
         Assert.Contains("switch OddFilter: off", screen);
+        Assert.Contains("switch EvenFilter: off", screen);
         Assert.Contains("label: Total Addresses : 11", screen);
 
         // A refresh asks for what changed since the last load: Carla's new status, not Erin's older change.
@@ -75,56 +79,32 @@ public class WalklistTests
         Assert.Contains("item Walklist: 17 Main St | Not Knocked", screen);
     }
 
+    /// <summary>dana's walk list (Elm St) has no coordinates; emptied, it has no subjects at all.</summary>
     [Fact]
-    public void FiltersKeepAnAddressWhenAnySubjectMatchesAndCombineOddAndEven()
+    public void WithoutAddressesTheFiltersAndTheMapSayNoAddressesFound()
     {
         using var phone = new Phone();
-        phone.LogIn();
-        phone.Do("tap MY WALKLIST", "tap KNOCK FILTER", "tap Not Knocked");
-        var screen = phone.Do("tap SET FILTER");
-        // Ann is not knocked, so 12 Main St stays, though it shows Bob's higher status.
-        Assert.Contains("item Walklist: 12 Main St | Not Home", screen);
-        Assert.Contains("label: Total Addresses : 8", screen);
-        Assert.DoesNotContain("15 Main St", screen);
-
-        // The filter page shows the choice in force; cancel leaves it.
-        Assert.Contains("item KnockStatusFilter: * Not Knocked\n", phone.Do("tap KNOCK FILTER"));
-        Assert.Contains("label: Total Addresses : 8", phone.Do("tap CANCEL"));
-
-        screen = phone.Do("check EvenFilter");
-        Assert.Contains("label: Total Addresses : 4", screen);
-        Assert.DoesNotContain("17 Main St", screen);
-        Assert.Contains("item Walklist: 4 Oak Ave", screen);
-        // Odd and even together show every number again.
-        Assert.Contains("label: Total Addresses : 8", phone.Do("check OddFilter"));
-
-        phone.Do("tap STREET FILTER", "tap Oak Ave", "tap Pine St", "tap SET FILTER");
-        Assert.Contains("item: * Oak Ave\nitem: * Pine St\n", phone.Do("tap STREET FILTER"));
-        screen = phone.Do("tap CANCEL");
-        Assert.Contains("label: Street : Oak Ave, Pine St", screen);
-        Assert.Contains("label: Total Addresses : 4", screen);
-    }
-
-    [Theory]
-    [InlineData(false)] // dana's walk list (Elm St) has no coordinates
-    [InlineData(true)]  // dana's walk list is empty
-    public void WithoutAddressesTheMapAndFiltersSayNoAddressesFound(bool empty)
-    {
-        using var phone = new Phone();
-        if (empty)
+        List<SubjectRecord> elmSt;
+        lock (phone.State)
         {
-            lock (phone.State) phone.State.Subjects.RemoveAll(s => s.ScriptId == 14);
+            elmSt = phone.State.Subjects.FindAll(s => s.ScriptId == 14);
+            phone.State.Subjects.RemoveAll(s => s.ScriptId == 14);
         }
         phone.LogIn("dana", "walk456");
-        var screen = phone.Do("tap MAP");
+        var screen = phone.Do("tap MY WALKLIST", "tap KNOCK FILTER");
+        Assert.Contains("label: Total Addresses : 0", screen);
+        Assert.Contains("[toast] No addresses found.", screen);
+        Assert.Contains("page WalklistPage", screen);
+
+        lock (phone.State)
+        {
+            elmSt.ForEach(s => s.UpdatedAt = DateTime.Now);
+            phone.State.Subjects.AddRange(elmSt);
+        }
+        Assert.Contains("label: Total Addresses : 2", phone.Do("tap REFRESH WALKLIST"));
+        screen = phone.Do("back", "tap MAP");
         Assert.Contains("[toast] No addresses found.", screen);
         Assert.Contains("page HomePage", screen);
-
-        screen = phone.Do("tap MY WALKLIST");
-        Assert.Contains($"label: Total Addresses : {(empty ? 0 : 2)}", screen);
-        screen = phone.Do("tap KNOCK FILTER");
-        Assert.Equal(empty, screen.Contains("[toast] No addresses found."));
-        Assert.Equal(empty, screen.Contains("page WalklistPage"));
     }
 
     [Fact]
@@ -137,44 +117,33 @@ public class WalklistTests
         Assert.Contains("page WalklistDetailsPage: 14 Main St", screen);
         Assert.Contains("item: Carla Diaz | Not Knocked", screen);
 
-        // Canvassed is left to the survey.
+        // Canvassed is left to the survey; Cancel changes nothing.
         screen = phone.Do("tap KNOCK");
         Assert.Contains("[sheet] Select KnockStatus [Not Knocked | Not Home | Refused | Inaccessible | Moved | Come Back Later | Cancel]", screen);
-        Assert.Contains("item: Carla Diaz | Not Home", phone.Do("answer Not Home"));
+        Assert.Contains("item: Carla Diaz | Not Knocked", phone.Do("answer Cancel"));
+
+        Assert.Contains("item: Carla Diaz | Not Home", phone.Do("tap KNOCK", "answer Not Home"));
         lock (phone.State)
         {
             var knock = Assert.Single(phone.State.Knocks);
             Assert.Equal((1003, 1, "casey", true), (knock.Hid, knock.KnockStatus, knock.User, knock.Applied));
             Assert.Equal("1", phone.State.FindSubject(1003).Subject.Status);
         }
-
         Assert.Contains("item: Carla Diaz | Not Home", phone.Do("refresh"));
-        Assert.Contains("item Walklist: 14 Main St | Not Home", phone.Do("tap RETURN TO WALKLIST"));
-    }
 
-    [Fact]
-    public void KnocksSkipCanvassedSubjectsAndCancelAndAreKeptOnThePhoneOffline()
-    {
-        using var phone = new Phone();
-        phone.LogIn();
-        phone.Do("tap MY WALKLIST", "tap 7 Oak Ave");
-        var screen = phone.Do("tap KNOCK");
-        Assert.Contains("[toast] Subject is already canvassed", screen);
-        Assert.DoesNotContain("[sheet]", screen);
-
-        phone.Do("tap RETURN TO WALKLIST", "tap 14 Main St", "tap KNOCK");
-        Assert.Contains("item: Carla Diaz | Not Knocked", phone.Do("answer Cancel"));
-
-        phone.Do("net off", "tap KNOCK");
-        Assert.Contains("item: Carla Diaz | Refused", phone.Do("answer Refused"));
-        // The walk list opened again is read from the phone's database.
-        screen = phone.Do("tap RETURN TO WALKLIST", "back", "tap MY WALKLIST");
-        Assert.Contains("item Walklist: 14 Main St | Refused", screen);
+        // Offline the knock is kept on the phone: the walk list opened again is read from its database.
+        Assert.Contains("item: Carla Diaz | Refused", phone.Do("net off", "tap KNOCK", "answer Refused"));
+        Assert.Contains("item Walklist: 14 Main St | Refused", phone.Do("tap RETURN TO WALKLIST"));
+        Assert.Contains("item Walklist: 14 Main St | Refused", phone.Do("back", "tap MY WALKLIST"));
         lock (phone.State)
         {
-            Assert.Empty(phone.State.Knocks);
-            Assert.Equal("0", phone.State.FindSubject(1003).Subject.Status);
+            Assert.Single(phone.State.Knocks);
+            Assert.Equal("1", phone.State.FindSubject(1003).Subject.Status);
         }
+
+        screen = phone.Do("tap 7 Oak Ave", "tap KNOCK");
+        Assert.Contains("[toast] Subject is already canvassed", screen);
+        Assert.DoesNotContain("[sheet]", screen);
     }
 
     [Fact]

@@ -6,24 +6,21 @@ using Microsoft.Maui.Controls;
 
 namespace Syncfusion.Maui.Inputs;
 
-public enum MaskedEntryMaskType { Simple, RegEx }
+public enum MaskedEntryMaskType { Simple }
 
 public class SfMaskedEntry : Entry
 {
     const char Prompt = '_';
 
     public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(string), typeof(SfMaskedEntry), null, BindingMode.TwoWay, propertyChanged: OnValueChanged);
-    public static readonly BindableProperty MaskProperty = BindableProperty.Create(nameof(Mask), typeof(string), typeof(SfMaskedEntry), string.Empty);
-    public static readonly BindableProperty MaskTypeProperty = BindableProperty.Create(nameof(MaskType), typeof(MaskedEntryMaskType), typeof(SfMaskedEntry), MaskedEntryMaskType.Simple);
-    public static readonly BindableProperty ShowBorderProperty = BindableProperty.Create(nameof(ShowBorder), typeof(bool), typeof(SfMaskedEntry), true);
     public static readonly BindableProperty HidePromptOnLeaveProperty = BindableProperty.Create(nameof(HidePromptOnLeave), typeof(bool), typeof(SfMaskedEntry), false);
 
     bool fitting;
 
     public string Value { get => (string)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
-    public string Mask { get => (string)GetValue(MaskProperty); set => SetValue(MaskProperty, value); }
-    public MaskedEntryMaskType MaskType { get => (MaskedEntryMaskType)GetValue(MaskTypeProperty); set => SetValue(MaskTypeProperty, value); }
-    public bool ShowBorder { get => (bool)GetValue(ShowBorderProperty); set => SetValue(ShowBorderProperty, value); }
+    public string Mask { get; set; }
+    public MaskedEntryMaskType MaskType { get; set; }
+    public bool ShowBorder { get; set; }
     public bool HidePromptOnLeave { get => (bool)GetValue(HidePromptOnLeaveProperty); set => SetValue(HidePromptOnLeaveProperty, value); }
 
     protected override void OnPropertyChanged(string propertyName = null)
@@ -53,7 +50,7 @@ public class SfMaskedEntry : Entry
     string Fit(string input, out bool filled)
     {
         filled = false;
-        if (MaskType != MaskedEntryMaskType.Simple || string.IsNullOrEmpty(Mask))
+        if (string.IsNullOrEmpty(Mask))
         {
             filled = !string.IsNullOrEmpty(input);
             return input;

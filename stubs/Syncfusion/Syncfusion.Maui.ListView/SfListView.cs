@@ -10,14 +10,13 @@ using Syncfusion.Maui.ListView.Helpers;
 
 namespace Syncfusion.Maui.ListView;
 
-public enum SelectionMode { None, Single, SingleDeselect, Multiple }
+public enum SelectionMode { None, Single, Multiple }
 
-public enum AutoFitMode { None, Height, DynamicHeight }
+public enum AutoFitMode { DynamicHeight }
 
 public class ItemSelectionChangedEventArgs : EventArgs
 {
     public IList<object> AddedItems { get; } = new List<object>();
-    public IList<object> RemovedItems { get; } = new List<object>();
 }
 
 public class ListViewLoadedEventArgs : EventArgs
@@ -31,15 +30,7 @@ public class SfListView : ContentView
     public static readonly BindableProperty HeaderTemplateProperty = BindableProperty.Create(nameof(HeaderTemplate), typeof(DataTemplate), typeof(SfListView), propertyChanged: OnLayoutChanged);
     public static readonly BindableProperty FooterTemplateProperty = BindableProperty.Create(nameof(FooterTemplate), typeof(DataTemplate), typeof(SfListView), propertyChanged: OnLayoutChanged);
     public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(SfListView), null, BindingMode.TwoWay, propertyChanged: OnSelectedItemChanged);
-    public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(SelectionMode), typeof(SfListView), SelectionMode.Single);
     public static readonly BindableProperty SelectionBackgroundProperty = BindableProperty.Create(nameof(SelectionBackground), typeof(Brush), typeof(SfListView));
-    public static readonly BindableProperty ItemSizeProperty = BindableProperty.Create(nameof(ItemSize), typeof(double), typeof(SfListView), 48d);
-    public static readonly BindableProperty ItemSpacingProperty = BindableProperty.Create(nameof(ItemSpacing), typeof(Thickness), typeof(SfListView), Thickness.Zero);
-    public static readonly BindableProperty AutoFitModeProperty = BindableProperty.Create(nameof(AutoFitMode), typeof(AutoFitMode), typeof(SfListView), AutoFitMode.None);
-    public static readonly BindableProperty IsStickyHeaderProperty = BindableProperty.Create(nameof(IsStickyHeader), typeof(bool), typeof(SfListView), false);
-    public static readonly BindableProperty IsStickyFooterProperty = BindableProperty.Create(nameof(IsStickyFooter), typeof(bool), typeof(SfListView), false);
-    public static readonly BindableProperty FooterSizeProperty = BindableProperty.Create(nameof(FooterSize), typeof(double), typeof(SfListView), 48d);
-    public static readonly BindableProperty CanMaintainScrollPositionProperty = BindableProperty.Create(nameof(CanMaintainScrollPosition), typeof(bool), typeof(SfListView), false);
 
     readonly VerticalStackLayout stack = new();
     readonly List<View> itemViews = new();
@@ -52,28 +43,26 @@ public class SfListView : ContentView
         Content = stack;
     }
 
-    public event EventHandler<ItemSelectionChangedEventArgs> SelectionChanged;
-
     public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
     public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
     public DataTemplate HeaderTemplate { get => (DataTemplate)GetValue(HeaderTemplateProperty); set => SetValue(HeaderTemplateProperty, value); }
     public DataTemplate FooterTemplate { get => (DataTemplate)GetValue(FooterTemplateProperty); set => SetValue(FooterTemplateProperty, value); }
     public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
     public ObservableCollection<object> SelectedItems { get; } = new();
-    public SelectionMode SelectionMode { get => (SelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
+    public SelectionMode SelectionMode { get; set; } = SelectionMode.Single;
     public Brush SelectionBackground { get => (Brush)GetValue(SelectionBackgroundProperty); set => SetValue(SelectionBackgroundProperty, value); }
-    public double ItemSize { get => (double)GetValue(ItemSizeProperty); set => SetValue(ItemSizeProperty, value); }
-    public Thickness ItemSpacing { get => (Thickness)GetValue(ItemSpacingProperty); set => SetValue(ItemSpacingProperty, value); }
-    public AutoFitMode AutoFitMode { get => (AutoFitMode)GetValue(AutoFitModeProperty); set => SetValue(AutoFitModeProperty, value); }
-    public bool IsStickyHeader { get => (bool)GetValue(IsStickyHeaderProperty); set => SetValue(IsStickyHeaderProperty, value); }
-    public bool IsStickyFooter { get => (bool)GetValue(IsStickyFooterProperty); set => SetValue(IsStickyFooterProperty, value); }
-    public double FooterSize { get => (double)GetValue(FooterSizeProperty); set => SetValue(FooterSizeProperty, value); }
-    public bool CanMaintainScrollPosition { get => (bool)GetValue(CanMaintainScrollPositionProperty); set => SetValue(CanMaintainScrollPositionProperty, value); }
+    public double ItemSize { get; set; }
+    public Thickness ItemSpacing { get; set; }
+    public AutoFitMode AutoFitMode { get; set; }
+    public bool IsStickyHeader { get; set; }
+    public bool IsStickyFooter { get; set; }
+    public double FooterSize { get; set; }
+    public bool CanMaintainScrollPosition { get; set; }
 
     /// <summary>The views made for the items, in ItemsSource order; each has its item as BindingContext.</summary>
     public IReadOnlyList<View> ItemViews => itemViews;
 
-    /// <summary>A touch on the item's view: selects it as SelectionMode allows and raises SelectionChanged.</summary>
+    /// <summary>A touch on the item's view: selects it (or, in Multiple mode, toggles it) as SelectionMode allows.</summary>
     public void TapItem(object item)
     {
         if (SelectionMode == SelectionMode.None)
@@ -81,28 +70,20 @@ public class SfListView : ContentView
         bool selected = SelectedItems.Contains(item);
         if (SelectionMode == SelectionMode.Single && selected)
             return;
-        var args = new ItemSelectionChangedEventArgs();
         syncing = true;
         if (selected)
         {
             SelectedItems.Remove(item);
-            args.RemovedItems.Add(item);
             SelectedItem = SelectedItems.LastOrDefault();
         }
         else
         {
-            if (SelectionMode != SelectionMode.Multiple)
-            {
-                foreach (var old in SelectedItems)
-                    args.RemovedItems.Add(old);
+            if (SelectionMode == SelectionMode.Single)
                 SelectedItems.Clear();
-            }
             SelectedItems.Add(item);
-            args.AddedItems.Add(item);
             SelectedItem = item;
         }
         syncing = false;
-        SelectionChanged?.Invoke(this, args);
     }
 
     /// <summary>The console phone lays out every item in full, so each item is always in view.</summary>

@@ -4,19 +4,11 @@ using Microsoft.Maui.Controls;
 
 namespace Syncfusion.Maui.Popup;
 
-public enum PopupAutoSizeMode { Height, Width, Both, None }
+public enum PopupAutoSizeMode { Both }
 
 public class SfPopup : ContentView
 {
     public static readonly BindableProperty IsOpenProperty = BindableProperty.Create(nameof(IsOpen), typeof(bool), typeof(SfPopup), false, BindingMode.TwoWay, propertyChanged: OnIsOpenChanged);
-    public static readonly BindableProperty HeaderTemplateProperty = BindableProperty.Create(nameof(HeaderTemplate), typeof(DataTemplate), typeof(SfPopup));
-    public static readonly BindableProperty ContentTemplateProperty = BindableProperty.Create(nameof(ContentTemplate), typeof(DataTemplate), typeof(SfPopup));
-    public static readonly BindableProperty FooterTemplateProperty = BindableProperty.Create(nameof(FooterTemplate), typeof(DataTemplate), typeof(SfPopup));
-    public static readonly BindableProperty ShowHeaderProperty = BindableProperty.Create(nameof(ShowHeader), typeof(bool), typeof(SfPopup), true);
-    public static readonly BindableProperty ShowFooterProperty = BindableProperty.Create(nameof(ShowFooter), typeof(bool), typeof(SfPopup), false);
-    public static readonly BindableProperty ShowCloseButtonProperty = BindableProperty.Create(nameof(ShowCloseButton), typeof(bool), typeof(SfPopup), false);
-    public static readonly BindableProperty AutoSizeModeProperty = BindableProperty.Create(nameof(AutoSizeMode), typeof(PopupAutoSizeMode), typeof(SfPopup), PopupAutoSizeMode.None);
-    public static readonly BindableProperty IsFullScreenProperty = BindableProperty.Create(nameof(IsFullScreen), typeof(bool), typeof(SfPopup), false);
 
     static readonly List<SfPopup> openPopups = new();
 
@@ -24,20 +16,16 @@ public class SfPopup : ContentView
     public static IReadOnlyList<SfPopup> OpenPopups => openPopups;
 
     public bool IsOpen { get => (bool)GetValue(IsOpenProperty); set => SetValue(IsOpenProperty, value); }
-    public DataTemplate HeaderTemplate { get => (DataTemplate)GetValue(HeaderTemplateProperty); set => SetValue(HeaderTemplateProperty, value); }
-    public DataTemplate ContentTemplate { get => (DataTemplate)GetValue(ContentTemplateProperty); set => SetValue(ContentTemplateProperty, value); }
-    public DataTemplate FooterTemplate { get => (DataTemplate)GetValue(FooterTemplateProperty); set => SetValue(FooterTemplateProperty, value); }
-    public bool ShowHeader { get => (bool)GetValue(ShowHeaderProperty); set => SetValue(ShowHeaderProperty, value); }
-    public bool ShowFooter { get => (bool)GetValue(ShowFooterProperty); set => SetValue(ShowFooterProperty, value); }
-    public bool ShowCloseButton { get => (bool)GetValue(ShowCloseButtonProperty); set => SetValue(ShowCloseButtonProperty, value); }
-    public PopupAutoSizeMode AutoSizeMode { get => (PopupAutoSizeMode)GetValue(AutoSizeModeProperty); set => SetValue(AutoSizeModeProperty, value); }
-    public bool IsFullScreen { get => (bool)GetValue(IsFullScreenProperty); set => SetValue(IsFullScreenProperty, value); }
+    public DataTemplate HeaderTemplate { get; set; }
+    public DataTemplate ContentTemplate { get; set; }
+    public DataTemplate FooterTemplate { get; set; }
+    public bool ShowHeader { get; set; } = true;
+    public bool ShowFooter { get; set; }
+    public bool ShowCloseButton { get; set; }
+    public PopupAutoSizeMode AutoSizeMode { get; set; }
 
-    public void Show(bool isFullScreen = false)
-    {
-        IsFullScreen = isFullScreen;
-        IsOpen = true;
-    }
+    /// <summary>Opens the popup; the phone's screen has one size, so full screen changes nothing.</summary>
+    public void Show(bool isFullScreen = false) => IsOpen = true;
 
     static void OnIsOpenChanged(BindableObject bindable, object oldValue, object newValue)
     {
