@@ -140,10 +140,12 @@ public class SurveyTests
     public void SubmitFromTheWalklistMarksTheSubjectCanvassedSendsTheAnswersAndReturnsThere()
     {
         using var phone = new Phone();
-        Script(phone, s => ((JArray)s["Questions"]).Where(q => (int)q["Id"] > 121 || (int)q["Id"] == 120).ToList().ForEach(q => q.Remove()));
+        // Top issue (123) stays, optional and left empty: its answer is sent as null.
+        Script(phone, s => ((JArray)s["Questions"]).Where(q => (int)q["Id"] is 120 or 122 or > 123).ToList().ForEach(q => q.Remove()));
         phone.LogIn();
         phone.Do("tap MY WALKLIST", "tap 14 Main St", "tap START SURVEY");
-        Assert.Contains("label: Carla Diaz", phone.Do("tap NEXT", "tap Yes", "tap NEXT"));
+        Assert.Contains("label: Top issue", phone.Do("tap NEXT", "tap Yes", "tap NEXT"));
+        Assert.Contains("label: Carla Diaz", phone.Do("tap NEXT"));
 
         Dictionary<string, string> tokens;
         lock (phone.State)
@@ -168,7 +170,9 @@ public class SurveyTests
         phone.Do("net on", "wait 2");
         lock (phone.State)
         {
-            Assert.Equal(1003, Assert.Single(phone.State.Answers).Hid);
+            var sent = Assert.Single(phone.State.Answers);
+            Assert.Equal(1003, sent.Hid);
+            Assert.Contains(sent.Body["Answers"], a => (int)a["question"] == 123 && a["answer"].Type == JTokenType.Null);
             Assert.Equal("14", phone.State.FindSubject(1003).Subject.Status);
         }
     }

@@ -1230,7 +1230,7 @@ public class GrassrootsRestClient : IGrassrootsApi
 
             foreach (QuestionAnswer qa in petitionAnswers.Answers)
             {
-                if (qa.Answer.Length > 1024)
+                if (qa.Answer?.Length > 1024)
                 {
                     // Save key value pair for reuse
                     questionKeyValuePair.Add(qa, qa.Answer.ToString());
