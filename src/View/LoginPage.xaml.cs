@@ -23,6 +23,13 @@ public partial class LoginPage : ContentPage
             loginViewModel.Password = savedUser.Password;
             SaveLogin.IsChecked = true;
         }
+
+        // While the box stays ticked, the saved user follows what is typed.
+        loginViewModel.PropertyChanged += (sender, e) =>
+        {
+            if (SaveLogin.IsChecked && e.PropertyName is nameof(LoginViewModel.Username) or nameof(LoginViewModel.Password))
+                On_CheckChanged(SaveLogin, new CheckedChangedEventArgs(true));
+        };
     }
 
     /// <summary>

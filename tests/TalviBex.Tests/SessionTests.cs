@@ -53,7 +53,9 @@ public class SessionTests
     public void SavedLoginDetailsFillTheLoginPageAtTheNextStart()
     {
         var phone = new Phone();
-        phone.Do("type Username casey", "type Password walk123", "check SaveLogin");
+        // Ticked between the two fields: the username is saved by the tick, the password as it is typed and
+        // corrected after a slip.
+        phone.Do("type Username casey", "check SaveLogin", "type Password walk12", "type Password walk123");
         phone = phone.Restart();
         var screen = phone.Screen;
         Assert.Contains("entry Username [Username]: casey\n", screen);
