@@ -164,9 +164,8 @@ public class LocationListViewModel : CoreViewModel
             if (DeviceHelper.IsConnected())
             {
                 LocationList = GetLocationList();
-                // This filter compares case-sensitively, unlike OnLocation. With LocationName
-                // empty every location matches, so a fresh load shows the whole list.
-                FilteredLocations = new ObservableCollection<Model.Location>(LocationList.Locations.Where(w => w.Name.Contains(LocationName)));            
+                // With LocationName empty every location matches, so a fresh load shows the whole list.
+                FilteredLocations = new ObservableCollection<Model.Location>(LocationList.Locations.Where(w => w.Name.Contains(LocationName,StringComparison.OrdinalIgnoreCase)));            
             }        
         }
         catch (Exception e)

@@ -32,9 +32,13 @@ public class LocationTests
         AddSubject(phone, 2100, "Town Hall", "1 Radcliffe St");
         Assert.Contains("item: Town Hall | Subjects: 1", phone.Do("refresh"));
 
-        screen = phone.Do("type LocationName_Entry MARKET");
-        Assert.Contains("item: Farmers Market", screen);
-        Assert.DoesNotContain("Main Library", screen);
+        // The search ignores case, and a refresh keeps it.
+        foreach (var step in new[] { "type LocationName_Entry market", "refresh" })
+        {
+            screen = phone.Do(step);
+            Assert.Contains("item: Farmers Market", screen);
+            Assert.DoesNotContain("Main Library", screen);
+        }
         screen = phone.Do("type LocationName_Entry zzz");
         Assert.Contains("label: No locations available.", screen);
         Assert.DoesNotContain("item:", screen);
