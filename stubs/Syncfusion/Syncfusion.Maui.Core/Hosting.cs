@@ -1,4 +1,4 @@
-// Stand-in for Syncfusion.Maui.Core.Hosting (imported by MauiProgram.cs): the stand-in controls need no handlers, so
+// Stand-in for Syncfusion.Maui.Core.Hosting (called by MauiProgram.cs): the stand-in controls need no handlers, so
 // there is nothing to register.
 using Microsoft.Maui.Hosting;
 
