@@ -1,6 +1,8 @@
-// Stands in for the Android implementations of MAUI Essentials that the app reaches (preferences, storage, network,
-// GPS, reverse geocoding, app and device info, display, battery, e-mail) and for the Android permission dialogs.
+// Stands in for the Android implementations of MAUI Essentials that the app reaches (preferences, secure storage,
+// storage, network, GPS, reverse geocoding, app and device info, display, battery, e-mail) and for the Android
+// permission dialogs.
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Text.Json;
 using HarmonyLib;
 using Microsoft.Maui.ApplicationModel.Communication;
@@ -16,6 +18,7 @@ static class Essentials
     public static void Install(string data)
     {
         Plug(typeof(Preferences), "SetDefault", new Prefs(Path.Combine(data, "preferences.json")));
+        Plug(typeof(SecureStorage), "SetDefault", new Keystore(data));
         Plug(typeof(FileSystem), "SetCurrent", new Files(data));
         Plug(typeof(Connectivity), "SetCurrent", Network);
         Plug(typeof(Geolocation), "SetDefault", Gps);
@@ -82,6 +85,47 @@ static class Essentials
         {
             lock (values) return values.TryGetValue(Key(key, sharedName), out var value) ? value.Deserialize<T>() : defaultValue;
         }
+    }
+
+    /// <summary>Secure storage: each value encrypted (AES-GCM) under a key that the phone's keystore holds, in a file
+    /// apart from the plain preferences. The app only writes and removes values.</summary>
+    class Keystore(string data) : ISecureStorage
+    {
+        readonly string file = Path.Combine(data, "secure-storage.json");
+        readonly byte[] key = KeyOf(Path.Combine(data, "keystore.key"));
+
+        static byte[] KeyOf(string path)
+        {
+            if (!File.Exists(path)) File.WriteAllBytes(path, RandomNumberGenerator.GetBytes(32));
+            return File.ReadAllBytes(path);
+        }
+
+        Dictionary<string, string> Read() =>
+            File.Exists(file) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(file)) : new();
+
+        public Task SetAsync(string name, string value)
+        {
+            var plain = System.Text.Encoding.UTF8.GetBytes(value);
+            var nonce = RandomNumberGenerator.GetBytes(12);
+            var tag = new byte[16];
+            var cipher = new byte[plain.Length];
+            using (var aes = new AesGcm(key, 16)) aes.Encrypt(nonce, plain, cipher, tag);
+            var values = Read();
+            values[name] = Convert.ToBase64String([.. nonce, .. tag, .. cipher]);
+            File.WriteAllText(file, JsonSerializer.Serialize(values));
+            return Task.CompletedTask;
+        }
+
+        public bool Remove(string name)
+        {
+            var values = Read();
+            if (!values.Remove(name)) return false;
+            File.WriteAllText(file, JsonSerializer.Serialize(values));
+            return true;
+        }
+
+        public Task<string> GetAsync(string name) => throw new NotSupportedException();
+        public void RemoveAll() => throw new NotSupportedException();
     }
 
     /// <summary>App data and cache folders in the phone's storage; the app package holds src's Resources/Raw.</summary>

@@ -26,6 +26,9 @@ public class SessionTests
         var login = Assert.Single(phone.State.Events);
         Assert.Equal(("login", "casey"), (login.Kind, login.User));
         Assert.False(string.IsNullOrEmpty(login.Imei));
+        // The password is kept out of the phone's plain preferences.
+        var preferences = File.ReadAllText(Path.Combine(phone.DataDirectory, "preferences.json"));
+        Assert.DoesNotContain(Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("casey:walk123")), preferences);
         // The walk list is stored on the phone: the map has addresses to show.
         Assert.Contains("page WalklistMapPage", phone.Do("tap MAP"));
     }

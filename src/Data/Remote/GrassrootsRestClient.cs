@@ -64,6 +64,7 @@ public class GrassrootsRestClient : IGrassrootsApi
     public async Task<OAuthResponse> GetAuthToken(User user)
     {
         Preferences.Clear();
+        Microsoft.Maui.Storage.SecureStorage.Default.Remove("basic_auth");
         App.WalklistDatabase.DeleteAllSubjects();
         App.KnockstatusDatabase.DeleteAllKnockStatuses();
 
@@ -89,7 +90,7 @@ public class GrassrootsRestClient : IGrassrootsApi
                     Logger.CaptureMessage("Auth success for User " + user.Username);
                     Preferences.Set("logged_in", true);
                     string basicAuth = Convert.ToBase64String(Encoding.ASCII.GetBytes(user.Username + ":" + user.Password));
-                    Preferences.Set("basic_auth", basicAuth);
+                    await Microsoft.Maui.Storage.SecureStorage.Default.SetAsync("basic_auth", basicAuth);
 
 
                     return auth;
