@@ -24,9 +24,9 @@ namespace TalviBex.Model
             Type = "GPS";
             // A fixed uncertainty of 100, where GPS events use 50.
             Uncertainty = 100;
-            // The offset is always written as -05:00 whatever the device zone; the format gives
-            // two decimals of seconds, for example 2024-...T14:03:07.42-05:00.
-            Time = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.ff-05:00", CultureInfo.GetCultureInfo("en-US"));
+            // The offset is the device zone's at that instant; the format gives two decimals of
+            // seconds, for example 2024-...T14:03:07.42-05:00.
+            Time = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.ffzzz", CultureInfo.GetCultureInfo("en-US"));
             // Fixed device values, unlike EventInfo, which reads the real battery level.
             Batterylevel = 99;
             Signalstrength = -120;

@@ -24,9 +24,8 @@ namespace TalviBex.Model
             this.MobileSurveyId = Guid.NewGuid().ToString();
             this.SurveyElapsedTime = new SurveyElapsedTime(DeviceHelper.GetDeviceTime());
             this.Subject = subject;
-            // The UTC offset is written as a fixed literal, not the device's actual offset, so it
-            // only matches devices running at -05:00.
-            this.Time = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.ff-05:00", CultureInfo.GetCultureInfo("en-US"));
+            // The UTC offset is the device zone's at that instant.
+            this.Time = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.ffzzz", CultureInfo.GetCultureInfo("en-US"));
             this.Type = "Cell";
             this.Uncertainty = 36;
         }

@@ -67,6 +67,8 @@ public class KnockRecord
     public string User { get; set; }
     public int Hid { get; set; }
     public int KnockStatus { get; set; }
+    /// <summary>When the phone recorded the knock, as its Time sends it.</summary>
+    public DateTimeOffset Time { get; set; }
     public bool Applied { get; set; }
     public DateTime Received { get; set; }
 }

@@ -127,6 +127,8 @@ public class WalklistTests
         {
             var knock = Assert.Single(phone.State.Knocks);
             Assert.Equal((1003, 1, "casey", true), (knock.Hid, knock.KnockStatus, knock.User, knock.Applied));
+            // The knock's time is the phone's own instant, whatever its time zone.
+            Assert.InRange(knock.Time, DateTimeOffset.Now.AddMinutes(-5), DateTimeOffset.Now);
             Assert.Equal("1", phone.State.FindSubject(1003).Subject.Status);
         }
         Assert.Contains("item: Carla Diaz | Not Home", phone.Do("refresh"));
@@ -190,6 +192,7 @@ public class WalklistTests
         {
             var survey = Assert.Single(phone.State.Answers);
             Assert.Equal(1001, survey.Hid);
+            Assert.InRange((DateTimeOffset)survey.Body["Time"], DateTimeOffset.Now.AddMinutes(-5), DateTimeOffset.Now);
             Assert.Equal("1", (string)survey.Body["Answers"].Single(a => (int)a["question"] == 127)["answer"]);
             Assert.Equal("14", phone.State.FindSubject(1001).Subject.Status);
             Assert.Equal("1", phone.State.FindSubject(1002).Subject.Status);
