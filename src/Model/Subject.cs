@@ -156,16 +156,24 @@ public class Subject : INotifyPropertyChanged
         set
         {
             // Lines are parsed only while Other is still null. If Other was already set, this
-            // string is just stored. Keys and values are trimmed, and a repeated key keeps its
-            // last value.
+            // string is just stored. Keys and values are trimmed, a value keeps any colon after
+            // the first, a line with no colon continues the value above it, and a repeated key
+            // keeps its last value.
             if ((null == Other) && (null != value))
             {
                 string[] vals = value.Split('\n', System.StringSplitOptions.RemoveEmptyEntries);
                 Other = new Dictionary<string, string>();
+                string key = null;
                 foreach (string nvp in vals)
                 {
-                    string[] keyvalue = nvp.Split(':');
-                    Other[keyvalue[0].Trim()] = keyvalue[1].Trim();
+                    string[] keyvalue = nvp.Split(':', 2);
+                    if (keyvalue.Length == 1)
+                    {
+                        if (key != null) Other[key] += "\n" + nvp.Trim();
+                        continue;
+                    }
+                    key = keyvalue[0].Trim();
+                    Other[key] = keyvalue[1].Trim();
                 }
             }
             otherString = value;
@@ -226,8 +234,8 @@ public class Subject : INotifyPropertyChanged
         get
         {
             // A status found by local id takes precedence. The switch is only the fallback, and
-            // any code not listed, such as "7", shows "Not Knocked".
-            KnockStatus status = App.KnockstatusDatabase.GetKnockFromLocalId(int.Parse(Status));
+            // any code not listed, such as "7", no status or "Checked-In", shows "Not Knocked".
+            KnockStatus status = int.TryParse(Status, out int localId) ? App.KnockstatusDatabase.GetKnockFromLocalId(localId) : null;
             
             if (status != null)
             {
@@ -380,9 +388,10 @@ public class Subject : INotifyPropertyChanged
             return (int)System.Drawing.Color.Red.GetHue(); // All else
         }
     }
-    public bool IsCanvassed => Status.Equals("14");
+    public bool IsCanvassed => "14".Equals(Status);
     public bool IsNotCanvassed => !IsCanvassed;
-    public bool IsKnockedOnce => !Status.Equals("0");
+    // No status yet reads as not knocked, as StatusName has it.
+    public bool IsKnockedOnce => Status != null && !Status.Equals("0");
     public string ColorBar
     {
         get

@@ -1,3 +1,4 @@
+using Newtonsoft.Json.Linq;
 using TalviBex.Server;
 
 namespace TalviBex.Tests;
@@ -177,6 +178,33 @@ public class WalklistTests
             Assert.Equal("14", phone.State.FindSubject(1099).Subject.Status);
         }
         Assert.Contains("item Walklist: 12 Main St | Canvassed", phone.Do("tap RETURN TO WALKLIST"));
+    }
+
+    /// <summary>A subject the server has not given a status yet, with notes whose values hold a colon and a line break.</summary>
+    [Fact]
+    public void ASubjectWithoutStatusOrWithNotesOnSeveralLinesOpensAndIsSurveyed()
+    {
+        using var phone = new Phone();
+        lock (phone.State)
+        {
+            phone.State.Subjects.Add(new SubjectRecord
+            {
+                ScriptId = 12, UpdatedAt = DateTime.Now,
+                Subject = new Subject
+                {
+                    Hid = 1099, SubjectId = 1099, FirstName = "Di", LastName = "Ross", Address = "9 Elm Ct", Status = null,
+                    Other = new() { ["Employer"] = "Parks Dept: Unit 4", ["Gate"] = "Side door\nRing twice" },
+                },
+            });
+            // The language question is asked only of subjects with this employer.
+            ((JObject)phone.State.Petitions[12]["Questions"].First(q => (int)q["Id"] == 120))["Restrictions"] =
+                "[{\"type\":\"SubjectOther\",\"criteria\":\"Employer|=|Parks Dept: Unit 4\",\"operator\":\"AND\"}]";
+        }
+        phone.LogIn();
+        Assert.Contains("item Walklist: 9 Elm Ct | Not Knocked", phone.Do("tap MY WALKLIST"));
+        Assert.Contains("item: Di Ross | Not Knocked", phone.Do("tap 9 Elm Ct"));
+        // Di's notes are read back from the phone's database, her employer whole.
+        Assert.Contains("label: Which language do you prefer?", phone.Do("tap START SURVEY", "tap NEXT"));
     }
 
     [Fact]
