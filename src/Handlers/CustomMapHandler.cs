@@ -18,7 +18,7 @@ namespace TalviBex.Handlers
 {
     public partial class CustomMapHandler : MapHandler
     {
-        public CustomMapHandler()
+        public CustomMapHandler() : base(MapHandlerCommandMapper.CustomMapper)
         { }
 
         protected override void ConnectHandler(MapView platformView)
@@ -146,8 +146,8 @@ namespace TalviBex.Handlers
         private static void AddCustomMarkers(CustomMapHandler handler, Map map)
         {
             // The pattern match skips any Map that is not a MyMap, so plain maps are left
-            // untouched.
-            if (handler.VirtualView is MyMap customMap)
+            // untouched, as is a MyMap whose MyPins was never set.
+            if (handler.VirtualView is MyMap customMap && customMap.MyPins != null)
             {
                 foreach (var pin in customMap.MyPins)
                 {

@@ -13,6 +13,10 @@ namespace Microsoft.Maui.Maps.Handlers
         {
         }
 
+        public MapHandler(IPropertyMapper mapper) : base(mapper ?? Mapper)
+        {
+        }
+
         protected override MapView CreatePlatformView() => new(Android.App.Application.Context);
 
         protected override void ConnectHandler(MapView platformView)
