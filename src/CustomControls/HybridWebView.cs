@@ -36,8 +36,9 @@ public class HybridWebView : WebView
     public void InvokeCompleted()
     {
         LoadingFinished?.Invoke(this, null);
-        // Each call adds the LoadingFinished handlers to Navigated again, so they also run on
-        // later navigations, once per earlier call.
+        // The LoadingFinished handlers are subscribed to Navigated once, however many loads call
+        // this, so they also run once on each later navigation.
+        Navigated -= LoadingFinished;
         Navigated += LoadingFinished;
     }
 
