@@ -124,7 +124,10 @@ public partial class NumericEntry : ContentView
 				entry.CursorPosition = entry.Text.Length;
 			}
 
-			TextChanged?.Invoke(sender, e);
+			// A reassignment above has forwarded the corrected text from its own TextChanged, so
+			// the uncorrected text is not forwarded after it.
+			if (((Entry)sender).Text == e.NewTextValue)
+				TextChanged?.Invoke(sender, e);
 		}
 	}
 

@@ -146,10 +146,10 @@ public partial class TextEditor : ContentView
             // check if there is lowercase
             if (!System.Text.RegularExpressions.Regex.IsMatch(e.NewTextValue, @"^[A-Z]*$"))
             {
-                // Setting Text raises TextChanged again before this call returns, so subscribers
-                // get the uppercased event first and then this original one. The regex also
-                // rejects digits and spaces, so such text is written back even when it is already
-                // uppercase.
+                // Setting Text raises TextChanged again before this call returns, and that call
+                // forwards the uppercased text; this original one is then not forwarded. The regex
+                // also rejects digits and spaces, so such text is written back even when it is
+                // already uppercase.
                 var editor = (Editor)sender;
                 editor.Text = e.NewTextValue.ToUpperInvariant();
                 // Moves the caret to the end after the write-back; the earlier caret position is
@@ -158,7 +158,8 @@ public partial class TextEditor : ContentView
             }
         }
 
-        TextChanged?.Invoke(sender, e);
+        if (((Editor)sender).Text == e.NewTextValue)
+            TextChanged?.Invoke(sender, e);
     }
 
     private void CurrentEditor_Focused(object sender, FocusEventArgs e)

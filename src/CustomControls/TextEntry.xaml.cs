@@ -107,7 +107,10 @@ public partial class TextEntry : ContentView
 			entry.CursorPosition = entry.Text.Length;
 		}
 
-		TextChanged?.Invoke(sender, e);
+		// A reassignment above has forwarded the corrected text from its own TextChanged, so the
+		// uncorrected text is not forwarded after it.
+		if (entry.Text == e.NewTextValue)
+			TextChanged?.Invoke(sender, e);
 	}
 
 	void CurrentEntry_Focused(object sender, FocusEventArgs e)
