@@ -14,12 +14,21 @@ public class QueuecardWebView : WebView, IQueuecardWebView
         new UrlWebViewSource { Url = "about:blank" }, BindingMode.TwoWay, propertyChanged: OnSourceChanged);
 
     /// <summary>
-    /// Interface callers reach the WebView's own Source, not the property declared here.
+    /// The property declared here, which passes each value on to the WebView's own Source.
+    /// </summary>
+    public new WebViewSource Source
+    {
+        get => (WebViewSource)GetValue(SourceProperty);
+        set => SetValue(SourceProperty, value);
+    }
+
+    /// <summary>
+    /// Interface callers reach the property declared here, as a binding does.
     /// </summary>
     WebViewSource IQueuecardWebView.Source
     {
-        get => base.Source;
-        set => base.Source = value;
+        get => Source;
+        set => Source = value;
     }
 
     private static void OnSourceChanged(BindableObject bindable, object oldValue, object newValue)
@@ -28,6 +37,9 @@ public class QueuecardWebView : WebView, IQueuecardWebView
         {
             return;
         }
+
+        // The WebView's own Source is the one whose page is loaded.
+        ((WebView)control).Source = (WebViewSource)newValue;
 
         // Raised through the dispatcher so handlers run on the UI thread, with the new source as
         // the argument.
