@@ -193,12 +193,12 @@ public class GrassrootsRestClient : IGrassrootsApi
                     URL = URL + "?since=" + timeString;
                     if (!string.IsNullOrEmpty(location))
                     {
-                        URL = URL + "&location=" + location;
+                        URL = URL + "&location=" + Uri.EscapeDataString(location);
                     }
                 }
                 else if (!string.IsNullOrEmpty(location))
                 {
-                    URL = URL + "?location=" + location;
+                    URL = URL + "?location=" + Uri.EscapeDataString(location);
                 }
                 Logger.CaptureMessage("Walklist URL: " + URL);
                 var response = await GetAsync(URL);
@@ -680,6 +680,10 @@ public class GrassrootsRestClient : IGrassrootsApi
                     {
                         Logger.CaptureException(ex, "DownloadResources : " + ex.Message);
                     }
+                    finally
+                    {
+                        webClient.Dispose();
+                    }
                 };
                 var url = new Uri(pdfUrl);
                 webClient.DownloadDataAsync(url);
@@ -865,7 +869,7 @@ public class GrassrootsRestClient : IGrassrootsApi
 
                 Logger.CaptureMessage("Subjects URL: " + uri);
 
-                var response = await SendAsync(new HttpRequestMessage(HttpMethod.Get, uri), HttpCompletionOption.ResponseHeadersRead, CancellationToken.None, true);
+                using var response = await SendAsync(new HttpRequestMessage(HttpMethod.Get, uri), HttpCompletionOption.ResponseHeadersRead, CancellationToken.None, true);
 
                 Logger.CaptureMessage($"Subjects GET call returned: {response.StatusCode}");
 
