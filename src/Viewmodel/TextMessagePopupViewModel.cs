@@ -101,7 +101,7 @@ namespace TalviBex.Viewmodel
 
                 // A local "sent" entry appears at once. RefreshChat then replaces the whole
                 // collection with the server copy anyway.
-                TextMessage message = new TextMessage("", "", "", DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss tt", CultureInfo.GetCultureInfo("en-US")), "", EnteredMessage, "sent");
+                TextMessage message = new TextMessage("", "", "", DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.GetCultureInfo("en-US")), "", EnteredMessage, "sent");
                 message.IsSentFromServer = true;
                 Messages.Add(message);
                 RefreshChat();
@@ -139,18 +139,22 @@ namespace TalviBex.Viewmodel
             Navigation.PopAsync();
         }
 
-        private void RefreshChat()
+        private async void RefreshChat()
         {
             IsBusy = true;
             ChatMessageRequest newTextMessageRequest = new ChatMessageRequest(GlobalPetition.Id, SubjectNumber, "");
             
-            // This blocks the calling thread until the fetch completes. Running it in Task.Run
-            // avoids a deadlock on the UI synchronisation context but still freezes the UI while
-            // it waits.
-            TextMessages textMessages =Task.Run(() => GrassrootsRestClient.GetTextMessages(newTextMessageRequest)).Result;
+            TextMessages textMessages = await GrassrootsRestClient.GetTextMessages(newTextMessageRequest);
 
-            textMessages.PreprocessMessages(SubjectNumber);
-            Messages = new ObservableRangeCollection<TextMessage>(textMessages.Messages);
+            if (textMessages != null)
+            {
+                textMessages.PreprocessMessages(SubjectNumber);
+                Messages = new ObservableRangeCollection<TextMessage>(textMessages.Messages);
+            }
+            else
+            {
+                ShowToast("Error: Check network connection.");
+            }
 
             IsBusy = false;
         }

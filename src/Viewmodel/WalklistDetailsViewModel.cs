@@ -245,8 +245,8 @@ namespace TalviBex.Viewmodel
         public ICommand ReturnToWalklistCommand { get; }
 
         /// <summary>
-        /// Lets the canvasser pick one of the subject's numbers, fetches that thread synchronously,
-        /// then opens the chat page. Dismissing the sheet or picking an empty entry opens nothing.
+        /// Lets the canvasser pick one of the subject's numbers, fetches that thread, then opens the
+        /// chat page. Dismissing the sheet, picking an empty entry or a failed fetch opens nothing.
         /// </summary>
         public async void OpenTextMessagePopup(Subject subject)
         {
@@ -262,7 +262,12 @@ namespace TalviBex.Viewmodel
                     {
                         Logger.CaptureMessage("Chosen number for Text messaging : " + chosenNumber, LogLevel.Information);
                         ChatMessageRequest request = new ChatMessageRequest(GlobalPetition.Id, chosenNumber, "");
-                        TextMessages textMessages = Task.Run(() => GrassrootsRestClient.GetTextMessages(request)).Result;
+                        TextMessages textMessages = await GrassrootsRestClient.GetTextMessages(request);
+                        if (textMessages == null)
+                        {
+                            ShowToast("Error: Check network connection.");
+                            return;
+                        }
 
                         textMessages.PreprocessMessages(chosenNumber);
                         await Navigation.PushAsync(new TextMessagePopup(new TextMessagePopupViewModel(textMessages.Messages, chosenNumber)));

@@ -43,7 +43,7 @@ public class TextMessageTests
     }
 
     [Fact]
-    public void SendStoresAPresetOnTheServerAndRefusesEmptyOrOfflineSends()
+    public void SendStoresAPresetOnTheServerAndRefusesEmptySendsAndOfflineSendsRefreshesAndOpenings()
     {
         using var phone = new Phone();
         OpenAnnsThread(phone);
@@ -62,5 +62,13 @@ public class TextMessageTests
         phone.Do("net off", "type Enter message... Are you there?");
         Assert.Contains("[toast] Error: Check network connection.", phone.Do("tap Send"));
         Assert.Equal(3, Thread(phone).Count);
+
+        // Offline the thread shown stays as it is, and no other thread opens.
+        screen = phone.Do("tap Refresh");
+        Assert.Contains("[toast] Error: Check network connection.", screen);
+        Assert.Contains("item Walklist: Can we count on your vote on Nov 5? |", screen);
+        screen = phone.Do("tap Back", "tap TEXT", "answer 2155550100");
+        Assert.Contains("[toast] Error: Check network connection.", screen);
+        Assert.Contains("page WalklistDetailsPage: 12 Main St", screen);
     }
 }
