@@ -46,11 +46,15 @@ public partial class TextMessagePopup : ContentPage
     protected override void OnAppearing()
     {
         base.OnAppearing();
-        // Count() - 1 targets the last message so the thread opens scrolled to the newest entry;
-        // with an empty or unset Messages list the index is -1 or ItemsSource is null.
-        this.Walklist.BringIntoView(this.Walklist.ItemsSource.Cast<object>().Count() - 1, true);
-        // The iOS list is scrolled using the Android list's count; both bind to Messages.
-        this.FindByName<SfListView>("iOSWalklist").BringIntoView(this.Walklist.ItemsSource.Cast<object>().Count() - 1, true);
+        // Count - 1 targets the last message so the thread opens scrolled to the newest entry; an
+        // empty or unset Messages list is not scrolled.
+        var count = this.Walklist.ItemsSource?.Cast<object>().Count() ?? 0;
+        if (count > 0)
+        {
+            this.Walklist.BringIntoView(count - 1, true);
+            // The iOS list is scrolled using the Android list's count; both bind to Messages.
+            this.FindByName<SfListView>("iOSWalklist").BringIntoView(count - 1, true);
+        }
     }
 
     /// <summary>
