@@ -230,12 +230,16 @@ public class LoginViewModel : CoreViewModel
                 ShowToast("Login Error. Login failed");
             }
         }
+        catch (Exception e)
+        {
+            Logger.CaptureException(e, "Login error");
+            ShowToast("Login Error. Login failed");
+        }
         finally
         {
             IsBusy = false;
+            _inside_login = false;
         }
-
-        _inside_login = false;
     }
 
     /// <summary>
