@@ -122,7 +122,7 @@ namespace TalviBex.Viewmodel
             await Task.Run(() => GrassrootsRestClient.RequestRunner());
 
             // Refresh the request info
-            await Task.Run((() => GetRequestInfo()));
+            GetRequestInfo();
         }
 
         public Command SyncRequestsCommand { get; }
