@@ -98,6 +98,7 @@ public class WalklistFilterViewModel : CoreViewModel
     public void RefreshWith(IEnumerable<Subject> subjects)
     {
         this.allSubjects = new ObservableCollection<Subject>(subjects);
+        this.OnPropertyChanged(nameof(this.HasSubjects));
         this.AdjustFilters();
     }
 
@@ -136,10 +137,9 @@ public class WalklistFilterViewModel : CoreViewModel
 
     private bool IsKnockStatusAvailable(Subject subject)
     {
-        // Throws FormatException when a subject's status is not an integer, which aborts the whole
-        // rebuild.
+        // A status that is not an integer reads as 0, as it does for the highest knock status.
         return !this.IsKnockFilterActive
-            || this.selectedKnocks.Contains(int.Parse(subject.Status));
+            || this.selectedKnocks.Contains(subject.SubjectStatus);
     }
 
     private bool IsAddressAvailable(WalklistAddress address)
@@ -365,9 +365,9 @@ public class WalklistFilterViewModel : CoreViewModel
             this.Address = address;
             this.Apartment = apartment;
             this.Subjects = new ObservableCollection<Subject>(subjects);
+            this.UpdateHighestKnockStatus();
 
-            // An empty or all-space address returns early, leaving StreetNumber 0 and
-            // HighestKnockStatus null.
+            // An empty or all-space address returns early, leaving StreetNumber 0.
             var parts = address.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0)
             {
@@ -381,8 +381,6 @@ public class WalklistFilterViewModel : CoreViewModel
             {
                 this.StreetNumber = number;
             }
-
-            this.UpdateHighestKnockStatus();
         }
 
         public void SetSubjectStatus(int subjectId, KnockStatus status)
