@@ -187,13 +187,15 @@ public class LocationViewModel : CoreViewModel
         
         var addresses = new List<WalklistFilterViewModel.WalklistAddress>();
         var subjectsInAddress = new List<Subject>();
+        // The apartments as stored, since the loop below clears them on the subjects it shows.
+        var apartments = Subjects.Select(x => x.Apartment).ToList();
 
         foreach (var subject in Subjects)
         {
             if (subject.Location == _location)
             {
                 // Case where you create a new record inside of location screen
-                if (subject.Hid == 0 && Subjects.Where(x => x.Apartment == subject.Apartment)
+                if (subject.Hid == 0 && apartments.Where(x => x == subject.Apartment)
                         .ToList().Count > 1)
                 {
                     App.WalklistDatabase.DeleteSubject(subject);
@@ -202,8 +204,8 @@ public class LocationViewModel : CoreViewModel
                 // Clears the stored Apartment value on the in-memory subject before it is
                 // displayed.
                 subject.Apartment = "";
-                // The same list is cleared and reused for every address, so all entries share one
-                // list object.
+                // The same list is cleared and reused for every address; each entry copies it into
+                // its own collection.
                 subjectsInAddress.Clear();
                 subjectsInAddress.Add(subject);
                 addresses.Add(new WalklistFilterViewModel.WalklistAddress(globalPetition,subject.Address,subject.Apartment,subjectsInAddress));
@@ -239,6 +241,7 @@ public class LocationViewModel : CoreViewModel
                 answers.UpsertAnswer(new QuestionAnswer(question.Id, "1"));
             }
             answers.SurveyElapsedTime.SurveyEndTime = DeviceHelper.GetDeviceTime();
+            var status = subject.Status;
             subject.Status = "14";
             var success = await GrassrootsRestClient.SaveAnswers(answers);
 
@@ -250,6 +253,7 @@ public class LocationViewModel : CoreViewModel
             }
             else
             {
+                subject.Status = status;
                 QuickSurveyInProgress = false;
                 ShowToast("Error: Survey not sent");
             }

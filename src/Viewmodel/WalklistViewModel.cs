@@ -128,7 +128,8 @@ public class WalklistViewModel : CoreViewModel
 
             petitionAnswers.SurveyElapsedTime.SurveyEndTime = DeviceHelper.GetDeviceTime();
             // Status is set before sending so the saved local record carries it; on failure the
-            // in-memory subject keeps "14" anyway.
+            // in-memory subject gets its old status back.
+            var status = subject.Status;
             subject.Status = "14"; // this is magic string 'contacted' by default
 
             var res = await GrassrootsRestClient.SaveAnswers(petitionAnswers);
@@ -144,6 +145,7 @@ public class WalklistViewModel : CoreViewModel
             }
             else
             {
+                subject.Status = status;
                 this.QuickSurveyInProgress = false;
                 this.ShowToast("Error: Survey not sent");
             }
