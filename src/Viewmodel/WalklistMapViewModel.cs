@@ -63,8 +63,9 @@ public class WalklistMapViewModel : CoreViewModel
                 ((CustomMapHandler)this.WalklistMap.Handler).UpdateMarker(this.WalklistMap.SelectedPin);
             }
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            Logger.CaptureException(e, "Could not refresh the selected pin");
         }
     }
 
@@ -72,8 +73,7 @@ public class WalklistMapViewModel : CoreViewModel
     {
         // Add the subject pins
         List<MyPin> lststrPins = App.WalklistDatabase.GetSubjectMapPins();
-        // With no pins the map is never created, so attaching the click handler below throws on a
-        // null map.
+        // With no pins the map is never created, and the page shows no map.
         if (lststrPins.Count > 0)
         {
             // Limit the Map span to be half a mile
@@ -85,7 +85,7 @@ public class WalklistMapViewModel : CoreViewModel
         }
 
         //Add Event handlers for map clicked event.
-        this.WalklistMap.MapClicked += WalklistMap_MapClicked;
+        this.WalklistMap?.MapClicked += WalklistMap_MapClicked;
 
         // Don't know how to do the data binding without serious refactoring,
         // so will just pass the navigation in as an argument.
