@@ -296,9 +296,9 @@ public class LocationListViewModel : CoreViewModel
         if (Preferences.ContainsKey("mobile_reports"))
         {
             var reportsString = Preferences.Get("mobile_reports", null);
-            // A stored "null" makes the deserializer return null, and ToArray then throws before
-            // the check below runs.
-            var reportNames = JsonConvert.DeserializeObject<List<string>>(reportsString).ToArray();
+            // A stored "null" makes the deserializer return null, which the check below takes as no
+            // reports.
+            var reportNames = JsonConvert.DeserializeObject<List<string>>(reportsString)?.ToArray();
                             
             if (reportNames is null || reportNames.Length == 0)
             {
