@@ -103,9 +103,9 @@ namespace TalviBex.Viewmodel
 			if (Preferences.ContainsKey("mobile_reports"))
 			{
 				// Reports are listed only when "mobile_reports" is already stored. A stored JSON
-				// null deserializes to null and makes the ToArray call throw.
+				// null deserializes to null, which the check below takes as no reports.
 				List<string> availableReports = JsonConvert.DeserializeObject<List<string>>(Preferences.Get("mobile_reports", (string)null)); //Get the list of available reports from storage
-				string[] reportsArray = availableReports.ToArray(); //Convert the list to an array
+				string[] reportsArray = availableReports?.ToArray(); //Convert the list to an array
 
 				if (reportsArray == null || reportsArray.Length == 0)
 				{
