@@ -779,18 +779,18 @@ public class ContactInfoViewModel : QuestionsViewModel
     }
 
     /// <summary>
-    /// Name and address fields are overwritten even when the subject's value is null or empty.
-    /// Apartment, phones, email and date are left untouched. Among the magic questions, only
-    /// single-line ones are filled.
+    /// Name and address fields are overwritten even when the subject's value is empty; a missing
+    /// (null) value clears the field. Apartment, phones, email and date are left untouched. Among
+    /// the magic questions, only single-line ones are filled.
     /// </summary>
     public override async Task AutoFillFromSubject(Subject subject)
     {
-        FirstName = subject.FirstName;
-        LastName = subject.LastName;
-        Address = subject.Address;
-        City = subject.City;
-        State = subject.State;
-        Zip = subject.Zip;
+        FirstName = subject.FirstName ?? string.Empty;
+        LastName = subject.LastName ?? string.Empty;
+        Address = subject.Address ?? string.Empty;
+        City = subject.City ?? string.Empty;
+        State = subject.State ?? string.Empty;
+        Zip = subject.Zip ?? string.Empty;
 
         foreach (ContactInfoQuestion magicContactInfoQuestion in magicContactInfoQuestions)
             if (magicContactInfoQuestion.IsSingleLine)
@@ -827,11 +827,11 @@ public class ContactInfoViewModel : QuestionsViewModel
             }
         }
 
-        // These values replace any the user typed, even when the placemark gives null. A null
-        // AdminArea sets State to null.
-        Zip = address.PostalCode;
-        State = address.AdminArea?.ToStateAbbreviation();
-        City = address.Locality;
+        // These values replace any the user typed, even when the placemark gives null, which
+        // clears the field.
+        Zip = address.PostalCode ?? string.Empty;
+        State = address.AdminArea?.ToStateAbbreviation() ?? string.Empty;
+        City = address.Locality ?? string.Empty;
     }
 
     /// <summary>

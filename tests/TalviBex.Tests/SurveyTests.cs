@@ -120,6 +120,8 @@ public class SurveyTests
         Assert.Contains("entry Address_Entry [Street Address]: 12 Main St", screen);
         Assert.Contains("entry State_Entry [State]: PA", screen);
 
+        // Bob Lee's record has no city.
+        lock (phone.State) phone.State.FindSubject(1002).Subject.City = null;
         Assert.Contains("[alert] Last Name is required", phone.Do("tap AUTOFILL", "answer Using Subject Search", "tap Search"));
         Assert.Contains("entry FirstName_Entry [First Name]: Bob", phone.Do("answer OK", "type Last Name Lee", "tap Search", "tap Bob Lee"));
 
