@@ -129,13 +129,13 @@ namespace TalviBex.Viewmodel
 				if (IsAnyPresent("$CITY", "$STATE", "$ZIP"))
 				{
 					// City and state give "Springfield, IL 62701". City and zip without state give
-					// " 62701", dropping the city. City alone gives "Springfield". Without city,
-					// state and zip give "IL 62701".
+					// "Springfield 62701". City alone gives "Springfield". Without city, state and
+					// zip give "IL 62701".
 					yield return IsPresent("$CITY")
 						? IsPresent("$STATE")
 							? $"{this["$CITY"]}, {this["$STATE"]} {this["$ZIP"]}"
 							: IsPresent("$ZIP")
-								? this["$STATE"] + " " + this["$ZIP"]
+								? this["$CITY"] + " " + this["$ZIP"]
 								: this["$CITY"]
 						: this["$STATE"] + " " + this["$ZIP"];
 				}
@@ -226,8 +226,9 @@ namespace TalviBex.Viewmodel
 			public QuestionAnswerViewModel(Question question, Petition petition, PetitionAnswers petitionAnswers)
 			{
 				this.question = question.Title;
-				// Choice answers are matched by id. When an answer was typed into "other", its
-				// text is shown as is.
+				// Choice answers are matched by exact id: a single choice is saved as its id, several
+				// as a list of quoted ids such as ["4","9"]. When an answer was typed into "other",
+				// its text is shown as is.
 				if (question.IsStandardMultiple() || question.IsStandard() || question.IsStandardOther())
 				{
 					var questionAnswerModel = petitionAnswers.Answers.Find(x => x.Question == question.Id);
@@ -241,7 +242,7 @@ namespace TalviBex.Viewmodel
 					else
 						this.answer = string.Join(", ", petition
 							.GetAnswers(question)
-							.Where(x => encodedAnswer.Contains(x.Id.ToString()))
+							.Where(x => encodedAnswer == x.Id.ToString() || encodedAnswer.Contains($"\"{x.Id}\""))
 							.Select(x => x.Value));
 				}
 				else if (question.IsSignature())

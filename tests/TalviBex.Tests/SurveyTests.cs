@@ -7,7 +7,8 @@ namespace TalviBex.Tests;
 public class SurveyTests
 {
     /// <summary>From Home's new record to submit, with an answer of every type; each required question left empty
-    /// first gives the code's own message.</summary>
+    /// first gives the code's own message. Donate supplies has an id (12) found inside the ids saved for
+    /// Volunteer, and the contact gives a city and zip but no state.</summary>
     [Fact]
     public void WholeSurveyRefusesEachRequiredAnswerLeftEmptyAndIsSubmittedWithAnAnswerOfEveryType()
     {
@@ -20,6 +21,7 @@ public class SurveyTests
             // The petition form's own checks are the PDF issue's; here it is only passed over.
             Q(s, 138)["Required"] = false;
             Q(s, 140)["Required"] = false;
+            s["Answers"].First(a => (int)a["Id"] == 1244)["Id"] = 12;
         });
         phone.LogIn();
         phone.Do("tap NEW RECORD");
@@ -29,7 +31,8 @@ public class SurveyTests
             Assert.Contains("[toast] " + message, phone.Do("tap NEXT"));
             phone.Do(then.Append("tap NEXT").ToArray());
         }
-        Refused("First Name field is required.", "type FirstName_Entry Ann", "type LastName_Entry Lee", "type Where do you work? Parks Dept");
+        Refused("First Name field is required.", "type FirstName_Entry Ann", "type LastName_Entry Lee", "type City_Entry Bristol", "type Zip_Entry 19007",
+            "type Where do you work? Parks Dept");
         Refused("Language is a required field.", "tap English");
         Refused("Support is a required field.", "tap Yes");
         Refused("Why not is a required field.", "type What concerns you about the levy? Cost");
@@ -52,7 +55,9 @@ public class SurveyTests
         var screen = phone.Do("tap NEXT", "tap NEXT", "tap NEXT");
         Assert.Contains("label: Summary", screen);
         Assert.Contains("label: Ann Lee", screen);
+        Assert.Contains("label: Bristol 19007", screen);
         Assert.Contains("label: Knock doors, Make calls", screen);
+        Assert.DoesNotContain("Donate supplies", screen);
         Assert.Contains("label: 07/05/2025", screen);
         Assert.Contains("button: SUBMIT", phone.Do("tap NEXT"));
         Assert.Contains("page HomePage", phone.Do("tap SUBMIT"));
