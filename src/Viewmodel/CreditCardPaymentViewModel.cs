@@ -160,16 +160,19 @@ namespace TalviBex.Viewmodel
                     string encodedCity = System.Net.WebUtility.UrlEncode(subject.City);
                     string encodedState = System.Net.WebUtility.UrlEncode(subject.State);
                     string encodedZip = System.Net.WebUtility.UrlEncode(subject.Zip);
-                    var username = CoreViewModel.GetGlobalProperty("username") as string;
+                    var username = System.Net.WebUtility.UrlEncode(CoreViewModel.GetGlobalProperty("username") as string);
                     var paymentProcessorTypeId = cart.PaymentProcessorTypeId;
                     // For VANTIV or IATS, this uses the petition's first configured processor.
                     // That throws if the list is empty, and the catch returns null.
                     if (paymentProcessorTypeId == Constants.PaymentProcessors.VANTIV || paymentProcessorTypeId == Constants.PaymentProcessors.IATS)
                         paymentProcessorTypeId = GlobalPetition.PaymentProcessors[0].ProcessorTypeId;
+                    // The cart keeps the cost in the current culture; the page takes the amount in
+                    // the invariant culture.
+                    var amount = decimal.Parse(productOrder.Cost).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     // Every "/api" is stripped from the built URL, because the page lives outside
                     // the API path. This uses the PaymentToken property rather than the localToken
                     // argument.
-                    var url = $"{Constants.URLS.Get($"/PaymentRequestAnon.aspx?scriptId={GlobalPetition.Id}&localToken={PaymentToken}&amount={productOrder.Cost}&currency=USD&imei={DeviceHelper.GetDeviceIndentifier()}&recurringPattern={cart.Recurring}&Address1={encodedAddress}&Address2={encodedApartment}&City={encodedCity}&StateProvince={encodedState}&PostalCode={encodedZip}&PaymentProcessorTypeId={paymentProcessorTypeId}&name={encodedName}&UserName={username}")}"
+                    var url = $"{Constants.URLS.Get($"/PaymentRequestAnon.aspx?scriptId={GlobalPetition.Id}&localToken={PaymentToken}&amount={amount}&currency=USD&imei={DeviceHelper.GetDeviceIndentifier()}&recurringPattern={cart.Recurring}&Address1={encodedAddress}&Address2={encodedApartment}&City={encodedCity}&StateProvince={encodedState}&PostalCode={encodedZip}&PaymentProcessorTypeId={paymentProcessorTypeId}&name={encodedName}&UserName={username}")}"
                             .Replace("/api", "");
                     return url;
                 }

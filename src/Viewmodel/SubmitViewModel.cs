@@ -225,10 +225,11 @@ namespace TalviBex.Viewmodel
 			executesaleData.SurveyData = JsonConvert.SerializeObject(petitionAnswers);
 			Cart pCart = petitionAnswers.Cart;
 			Subject pSubject = petitionAnswers.Subject;
-			// Only the first item's cost is charged. Parse uses the current culture and throws on
-			// text that is not a number.
+			// Only the first item's cost is charged. The cart keeps the cost in the current culture,
+			// so Parse reads it in that culture (and throws on text that is not a number); the
+			// server takes the amount in the invariant culture.
 			double parsed = double.Parse(pCart.Items[0].Cost);
-			executesaleData.Amount = (parsed).ToString();
+			executesaleData.Amount = (parsed).ToString(System.Globalization.CultureInfo.InvariantCulture);
 			executesaleData.ScriptId = GlobalPetition.Id;
 			executesaleData.LocalToken = pCart.MobileId;
 			executesaleData.OrderId = DeviceHelper.CreateOrderId();

@@ -7,11 +7,15 @@ public class PaymentTests
 {
     /// <summary>
     /// Casey starts a new record for Pat Payer and reaches the donation question. The script keeps its
-    /// contact info and donation questions only, and uses the given payment processor.
+    /// contact info and donation questions only, and uses the given payment processor. A locale (such as
+    /// de_DE.UTF-8, whose decimal separator is a comma) sets the phone's language and region.
     /// </summary>
-    private static Phone AtDonation(int processor = 7)
+    private static Phone AtDonation(int processor = 7, string locale = null)
     {
+        var system = Environment.GetEnvironmentVariable("LC_ALL");
+        Environment.SetEnvironmentVariable("LC_ALL", locale ?? system);
         var phone = new Phone();
+        Environment.SetEnvironmentVariable("LC_ALL", system);
         lock (phone.State)
         {
             var script = phone.State.Petitions[12];
@@ -56,12 +60,13 @@ public class PaymentTests
     }
 
     /// <summary>A declined card shows the error and goes back to the question; once the test's own call makes
-    /// billing approve, the card resumes the survey.</summary>
+    /// billing approve, the card resumes the survey. The phone is set to German: the amount is typed with a
+    /// comma and goes to the page with a period.</summary>
     [Fact]
     public void CardPageOpensAtTheBuiltUrlDeclinesThenApprovesAndTheSaleGoesWithTheAnswers()
     {
-        using var phone = AtDonation();
-        var screen = phone.Do("tap Credit Card", "type Other Amount 12.50", "tap NEXT");
+        using var phone = AtDonation(locale: "de_DE.UTF-8");
+        var screen = phone.Do("tap Credit Card", "type Other Amount 12,50", "tap NEXT");
         Assert.Contains("page CreditCardPaymentPage", screen);
         Assert.Matches(@"web: http://127\.0\.0\.1:\d+/PaymentRequestAnon\.aspx\?scriptId=12&localToken=[0-9a-f-]{36}&amount=12\.50&.*recurringPattern=ONE-TIME&Address1=12\+Elm\+St.*&PaymentProcessorTypeId=7&name=Pat\+Payer&UserName=casey", screen);
         Assert.Contains("entry cardholderName [Name on card]: Pat Payer", screen);
@@ -93,12 +98,13 @@ public class PaymentTests
         Assert.Equal("APPROVED", (string)sent.Body["PaymentResponse"]);
     }
 
-    /// <summary>Vantiv (2) takes e-checks, and cards only through a backup processor, which this script lacks.</summary>
+    /// <summary>Vantiv (2) takes e-checks, and cards only through a backup processor, which this script lacks.
+    /// The phone is set to German: the amount is typed with a comma and the sale gets it with a period.</summary>
     [Fact]
     public void ECheckNeedsNineDigitRoutingAndADeclinedSaleCanBeSubmittedAnyway()
     {
-        using var phone = AtDonation(2);
-        Assert.Contains("[toast] Please enable backup payment processing.", phone.Do("tap Credit Card", "tap $ 10", "tap NEXT"));
+        using var phone = AtDonation(2, "de_DE.UTF-8");
+        Assert.Contains("[toast] Please enable backup payment processing.", phone.Do("tap Credit Card", "type Other Amount 10,50", "tap NEXT"));
         Assert.Contains("page ACHPaymentPage", phone.Do("tap E-Check", "tap NEXT"));
         phone.Do("type Routing number 12345678", "type Account number 123");
         Assert.Contains("[toast] Please enter a valid 9-digit routing number.", phone.Do("tap NEXT"));
@@ -109,7 +115,7 @@ public class PaymentTests
         Assert.Contains("page SubmitPage", phone.Do("tap NEXT"));
         Assert.Contains("[alert] Payment Failed: Declined by the billing service [Submit Anyway | Cancel]", phone.Do("tap SUBMIT"));
         var sale = Sales(phone).Single();
-        Assert.Equal((2, 2, "123456789", "000123456"), (sale.Status, sale.PaymentMethodType, (string)sale.Body["AccountInfo"]["RoutingNumber"], (string)sale.Body["AccountInfo"]["AccountNumber"]));
+        Assert.Equal((2, "10.5", 2, "123456789", "000123456"), (sale.Status, sale.Amount, sale.PaymentMethodType, (string)sale.Body["AccountInfo"]["RoutingNumber"], (string)sale.Body["AccountInfo"]["AccountNumber"]));
         lock (phone.State) Assert.Empty(phone.State.Answers);
 
         Assert.Contains("page HomePage", phone.Do("answer Submit Anyway"));
