@@ -760,6 +760,8 @@ public class QuestionsViewModel : CoreViewModel
             }
 
             TalviBex.Utils.Logger.CaptureMessage($"Found a null question that wasn't the summary view!", LogLevel.Information);
+            IsBusy = false;
+            return;
         }
 
         if (question.IsContactInfo())
