@@ -524,8 +524,9 @@ public class QuestionsViewModel : CoreViewModel
     {
         // Handle a case in which we surpass the last question in the next question method.
         // This basically indicates the last page going to the summary page.
-        // QuestionIndex should never be greater than the max count - 1, pull it back if that happens
-        if (QuestionIndex > Questions.Count - 1)
+        // QuestionIndex should never be greater than the max count - 1, pull it back if that happens,
+        // unless the summary is still on screen (back from the submit page): its Next goes on from it.
+        if (QuestionIndex > Questions.Count - 1 && SelectedView is not View.QuestionViews.SummaryView)
         {
             QuestionIndex--;
             // Last throws on an empty list. By this point the path holds at least the null added

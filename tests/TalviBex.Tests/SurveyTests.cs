@@ -153,6 +153,8 @@ public class SurveyTests
         phone.Do("tap MY WALKLIST", "tap 14 Main St", "tap START SURVEY");
         Assert.Contains("label: Top issue", phone.Do("tap NEXT", "tap Yes", "tap NEXT"));
         Assert.Contains("label: Carla Diaz", phone.Do("tap NEXT"));
+        // Back from the submit page shows the summary again, whose Next goes straight back there (below).
+        Assert.Contains("label: Summary", phone.Do("tap NEXT", "back"));
 
         Dictionary<string, string> tokens;
         lock (phone.State)
