@@ -7,10 +7,10 @@ public class PaymentTests
 {
     /// <summary>
     /// Casey starts a new record for Pat Payer and reaches the donation question. The script keeps its
-    /// contact info and donation questions only, and uses the given payment processor. A locale (such as
-    /// de_DE.UTF-8, whose decimal separator is a comma) sets the phone's language and region.
+    /// contact info and donation questions only, uses the given payment processor, and takes the given products.
+    /// A locale (such as de_DE.UTF-8, whose decimal separator is a comma) sets the phone's language and region.
     /// </summary>
-    private static Phone AtDonation(int processor = 7, string locale = null)
+    private static Phone AtDonation(int processor = 7, string locale = null, params JObject[] products)
     {
         var system = Environment.GetEnvironmentVariable("LC_ALL");
         Environment.SetEnvironmentVariable("LC_ALL", locale ?? system);
@@ -20,6 +20,7 @@ public class PaymentTests
         {
             var script = phone.State.Petitions[12];
             script["PaymentProcessorId"] = processor;
+            foreach (var product in products) ((JArray)script["Products"]).Add(product);
             script["Questions"] = new JArray(script["Questions"].Where(q => (int)q["Id"] <= 113 || (string)q["Type"] == "Donation"));
         }
         phone.LogIn();
@@ -38,7 +39,7 @@ public class PaymentTests
         lock (phone.State) return phone.State.Sales.ToList();
     }
 
-    /// <summary>Stripe (9) takes no e-checks.</summary>
+    /// <summary>Stripe (9) takes no e-checks. Monthly gifts have no other amount, and cash takes one-time gifts only.</summary>
     [Fact]
     public void DonationChecksItsChoicesAndCashSubmitsWithoutASale()
     {
@@ -47,7 +48,9 @@ public class PaymentTests
         phone.Do("tap $ 10");
         Assert.Contains("[toast] Please select a payment type", phone.Do("tap NEXT"));
         Assert.Contains("[toast] Payment processor doesn't support ACH.", phone.Do("tap E-Check", "tap NEXT"));
-        phone.Do("tap Cash", "type Other Amount 12,x");
+        Assert.DoesNotContain("Other Amount", phone.Do("tap MONTHLY"));
+        Assert.Contains("item TileGroup: * ONE-TIME", phone.Do("tap Cash"));
+        phone.Do("type Other Amount 12,x");
         Assert.Contains("[toast] Other Amount is incorrectly formatted", phone.Do("tap NEXT"));
 
         phone.Do("tap $ 25");
@@ -60,13 +63,14 @@ public class PaymentTests
     }
 
     /// <summary>A declined card shows the error and goes back to the question; once the test's own call makes
-    /// billing approve, the card resumes the survey. The phone is set to German: the amount is typed with a
-    /// comma and goes to the page with a period.</summary>
+    /// billing approve, the card resumes the survey. An amount typed before the frequency is changed goes with
+    /// that frequency's other amount. The phone is set to German: the amount is typed with a comma and goes to
+    /// the page with a period.</summary>
     [Fact]
     public void CardPageOpensAtTheBuiltUrlDeclinesThenApprovesAndTheSaleGoesWithTheAnswers()
     {
-        using var phone = AtDonation(locale: "de_DE.UTF-8");
-        var screen = phone.Do("tap Credit Card", "type Other Amount 12,50", "tap NEXT");
+        using var phone = AtDonation(7, "de_DE.UTF-8", new JObject { ["Id"] = 7, ["SKU"] = "MONOTHER", ["Name"] = "Other monthly", ["Cost"] = null, ["Recurring"] = "MONTHLY" });
+        var screen = phone.Do("tap Credit Card", "type Other Amount 12,50", "tap MONTHLY", "tap ONE-TIME", "tap NEXT");
         Assert.Contains("page CreditCardPaymentPage", screen);
         Assert.Matches(@"web: http://127\.0\.0\.1:\d+/PaymentRequestAnon\.aspx\?scriptId=12&localToken=[0-9a-f-]{36}&amount=12\.50&.*recurringPattern=ONE-TIME&Address1=12\+Elm\+St.*&PaymentProcessorTypeId=7&name=Pat\+Payer&UserName=casey", screen);
         Assert.Contains("entry cardholderName [Name on card]: Pat Payer", screen);

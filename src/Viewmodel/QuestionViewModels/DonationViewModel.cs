@@ -108,7 +108,15 @@ public class DonationViewModel : QuestionsViewModel
     public PaymentType? SelectedPaymentType
     {
         get => _selectedPaymentType;
-        set => SetProperty(ref _selectedPaymentType, value);
+        set
+        {
+            SetProperty(ref _selectedPaymentType, value);
+            // Choosing cash forces the one-time frequency.
+            if (value?.Text == "Cash" && SelectedRecurringType != Constants.Recurring.OneTime)
+            {
+                SelectedRecurringType = Constants.Recurring.OneTime;
+            }
+        }
     }
 
     public int ProductsPerRow
@@ -152,11 +160,6 @@ public class DonationViewModel : QuestionsViewModel
         // Payment types are loaded before the recurring type is set, because setting the recurring
         // type builds products from state that should already be in place.
         PaymentTypes = GlobalPetition.GetPaymentTypes().Where(x => x.IsEnabled).ToList();
-        if (RecurringTypes != null && RecurringTypes.Count > 0)
-        {
-            SelectedRecurringType = RecurringTypes[0];
-        }
-
         if (GlobalPetition.GetStringScriptProperty("ProductsPerRow") != null)
         {
             var productsPerRow = 2;
@@ -167,6 +170,12 @@ public class DonationViewModel : QuestionsViewModel
             {
                 ProductsPerRow = productsPerRow;
             }
+        }
+
+        // Set after the products per row, since the product list's height is computed from it.
+        if (RecurringTypes != null && RecurringTypes.Count > 0)
+        {
+            SelectedRecurringType = RecurringTypes[0];
         }
     }
 
@@ -188,6 +197,14 @@ public class DonationViewModel : QuestionsViewModel
             IsOtherAmountVisible = true;
 
             productsList = productsList.Where(x => x.Cost != null).ToList();
+        }
+        else
+        {
+            // A frequency without an "other amount" product hides the field and drops the amount
+            // typed for another frequency.
+            EmptyAmountProduct = null;
+            OtherAmountText = null;
+            IsOtherAmountVisible = false;
         }
 
         productsList = productsList.OrderBy(x => x.Cost).ToList();
@@ -259,9 +276,8 @@ public class DonationViewModel : QuestionsViewModel
 		    if (GlobalPetition.PaymentProcessorId == Constants.PaymentProcessors.IATS ||
 		        GlobalPetition.PaymentProcessorId == Constants.PaymentProcessors.SPREEDLY)
 		    {
-			    // This branch and an unsupported processor return null, so the caller treats them
-			    // as not navigated even though a page may have been pushed.
 			    Navigation.PushAsync(new CreditCardPaymentPage(new CreditCardPaymentViewModel(SurveyAnswers, donationQuestion)));
+			    return true;
 		    }
 			else if (GlobalPetition.PaymentProcessorId == Constants.PaymentProcessors.VANTIV)
             {
@@ -336,9 +352,9 @@ public class DonationViewModel : QuestionsViewModel
         // Each save builds a new cart, which replaces any earlier cart rather than adding to it.
         var cart = new Cart();
 
-        // A null selection matches a null EmptyAmountProduct, so the typed amount path is taken
-        // when nothing was picked. The text must parse as a decimal under the current culture.
-        if (product == EmptyAmountProduct)
+        // With no tile picked, the typed amount goes with the selected frequency's "other amount"
+        // product. The text must parse as a decimal under the current culture.
+        if (product == null || product == EmptyAmountProduct)
         {
 	        decimal result;
 	        if (!decimal.TryParse(OtherAmountText, out result))
@@ -347,7 +363,7 @@ public class DonationViewModel : QuestionsViewModel
 		        return false;
 	        }
             Logger.CaptureMessage($"Saving 'Other' amount '{result}' to the cart", LogLevel.Information);
-			cart.AddOtherAmountProduct(product, Decimal.Parse(OtherAmountText));
+			cart.AddOtherAmountProduct(EmptyAmountProduct, Decimal.Parse(OtherAmountText));
         }
         else
         {
