@@ -137,7 +137,11 @@ public partial class PdfView : ContentView
 
             }) as SignatureFormField;
 
-            ShowCustomDialog(null);
+            // A stamp that belongs to no signature field has nowhere to take a new signature.
+            if (this.signatureFormField != null)
+            {
+                ShowCustomDialog(null);
+            }
 
         }
 

@@ -3,6 +3,7 @@ using TalviBex.Model;
 using TalviBex.Utils;
 using MetroLog;
 using Microsoft.Extensions.Logging;
+using LogLevel = Microsoft.Extensions.Logging.LogLevel;
 using Syncfusion.Licensing;
 using Syncfusion.Pdf.Interactive;
 using Syncfusion.Pdf.Parsing;
@@ -41,14 +42,15 @@ namespace TalviBex.Viewmodel.QuestionViewModels
                 IsBusy = true;
                 Utils.Logger.CaptureMessage("Found PDF file. Loading it in PDFViewer", LogLevel.Information);
                 Stream pdfStream = new FileStream(pdfPath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
-                // The file stream opened above is handed to the loaded document and is not closed
-                // here, so the document keeps reading from it.
+                // The file stream opened above is handed to the loaded document, which closes it
+                // once the prefilled copy is made.
                 PdfDocument = new PdfLoadedDocument(pdfStream);
                 // Copies the document into SavedPdf so the viewer works on an in-memory copy
                 // rather than the file on disk.
                 PdfDocument.Save(SavedPdf);
                 PdfStream = SavedPdf;
                 PrefillPdf();
+                PdfDocument.Close(true);
                 IsBusy = false;
             }
         }

@@ -17,10 +17,12 @@ public class PdfLoadedDocument
     }
 
     internal PdfDocument Document;
+    readonly Stream file;
 
     /// <summary>Reads the PDF from the stream's position to its end.</summary>
     public PdfLoadedDocument(Stream file)
     {
+        this.file = file;
         var bytes = new MemoryStream();
         file.CopyTo(bytes);
         bytes.Position = 0;
@@ -39,6 +41,14 @@ public class PdfLoadedDocument
         // PDFsharp saves a document once: the saved bytes become the document that later edits change.
         bytes.Position = 0;
         Document = PdfReader.Open(bytes, PdfDocumentOpenMode.Modify);
+    }
+
+    /// <summary>Closes the document; completely also closes the stream it was read from.</summary>
+    public void Close(bool completely)
+    {
+        Document.Close();
+        if (completely)
+            file.Dispose();
     }
 }
 
