@@ -96,6 +96,20 @@ public class SurveyTests
         Assert.Contains("page HomePage", phone.Do("answer Cancel Survey"));
     }
 
+    /// <summary>Coming back to a multiple choice question selects only its saved answers, though another answer's id
+    /// (12) is part of the saved one's (1241).</summary>
+    [Fact]
+    public void MultipleChoiceComesBackWithOnlyItsSavedAnswers()
+    {
+        using var phone = new Phone();
+        Script(phone, s => s["Answers"].First(a => (int)a["Id"] == 1244)["Id"] = 12);
+        phone.LogIn();
+        phone.Do("tap NEW RECORD", "type FirstName_Entry Ann", "type LastName_Entry Lee", "tap NEXT", "tap NEXT", "tap Yes", "tap NEXT", "tap NEXT");
+        var screen = phone.Do("tap Knock doors", "tap NEXT", "tap BACK");
+        Assert.Contains("item TileGroup: * Knock doors", screen);
+        Assert.Contains("item TileGroup: Donate supplies", screen);
+    }
+
     /// <summary>
     /// An answer's branch comes first, then the question's branch, then the order; a question whose restriction
     /// fails is passed over without its question branch. Support (121) is given a question branch to Follow-up

@@ -28,8 +28,8 @@ namespace TalviBex.Viewmodel.QuestionViewModels
         }
 
         /// <summary>
-        /// An answer counts as selected when its id text appears anywhere in the stored string,
-        /// e.g. "[\"4\",\"9\"]".
+        /// An answer counts as selected when its quoted id appears in the stored string, e.g.
+        /// "[\"4\",\"11\"]" selects 4 and 11 but not 1.
         /// </summary>
         public void PrefillAnswerIfAny()
         {
@@ -41,7 +41,7 @@ namespace TalviBex.Viewmodel.QuestionViewModels
                 SelectedAnswers = new ObservableCollection<object>();
                 return;
             }
-            var ans = Answers.Where(x => answer.Contains(x.Id.ToString())).ToList();
+            var ans = Answers.Where(x => answer.Contains($"\"{x.Id}\"")).ToList();
             SelectedAnswers = new ObservableCollection<object>(ans);
         }
         
