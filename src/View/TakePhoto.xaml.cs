@@ -43,21 +43,23 @@ public partial class TakePhoto : ContentPage
         {
             var vm = this.BindingContext as TakePhotoViewModel;
             Logger.CaptureMessage("Displaying photo on picture questions screen.", Microsoft.Extensions.Logging.LogLevel.Information);
+            // The preview reads its own copy of the photo, each time it loads, so it never shares
+            // e.Media with the copy saved below.
+            byte[] photo = ((MemoryStream)await vm.pictureViewModel.CloneStreamAsync(e.Media)).ToArray();
             if (Dispatcher.IsDispatchRequired)
             {
                 // The preview image source must be set on the UI thread, so the assignment is
                 // dispatched when this handler runs off it.
-                Dispatcher.Dispatch(() => vm.pictureViewModel.CurrentImageSource = ImageSource.FromStream(() => e.Media));
+                Dispatcher.Dispatch(() => vm.pictureViewModel.CurrentImageSource = ImageSource.FromStream(() => new MemoryStream(photo)));
             }
             else
             {
-                vm.pictureViewModel.CurrentImageSource = ImageSource.FromStream(() => e.Media);
+                vm.pictureViewModel.CurrentImageSource = ImageSource.FromStream(() => new MemoryStream(photo));
             }
 
             if (vm != null)
             {
-                // The captured stream is copied before saving, because the preview image source
-                // also reads e.Media.
+                // The captured stream is copied before saving.
                 Stream ms = await vm.pictureViewModel.CloneStreamAsync(e.Media);
                 string fileName = string.Empty;
                 // Photos go in a "TalviBex" folder under the app's external Pictures directory, and
@@ -76,6 +78,8 @@ public partial class TakePhoto : ContentPage
                 using (var fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
                 {
                     await ms.CopyToAsync(fileStream);
+                    // Flushed so the file read back below holds the whole photo.
+                    await fileStream.FlushAsync();
 
                     //If saving the image was sucessful, add its path to the answer
                     if (File.Exists(filePath))

@@ -26,7 +26,8 @@ public partial class SignatureView
             {
                 // Blocks on the image stream, so this callback waits synchronously until the pad's
                 // image is read.
-                var image = PlatformImage.FromStream(streamImageSource.Stream(CancellationToken.None).Result, Microsoft.Maui.Graphics.ImageFormat.Png);
+                using var source = streamImageSource.Stream(CancellationToken.None).Result;
+                using var image = PlatformImage.FromStream(source, Microsoft.Maui.Graphics.ImageFormat.Png);
                 using var stream = new MemoryStream();
                 image.Save(stream, Microsoft.Maui.Graphics.ImageFormat.Png);
                 // Rewinds after saving so the read starts from the first PNG byte.

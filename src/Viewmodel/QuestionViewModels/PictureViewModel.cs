@@ -32,10 +32,8 @@ namespace TalviBex.Viewmodel.QuestionViewModels
             if (previousAnswer != null && !string.IsNullOrWhiteSpace(previousAnswer.Answer))
             {
                 var imageBytes = Convert.FromBase64String(previousAnswer.Answer);
-                var imageStream = new MemoryStream(imageBytes);
-                // The factory returns the same stream every time, so a second read starts wherever
-                // the first one stopped.
-                CurrentImageSource = ImageSource.FromStream(() => imageStream);
+                // Each load of the image gets a new stream over the saved bytes.
+                CurrentImageSource = ImageSource.FromStream(() => new MemoryStream(imageBytes));
             }
         }
 

@@ -52,8 +52,7 @@ namespace TalviBex.Viewmodel.QuestionViewModels
                 if (!string.IsNullOrWhiteSpace(previousAnswer.Answer))
                 {
                     var imageBytes = Convert.FromBase64String(previousAnswer.Answer);
-                    var imageStream = new MemoryStream(imageBytes);
-                    CurrentSignature = ImageSource.FromStream(() => imageStream);
+                    CurrentSignature = ImageSource.FromStream(() => new MemoryStream(imageBytes));
                     NotWriteSignature = true;
                     WriteSignature = !NotWriteSignature;
                 }
