@@ -22,8 +22,8 @@ public partial class SendLogsPopup : SfPopup
     public bool IsSendLog { get => isSendLog; set { isSendLog = value; OnPropertyChanged(nameof(IsSendLog)); } }
     public bool CanSendLog { get => canSendLog; set { canSendLog = value; OnPropertyChanged(nameof(CanSendLog)); } }
     public string PopupTitle { get => popupTitle; set { popupTitle = value; OnPropertyChanged(nameof(PopupTitle)); } }
-    public string Subject { get => subject; set { subject = value; OnPropertyChanged(nameof(subject)); } }
-    public string MessageBody { get => messageBody; set { messageBody = value; OnPropertyChanged(nameof(messageBody)); } }
+    public string Subject { get => subject; set { subject = value; OnPropertyChanged(nameof(Subject)); } }
+    public string MessageBody { get => messageBody; set { messageBody = value; OnPropertyChanged(nameof(MessageBody)); } }
 
     public ICommand CancelCommand { get; }
     public ICommand OkCommand { get; }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using TalviBex.Model;
 using TalviBex.Utils;
@@ -56,11 +57,10 @@ public class DateViewModel : QuestionsViewModel
         // An optional empty date skips the format check and is still upserted as an empty answer.
         if (Date.Length > 0)
         {
-            // The pattern is not anchored, so it matches when a valid-looking date appears
-            // anywhere in the text. Days 01 to 31 are accepted for every month, and years are
+            // The whole text must be the date, a day that exists in its month, and years are
             // limited to 1900 to 2099.
-            var dateFormat = @"(0[1-9]|1[012])[- /.](0[1-9]|[12][0-9]|3[01])[- /.](19|20)[0-9]{2}";
-			if(!Regex.IsMatch(Date, dateFormat))
+            var dateFormat = @"^(0[1-9]|1[012])[- /.](0[1-9]|[12][0-9]|3[01])[- /.](19|20)[0-9]{2}$";
+			if(!Regex.IsMatch(Date, dateFormat) || !DateTime.TryParseExact(Regex.Replace(Date, "[- .]", "/"), "MM/dd/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
 			{
 				await Application.Current.MainPage.DisplayAlert("Validation Errors Found", "Date verification failed.", "OK"); 
 				return false;
