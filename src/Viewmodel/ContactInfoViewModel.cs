@@ -465,12 +465,11 @@ public class ContactInfoViewModel : QuestionsViewModel
 
         if (!string.IsNullOrWhiteSpace(Date))
         { 
-            // Only the shape MM?DD?YYYY is checked, for years 1900–2099. Any of "-", space, "/" or
-            // "." may separate the parts. The day is not checked against the month, so
-            // "02/31/1990" matches. IsMatch searches for the pattern anywhere in the string.
-            string dateFormatRegex = @"(0[1-9]|1[012])[- /.](0[1-9]|[12][0-9]|3[01])[- /.](19|20)[0-9]{2}";
+            // The whole text must be MM?DD?YYYY, for years 1900–2099, and a day that exists in its
+            // month. Any of "-", space, "/" or "." may separate the parts.
+            string dateFormatRegex = @"^(0[1-9]|1[012])[- /.](0[1-9]|[12][0-9]|3[01])[- /.](19|20)[0-9]{2}$";
 
-            if (!Regex.IsMatch(Date, dateFormatRegex))
+            if (!Regex.IsMatch(Date, dateFormatRegex) || !DateTime.TryParseExact(Regex.Replace(Date, "[- .]", "/"), "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out _))
             {
                 // ValidateContactInfo looks for this exact text to make the birth date failure
                 // blocking. Change both places together.
