@@ -59,8 +59,8 @@ public partial class TakePhoto : ContentPage
 
             if (vm != null)
             {
-                // The captured stream is copied before saving.
-                Stream ms = await vm.pictureViewModel.CloneStreamAsync(e.Media);
+                // The saved copy is read from the photo already copied above.
+                Stream ms = new MemoryStream(photo);
                 string fileName = string.Empty;
                 // Photos go in a "TalviBex" folder under the app's external Pictures directory, and
                 // the folder is created on first use.
