@@ -1,7 +1,7 @@
 namespace TalviBex.Controls;
 
 /// <summary>
-/// Font Awesome glyphs (font alias "FAIcons"), the same code points as Maui/Resources/FontAwesomeCodepoints.xaml.
+/// Font Awesome glyphs (font alias "FAIcons"), the same code points as Resources/FontAwesomeCodepoints.xaml.
 /// </summary>
 public static class FAIcons
 {
