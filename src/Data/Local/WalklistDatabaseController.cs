@@ -156,12 +156,12 @@ namespace TalviBex.Data.Local
         /// </summary>
         public static Subject highestStatus(Subject subj1, Subject subj2)
         {
-            int freq1 = 0;
-            int freq2 = 0;
-            Int32.TryParse(subj1.Status, out freq1);
-            Int32.TryParse(subj2.Status, out freq2);
+            int status1 = 0;
+            int status2 = 0;
+            Int32.TryParse(subj1.Status, out status1);
+            Int32.TryParse(subj2.Status, out status2);
 
-            if (freq1 < freq2)
+            if (status1 < status2)
             {
                 return subj2;
             }
