@@ -42,14 +42,14 @@ namespace TalviBex.Model
 
             // The first space-separated token is taken as the house number; hyphens and slashes
             // are dropped, so "12-14" parses as 1214.
-            string temp = Address.Split(' ')[0];
-            temp = temp.Replace("-", "");
-            temp = temp.Replace("/", "");
+            string streetNumber = Address.Split(' ')[0];
+            streetNumber = streetNumber.Replace("-", "");
+            streetNumber = streetNumber.Replace("/", "");
             try
             {
                 // A failed parse is logged on every call, so a non-numeric address logs each time
                 // the list is filtered.
-                int number = Int32.Parse(temp);
+                int number = Int32.Parse(streetNumber);
                 if (number % 2 == 0)
                 {
                     return true;
