@@ -114,10 +114,10 @@ namespace TalviBex.Model
         /// </summary>
         public String GetAnswerForQuestion(Question question)
         {
-            var resultList = this.Answers.Find(qa => qa.Question == question.Id);
-            if (resultList != null)
+            var questionAnswer = this.Answers.Find(qa => qa.Question == question.Id);
+            if (questionAnswer != null)
             {
-                return resultList.Answer;
+                return questionAnswer.Answer;
             }
 
             return null;
