@@ -235,11 +235,11 @@ public class Subject : INotifyPropertyChanged
         {
             // A status found by local id takes precedence. The switch is only the fallback, and
             // any code not listed, such as "7", no status or "Checked-In", shows "Not Knocked".
-            KnockStatus status = int.TryParse(Status, out int localId) ? App.KnockstatusDatabase.GetKnockFromLocalId(localId) : null;
+            KnockStatus knockStatus = int.TryParse(Status, out int localId) ? App.KnockstatusDatabase.GetKnockFromLocalId(localId) : null;
             
-            if (status != null)
+            if (knockStatus != null)
             {
-                return status.Name;
+                return knockStatus.Name;
             }
 
             switch (Status)
