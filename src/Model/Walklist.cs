@@ -17,7 +17,7 @@ namespace TalviBex.Model
 
             // Matches by reference only, so a copy of a subject with equal data is not found and
             // nothing is marked. Throws if Subjects is null.
-            subject = Subjects.Find(updatedSubject => (object)updatedSubject == (object)subject);
+            subject = Subjects.Find(updatedSubject => updatedSubject == subject);
 
             if (subject != null)
             {
