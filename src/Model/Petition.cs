@@ -337,8 +337,7 @@ namespace TalviBex.Model
 
                 if (translations != null && translations.Count > 0)
                 {
-                    var translation = translations[0];
-                    translationList.Add(translation);
+                    translationList.Add(translations[0]);
                 }
             }
             return translationList;
@@ -374,10 +373,8 @@ namespace TalviBex.Model
 
         public List<Answer> GetAnswers(Question question)
         {
-            var answerList = this.Answers.FindAll(
+            return this.Answers.FindAll(
                 answer => answer.Question == question.Id);
-
-            return answerList;
         }
 
         /// <summary>
@@ -441,9 +438,7 @@ namespace TalviBex.Model
         /// </summary>
         public List<Product> GetProductsForRecurringType(string recurringType)
         {
-            var productList = this.Products.FindAll(product => product.Recurring.Equals(recurringType));
-
-            return productList.ToList();
+            return this.Products.FindAll(product => product.Recurring.Equals(recurringType)).ToList();
         }
 
         /// <summary>
@@ -513,14 +508,12 @@ namespace TalviBex.Model
             }
 
             var screenQuestions = Questions.FindAll(q => q != null && q.Variable != null && q.Variable.StartsWith(question.Variable));
-            var orderedList = screenQuestions.OrderBy(x => x.Order);
-            return orderedList.ToList();
+            return screenQuestions.OrderBy(x => x.Order).ToList();
         }
         
         public List<string> GetMarketingMaterialUrls()
         {
-            var results = this.GetStringArrayScriptProperty("marketing");
-            return results;
+            return this.GetStringArrayScriptProperty("marketing");
         }
 
         /// <summary>

@@ -127,7 +127,7 @@ public class Subject : INotifyPropertyChanged
         {
             // A null or non-numeric status reads as 0. For example, "Checked-In" gives 0.
             int result = 0;
-            bool converted = int.TryParse(status, out result);
+            int.TryParse(status, out result);
             return result;
         }
         set
