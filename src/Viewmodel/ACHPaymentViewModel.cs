@@ -62,7 +62,7 @@ namespace TalviBex.Viewmodel
             cart.MobileId = Guid.NewGuid().ToString();
             cart.IsACH = true;
             cart.PaymentProcessorTypeId = GlobalPetition.PaymentProcessorId;
-            cart.PaymentMethodType = 2;
+            cart.PaymentMethodType = Constants.PaymentMethodType.ACH;
             cart.ABARouting = achData.ABARouting;
             cart.ACHAccount = achData.ACHAccount;
             cart.ACHType = achData.ACHType;

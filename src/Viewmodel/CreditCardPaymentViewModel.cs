@@ -61,7 +61,7 @@ namespace TalviBex.Viewmodel
                 // The token goes into the payment URL as localToken and later becomes the cart's
                 // MobileId, so the two stay equal.
                 PaymentToken = Guid.NewGuid().ToString();
-                SurveyAnswers.Cart.PaymentMethodType = 1;
+                SurveyAnswers.Cart.PaymentMethodType = Constants.PaymentMethodType.CC;
                 // The processor id must be set before building the URL, because
                 // GetIFramePaymentUrl reads it from the cart. An INGENICO petition is routed
                 // through SPREEDLY here.
@@ -137,7 +137,7 @@ namespace TalviBex.Viewmodel
                                               GlobalPetition.PaymentProcessorId == Constants.PaymentProcessors.INGENICO
                     ? Constants.PaymentProcessors.SPREEDLY
                     : GlobalPetition.PaymentProcessorId;
-                cart.PaymentMethodType = 1;
+                cart.PaymentMethodType = Constants.PaymentMethodType.CC;
             }
             catch (Exception ex)
             {

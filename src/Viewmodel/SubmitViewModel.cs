@@ -238,15 +238,15 @@ namespace TalviBex.Viewmodel
 			executesaleData.PaymentProcessorTypeId = pCart.PaymentProcessorTypeId;
 			executesaleData.RecurringPattern = pCart.Recurring;
 
-			if (pCart.PaymentMethodType == 2)
+			if (pCart.PaymentMethodType == Constants.PaymentMethodType.ACH)
 			{
-				executesaleData.PaymentMethodType = 2;
+				executesaleData.PaymentMethodType = Constants.PaymentMethodType.ACH;
 				pAccountInfo.AccountNumber = pCart.ACHAccount;
 				pAccountInfo.RoutingNumber = pCart.ABARouting;
 			}
-			else if (pCart.PaymentMethodType == 1)
+			else if (pCart.PaymentMethodType == Constants.PaymentMethodType.CC)
 			{
-				executesaleData.PaymentMethodType = 1;
+				executesaleData.PaymentMethodType = Constants.PaymentMethodType.CC;
 				// Card payments through IATS use the hosted form, so no card data is sent here.
 				if (
 					pCart.PaymentProcessorTypeId == Constants.PaymentProcessors.IATS)

@@ -184,8 +184,8 @@ namespace TalviBex.Viewmodel
 
 				return cart?.PaymentMethodType switch
 				{
-					1 => "Credit Card",
-					2 => "E-Check",
+					Constants.PaymentMethodType.CC => "Credit Card",
+					Constants.PaymentMethodType.ACH => "E-Check",
 					_ => "UNKNOWN",
 				};
 			}
