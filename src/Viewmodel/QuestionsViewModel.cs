@@ -114,7 +114,7 @@ public class QuestionsViewModel : CoreViewModel
 
     SummaryViewModel summaryViewModel;
 
-    public SummaryViewModel SubmitViewModel
+    public SummaryViewModel SummaryViewModel
     {
         get => summaryViewModel;
         set => SetProperty(ref summaryViewModel, value);
@@ -561,8 +561,8 @@ public class QuestionsViewModel : CoreViewModel
             IsMarketingAvailable = false;
             // A new SummaryViewModel is built from the shared answers each time, so it always sees
             // the latest answers.
-            SubmitViewModel = new SummaryViewModel(SurveyAnswers);
-            SelectedView = new View.QuestionViews.SummaryView(SubmitViewModel);
+            SummaryViewModel = new SummaryViewModel(SurveyAnswers);
+            SelectedView = new View.QuestionViews.SummaryView(SummaryViewModel);
         }
         else
         {
