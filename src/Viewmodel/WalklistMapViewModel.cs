@@ -72,13 +72,13 @@ public class WalklistMapViewModel : CoreViewModel
     public void setupWalklistMap()
     {
         // Add the subject pins
-        List<MyPin> lststrPins = App.WalklistDatabase.GetSubjectMapPins();
+        List<MyPin> pins = App.WalklistDatabase.GetSubjectMapPins();
         // With no pins the map is never created, and the page shows no map.
-        if (lststrPins.Count > 0)
+        if (pins.Count > 0)
         {
             // Limit the Map span to be half a mile
-            Logger.CaptureMessage("Initializing Map with total locations " + lststrPins.Count.ToString(), LogLevel.Information);
-            this.WalklistMap = new MyMap(MapSpan.FromCenterAndRadius(lststrPins[0].Location, Distance.FromMiles(0.5)))
+            Logger.CaptureMessage("Initializing Map with total locations " + pins.Count.ToString(), LogLevel.Information);
+            this.WalklistMap = new MyMap(MapSpan.FromCenterAndRadius(pins[0].Location, Distance.FromMiles(0.5)))
             {
                 IsShowingUser = true
             };
@@ -93,9 +93,9 @@ public class WalklistMapViewModel : CoreViewModel
         MyPin.petition = this.petition;
 
         // Add pins after new map weas created (so they are added to the new map)
-        foreach (var pin1 in lststrPins)
+        foreach (var pin in pins)
         {
-            this.WalklistMap.Pins.Add(pin1);
+            this.WalklistMap.Pins.Add(pin);
         }
         this.OnPropertyChanged(nameof(this.WalklistMap));
     }
