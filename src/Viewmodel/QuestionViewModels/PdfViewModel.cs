@@ -17,7 +17,7 @@ namespace TalviBex.Viewmodel.QuestionViewModels
     /// </summary>
     public class PdfViewModel : QuestionsViewModel
     {
-        MemoryStream stream;
+        MemoryStream _savedPdf;
         private Stream _pdfStream;
         private PdfLoadedDocument _pdfDocument;
         private SfPdfViewer _pdfViewer;
@@ -60,15 +60,15 @@ namespace TalviBex.Viewmodel.QuestionViewModels
             // Maps each question's Variable to its latest answer; a later answer for the same
             // Variable replaces an earlier one, and answers with no matching question all share
             // the "" key.
-            Dictionary<string, QuestionAnswer> response = new Dictionary<string, QuestionAnswer>();
+            Dictionary<string, QuestionAnswer> answersByVariable = new Dictionary<string, QuestionAnswer>();
             foreach (QuestionAnswer qa in this.SurveyAnswers.Answers)
             {
                 Question question = GlobalPetition.Questions.Find(q => q.Id == qa.Question);
-                string s = question?.Variable ?? "";
-                if (!response.ContainsKey(s))
-                    response.Add(s, qa);
+                string variable = question?.Variable ?? "";
+                if (!answersByVariable.ContainsKey(variable))
+                    answersByVariable.Add(variable, qa);
                 else
-                    response[s] = qa;
+                    answersByVariable[variable] = qa;
             }
                 
             foreach (PdfField field in PdfDocument.Form.Fields)
@@ -81,9 +81,9 @@ namespace TalviBex.Viewmodel.QuestionViewModels
                     var tbField = field as PdfLoadedTextBoxField;
                     // Whitespace-only answers are skipped so they do not overwrite the field's
                     // existing text.
-                    if (response.ContainsKey(tbField.Name) && !string.IsNullOrWhiteSpace(response[tbField.Name].Answer))
+                    if (answersByVariable.ContainsKey(tbField.Name) && !string.IsNullOrWhiteSpace(answersByVariable[tbField.Name].Answer))
                     {
-                        tbField.Text = response[tbField.Name].Answer;
+                        tbField.Text = answersByVariable[tbField.Name].Answer;
                         SavedPdf.SetLength(0);
                         PdfDocument.Save(SavedPdf);
                     }
@@ -93,7 +93,7 @@ namespace TalviBex.Viewmodel.QuestionViewModels
                     var cbField = field as PdfLoadedCheckBoxField;
                     // A check box is ticked only when the stored StringAnswer is exactly "YES"; a
                     // null StringAnswer on a matching field would throw here.
-                    if (response.ContainsKey(cbField.Name) && response[cbField.Name].StringAnswer.Equals("YES"))
+                    if (answersByVariable.ContainsKey(cbField.Name) && answersByVariable[cbField.Name].StringAnswer.Equals("YES"))
                     {
                         cbField.Checked = true;
                         SavedPdf.SetLength(0);
@@ -124,18 +124,18 @@ namespace TalviBex.Viewmodel.QuestionViewModels
             // Short delay, then focus the viewer, before saving its current document.
             await Task.Delay(100);
             PdfViewer.Focus();
-            MemoryStream test = new MemoryStream();
-            PdfViewer.SaveDocument(test);
-            test.Position = 0;
+            MemoryStream savedDocument = new MemoryStream();
+            PdfViewer.SaveDocument(savedDocument);
+            savedDocument.Position = 0;
             // An empty save from the viewer is treated as a pass with nothing to validate.
-            if (test.Length == 0)
+            if (savedDocument.Length == 0)
             {
                 IsBusy = false;
                 return true;
             }
             try
             {
-                IEnumerator fields = new PdfLoadedDocument(test).Form.Fields.GetEnumerator();
+                IEnumerator fields = new PdfLoadedDocument(savedDocument).Form.Fields.GetEnumerator();
                 while (fields.MoveNext())
                 {
                     var field = (PdfLoadedField)fields.Current;
@@ -266,7 +266,7 @@ namespace TalviBex.Viewmodel.QuestionViewModels
 
         public Stream PdfStream { get => _pdfStream; set => SetProperty(ref _pdfStream, value); }
         public PdfLoadedDocument PdfDocument { get => _pdfDocument; set => SetProperty(ref _pdfDocument, value); }
-        public MemoryStream SavedPdf { get => stream; set => SetProperty(ref stream, value); }
+        public MemoryStream SavedPdf { get => _savedPdf; set => SetProperty(ref _savedPdf, value); }
         public SfPdfViewer PdfViewer { get => _pdfViewer; set => SetProperty(ref _pdfViewer, value); }
         public Color ActivityIndicatorColor { get => Constants.Colors.AppThemeColor; }
     }
