@@ -73,11 +73,11 @@ namespace TalviBex.Viewmodel.QuestionViewModels
 
             // The stored format is a bracketed list of quoted ids. For example, ids 4 and 9 give
             // ["4","9"], and no selection gives [].
-            var ans = SelectedAnswers.OfType<Answer>().Select(x => $"\"{x.Id}\"");
-            var m = string.Join(",", ans);
-            var y = $"[{m}]";
+            var quotedIds = SelectedAnswers.OfType<Answer>().Select(x => $"\"{x.Id}\"");
+            var idList = string.Join(",", quotedIds);
+            var storedAnswer = $"[{idList}]";
            
-            SurveyAnswers.UpsertAnswer(new QuestionAnswer(standardMultipleQuestion.Id, y));
+            SurveyAnswers.UpsertAnswer(new QuestionAnswer(standardMultipleQuestion.Id, storedAnswer));
             return true;
         }
 

@@ -39,17 +39,17 @@ namespace TalviBex.Viewmodel.QuestionViewModels
             {
                 Utils.Logger.CaptureMessage("Saving yes/No answer " + SelectedAnswer.Value + " for question " + yesNoQuestion.Title, Microsoft.Extensions.Logging.LogLevel.Information);
 
-                var m = new QuestionAnswer(yesNoQuestion.Id);
+                var questionAnswer = new QuestionAnswer(yesNoQuestion.Id);
                 // Only the exact value "YES" stores "1". Any other selection stores "0".
                 if (SelectedAnswer.Value == "YES")
                 {
-                    m.Answer = "1";
+                    questionAnswer.Answer = "1";
                 }
                 else
                 {
-                    m.Answer = "0";
+                    questionAnswer.Answer = "0";
                 }
-                SurveyAnswers.UpsertAnswer(m);
+                SurveyAnswers.UpsertAnswer(questionAnswer);
             }
 
             return true;
