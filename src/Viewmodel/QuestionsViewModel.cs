@@ -930,9 +930,9 @@ public class QuestionsViewModel : CoreViewModel
     /// </summary>
     protected virtual async void OnMenuClicked()
     {
-        var questionview = GetCurrentQuestion();
+        var question = GetCurrentQuestion();
 
-        if (questionview == null)
+        if (question == null)
         {
             await displayAlert(string.Empty, "No menu items are available");
             return;
@@ -941,7 +941,7 @@ public class QuestionsViewModel : CoreViewModel
         // Track if a given menu has items, because if it doesn't we don't want to show an empty popup
         List<string> menuSelections = new List<string>();
 
-        if (questionview.IsContactInfo())
+        if (question.IsContactInfo())
         {
             if (GlobalPetition.IsAutofillContactInfoAvailable)
             {

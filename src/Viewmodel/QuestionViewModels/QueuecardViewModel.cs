@@ -27,13 +27,13 @@ public class QueuecardViewModel: QuestionsViewModel
             Logger.CaptureMessage("Opening live link URL", Microsoft.Extensions.Logging.LogLevel.Information);
             int startIndex = html.Value.IndexOf("<LIVE_LINK>");
             int lastIndex = html.Value.IndexOf("</LIVE_LINK>");
-            string html1 = html.Value.Replace("<LIVE_LINK>", "");
+            string liveLink = html.Value.Replace("<LIVE_LINK>", "");
             // 11 is the length of "<LIVE_LINK>", so the substring is the text between the first
             // opening and first closing tag; for "<LIVE_LINK>u</LIVE_LINK>", start becomes 11 and
             // the length is 1.
             startIndex = startIndex + 11;
-            html1 = html.Value.Substring(startIndex, lastIndex - startIndex);
-            HtmlSource = html1;
+            liveLink = html.Value.Substring(startIndex, lastIndex - startIndex);
+            HtmlSource = liveLink;
         }
         else
         {

@@ -106,10 +106,10 @@ public class ScreenViewModel: QuestionsViewModel
                 Logger.CaptureMessage("FOUND STANDARD MULTIPLE QUESTION", LogLevel.Information);
                 StandardMultipleViewModel standardMultipleViewModel =
                     new StandardMultipleViewModel(question, GetAnswersForQuestion(question), this.SurveyAnswers);
-                View.QuestionViews.StandardMultipleView standardQuestionView =
+                View.QuestionViews.StandardMultipleView standardMultipleView =
                     new View.QuestionViews.StandardMultipleView(standardMultipleViewModel);
                 map.Add(question, standardMultipleViewModel);
-                this.ScreenContent.Children.Add(standardQuestionView);
+                this.ScreenContent.Children.Add(standardMultipleView);
             }else if (question.IsMultiLine())
             {
                 Logger.CaptureMessage("FOUND MULTILINE QUESTION", LogLevel.Information);
