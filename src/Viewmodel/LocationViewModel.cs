@@ -112,10 +112,7 @@ public class LocationViewModel : CoreViewModel
         var question = GlobalPetition?.GetQuestion(variable);
         if (question != null)
         {
-            var _id = question.Id;
-            var _value = value;
-            var _other_value = value;
-            var answer = new QuestionAnswer(_id, _value, _other_value);
+            var answer = new QuestionAnswer(question.Id, value, value);
             answer.HasValue = true;
             answers.Answers.Add(answer);
             return true;
