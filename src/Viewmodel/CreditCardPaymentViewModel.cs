@@ -172,9 +172,8 @@ namespace TalviBex.Viewmodel
                     // Every "/api" is stripped from the built URL, because the page lives outside
                     // the API path. This uses the PaymentToken property rather than the localToken
                     // argument.
-                    var url = $"{Constants.URLS.Get($"/PaymentRequestAnon.aspx?scriptId={GlobalPetition.Id}&localToken={PaymentToken}&amount={amount}&currency=USD&imei={DeviceHelper.GetDeviceIndentifier()}&recurringPattern={cart.Recurring}&Address1={encodedAddress}&Address2={encodedApartment}&City={encodedCity}&StateProvince={encodedState}&PostalCode={encodedZip}&PaymentProcessorTypeId={paymentProcessorTypeId}&name={encodedName}&UserName={username}")}"
+                    return $"{Constants.URLS.Get($"/PaymentRequestAnon.aspx?scriptId={GlobalPetition.Id}&localToken={PaymentToken}&amount={amount}&currency=USD&imei={DeviceHelper.GetDeviceIndentifier()}&recurringPattern={cart.Recurring}&Address1={encodedAddress}&Address2={encodedApartment}&City={encodedCity}&StateProvince={encodedState}&PostalCode={encodedZip}&PaymentProcessorTypeId={paymentProcessorTypeId}&name={encodedName}&UserName={username}")}"
                             .Replace("/api", "");
-                    return url;
                 }
                 else
                 {
