@@ -234,7 +234,7 @@ namespace TalviBex.Viewmodel
             } catch(Exception)
             { 
             }
-            _ = this.Subjects = new ObservableRangeCollection<Subject>(App.WalklistDatabase.GetSubjectsAtAddress(currentAddress, currentApartment, location));
+            this.Subjects = new ObservableRangeCollection<Subject>(App.WalklistDatabase.GetSubjectsAtAddress(currentAddress, currentApartment, location));
         }
 
         public void ShowSubjectCanvassedError()
