@@ -61,20 +61,20 @@ public partial class TakePhoto : ContentPage
             {
                 // The saved copy is read from the photo already copied above.
                 Stream ms = new MemoryStream(photo);
-                string fileName = string.Empty;
+                string directory = string.Empty;
                 // Photos go in a "TalviBex" folder under the app's external Pictures directory, and
                 // the folder is created on first use.
-                fileName = Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.DirectoryPictures).AbsolutePath;
+                directory = Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.DirectoryPictures).AbsolutePath;
 
-                if (fileName.EndsWith("/"))
-                    fileName = fileName + "TalviBex";
+                if (directory.EndsWith("/"))
+                    directory = directory + "TalviBex";
                 else
-                    fileName = fileName + "/TalviBex";
-                if (!Directory.Exists(fileName))
+                    directory = directory + "/TalviBex";
+                if (!Directory.Exists(directory))
                 {
-                    Directory.CreateDirectory(fileName);
+                    Directory.CreateDirectory(directory);
                 }
-                string filePath = GetNextFileName(fileName, "Picture", "jpg");
+                string filePath = GetNextFileName(directory, "Picture", "jpg");
                 using (var fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
                 {
                     await ms.CopyToAsync(fileStream);
