@@ -33,14 +33,14 @@ public partial class PdfView : ContentView
 
         foreach (var f in this.pdfViewer.FormFields.OfType<SignatureFormField>())
         {
-            Stream s = viewModel.GetSignature(f.Name);
+            Stream signature = viewModel.GetSignature(f.Name);
 
             // Fields with no stored signature are left unsigned.
-            if(s != null)
+            if(signature != null)
             {
                 // The rectangle is always 300 by 150 at the origin, whatever the field's size,
                 // because the field places the stamp.
-                StampAnnotation stampAnnotation = new StampAnnotation(s
+                StampAnnotation stampAnnotation = new StampAnnotation(signature
                     , f.PageNumber
                     , new RectF(0, 0, 300, 150));
                 stampAnnotation.Name = f.Name;
@@ -76,13 +76,13 @@ public partial class PdfView : ContentView
         ShowCustomDialog(null);
     }
 
-    private async void Signature_SignatureDrawCompleted(ImageSource obj)
+    private async void Signature_SignatureDrawCompleted(ImageSource signatureImage)
     {
         pdfViewer.Focus();
 
         var viewModel = (PdfViewModel)BindingContext;
 
-        var stream = await ((StreamImageSource)obj).Stream.Invoke(System.Threading.CancellationToken.None);
+        var stream = await ((StreamImageSource)signatureImage).Stream.Invoke(System.Threading.CancellationToken.None);
 
         // The old stamp is cleared before the new one is assigned, so a field that is signed again
         // keeps only one signature.
