@@ -17,7 +17,7 @@ public partial class SignatureView
     protected override void OnBindingContextChanged()
     {
         base.OnBindingContextChanged();
-        ((SignatureViewModel)this.BindingContext).SignatureFromStream = new Func<byte[]>(() =>
+        ((SignatureViewModel)this.BindingContext).SignatureFromStream = () =>
         {
             // The cast assumes the pad returns a StreamImageSource; a null result makes the
             // callback return null instead of bytes.
@@ -38,7 +38,7 @@ public partial class SignatureView
             {
                 return null;
             }
-        });
+        };
     }
 
     private void SignatureContainer_DrawCompleted(object sender, EventArgs e)
