@@ -16,7 +16,7 @@ public partial class DateEntry : ContentView
             declaringType: typeof(DateEntry),
             defaultValue: string.Empty,
             defaultBindingMode: BindingMode.TwoWay,
-            propertyChanged: OnTextPropertyChanged
+            propertyChanged: OnDatePropertyChanged
         );
 
     public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(
@@ -106,15 +106,15 @@ public partial class DateEntry : ContentView
     }
 
     /// <summary>
-    /// Every Date change passes through SetTextButton so the empty-mask prompt is never kept as a
+    /// Every Date change passes through SetDate so the empty-mask prompt is never kept as a
     /// value.
     /// </summary>
-    private static void OnTextPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
+    private static void OnDatePropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
     {
         var entry = (DateEntry)bindable;
-        entry.SetTextButton((string)newvalue);
+        entry.SetDate((string)newvalue);
     }
-    private void SetTextButton(string text)
+    private void SetDate(string text)
     {
         // The mask with no digits typed is stored as an empty string, so bound view models see no
         // date rather than the prompt text. Setting Date again from inside its own change callback
