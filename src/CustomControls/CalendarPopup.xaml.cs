@@ -10,7 +10,7 @@ public partial class CalendarPopup : CommunityToolkit.Maui.Views.Popup
     /// without raising it.
     /// </summary>
     public event SelectedDate? SelectedDateEvent;
-    public delegate void SelectedDate(DateTime? obj);
+    public delegate void SelectedDate(DateTime? date);
     #endregion
 
     #region -------------- Constructor Methods -------------

@@ -5,7 +5,7 @@ namespace TalviBex.CustomControls;
 
 public partial class SignaturePopup : Popup
 {
-    public delegate void SignatureDelegate(ImageSource obj);
+    public delegate void SignatureDelegate(ImageSource signature);
 
     public delegate void CancelSignatureDelegate();
 
